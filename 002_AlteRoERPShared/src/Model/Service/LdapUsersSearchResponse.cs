@@ -1,0 +1,11 @@
+using Fenvanex.Framework.Net.Core.Model.LDAP;
+using Fenvanex.Framework.Net.Core.Model.Service;
+
+namespace AlteRo.ERP.Shared.Model.Service;
+
+/// <summary>
+/// Result page of UserLdap entries.
+/// </summary>
+public class LdapUsersSearchResponse : BaseSearchResponse<UserLdap>
+{
+}

@@ -1,0 +1,13 @@
+using Fenvanex.Framework.Net.Core.Model.Service;
+
+namespace AlteRo.ERP.Shared.Model.Service;
+
+public class PurchaseDocumentSearchRequest : BaseSearchRequest
+{
+    public int CompanyId { get; set; }
+    public int? EntityId { get; set; }
+    /// <summary>
+    /// Raw short code that matches the EbpPurchaseDocumentType values.
+    /// </summary>
+    public short? DocumentType { get; set; }
+}

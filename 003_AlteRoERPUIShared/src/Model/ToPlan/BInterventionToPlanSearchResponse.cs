@@ -1,0 +1,11 @@
+using Fenvanex.Framework.Net.Core.Model.Service;
+
+namespace AlteRo.ERP.UI.Shared.Model.ToPlan
+{
+    /// <summary>
+    /// Pages of visits to plan returned by a search.
+    /// </summary>
+    public class BInterventionToPlanSearchResponse : BaseSearchResponse<BInterventionToPlan>
+    {
+    }
+}
