@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.UI.WPF.Configuration;
+using Accecia.Framework.Net.UI.WPF.Configuration;
 
 namespace AlteRo.ERP.UI.Desktop.Configuration
 {

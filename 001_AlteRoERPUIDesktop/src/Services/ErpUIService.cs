@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.UI.WPF.Services;
 using System;
 
 

@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
-using AlteRo.ERP.UI.Desktop.Utils;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;

@@ -1,11 +1,11 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Services;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.UI.Shared.Model.ToPlan;
 

@@ -9,7 +9,6 @@ using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
-using AlteRo.ERP.UI.Shared.Event;
 using AlteRo.ERP.UI.Shared.Model;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;

@@ -1,7 +1,7 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.WPF.Configuration;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.WPF.Configuration;
+using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using HandyControl.Tools.Extension;

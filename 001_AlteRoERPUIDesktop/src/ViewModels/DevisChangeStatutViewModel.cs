@@ -1,17 +1,14 @@
 using System.ComponentModel;
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.Core.Pagination;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.Core.Pagination;
+using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.Input;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.UI.Desktop.Services;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
-using AlteRo.ERP.UI.Shared.Model.Search;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
-using AlteRo.ERP.UI.Shared.Model.ToList;
-using AlteRo.ERP.UI.Shared.Utils;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels;
 

@@ -1,7 +1,7 @@
-using Fenvanex.Framework.Net.UI.Core;
-using Fenvanex.Framework.Net.UI.Core.Messages;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.WPF.ViewModels;
+using Accecia.Framework.Net.UI.Core;
+using Accecia.Framework.Net.UI.Core.Messages;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;

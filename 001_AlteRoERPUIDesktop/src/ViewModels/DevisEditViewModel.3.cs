@@ -1,8 +1,8 @@
-using Fenvanex.Framework.Net.Core.Login.Concrete;
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.WPF;
-using Fenvanex.Framework.Net.UI.WPF.Controls.Providers;
+using Accecia.Framework.Net.Core.Login.Concrete;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.WPF;
+using Accecia.Framework.Net.UI.WPF.Controls.Providers;
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -12,10 +12,7 @@ using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Enums;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
-using AlteRo.ERP.UI.Services;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
-using AlteRo.ERP.UI.Shared.Model.ToList;
-using AlteRo.ERP.UI.Shared.Model.ToNew;
 using AlteRo.ERP.UI.Shared.Services;
 using System.Collections;
 using System.Diagnostics;
@@ -23,7 +20,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
-using static Fenvanex.Framework.Net.Core.Constants.Constants;
+using static Accecia.Framework.Net.Core.Constants.Constants;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
 {

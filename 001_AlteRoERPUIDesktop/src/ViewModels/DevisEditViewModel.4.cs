@@ -1,12 +1,11 @@
 using Accecia.Framework.Net.UI.Core.Helpers;
 using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.Input;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Desktop.Services;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
-using AlteRo.ERP.UI.Shared.Localization;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
 using System;

@@ -1,11 +1,11 @@
 using System;
 using System.Threading.Tasks;
-using Fenvanex.Framework.Net.UI.Core.Messages;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Messages;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;

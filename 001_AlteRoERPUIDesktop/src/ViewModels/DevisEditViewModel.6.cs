@@ -12,8 +12,6 @@ using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Desktop.Extensions;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
-using AlteRo.ERP.UI.Desktop.ViewModels.FormHelper;
-using AlteRo.ERP.UI.Desktop.Views.FormList;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;

@@ -1,12 +1,11 @@
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.WPF;
-using Fenvanex.Framework.Net.UI.WPF.Base;
-using Fenvanex.Framework.Net.UI.WPF.Controls;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.WPF;
+using Accecia.Framework.Net.UI.WPF.Base;
+using Accecia.Framework.Net.UI.WPF.Controls;
 using CommunityToolkit.Mvvm.Input;
 using HandyControl.Tools.Extension;
 using Microsoft.Extensions.DependencyInjection;
 using AlteRo.ERP.Shared.Model;
-using AlteRo.ERP.UI.Desktop.Resources;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;

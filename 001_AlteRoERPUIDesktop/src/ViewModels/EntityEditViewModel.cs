@@ -1,10 +1,10 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.Core.Model;
-using Fenvanex.Framework.Net.Core.Services.PAPIs;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.ViewModels;
-using Fenvanex.Framework.Net.UI.WPF.Controls.Providers;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.Core.Model;
+using Accecia.Framework.Net.Core.Services.PAPIs;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.ViewModels;
+using Accecia.Framework.Net.UI.WPF.Controls.Providers;
+using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using HandyControl.Tools.Extension;

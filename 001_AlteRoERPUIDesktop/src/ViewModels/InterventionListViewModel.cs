@@ -1,10 +1,10 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.Core.Model.Base;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Model.Type;
-using Fenvanex.Framework.Net.UI.WPF.Configuration;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.Core.Model.Base;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model.Type;
+using Accecia.Framework.Net.UI.WPF.Configuration;
+using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -141,7 +141,7 @@ internal partial class InterventionListViewModel : ERPListViewModelBase<Interven
         // the change.
         UI.OpenWindow<InterventionEditView, object>(win, null, false, async () =>
         {
-            (WeakReferenceMessenger.Default).Send(new Fenvanex.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>());
+            (WeakReferenceMessenger.Default).Send(new Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>());
             await base.SearchCommand.ExecuteAsync(null);
         });
     }
@@ -166,7 +166,7 @@ internal partial class InterventionListViewModel : ERPListViewModelBase<Interven
             var win = ActivatorUtilities.CreateInstance<InterventionEditViewModel>(App.CurrentApp.Services, toEdit);
             UI.OpenWindow<InterventionEditView, object>(win, null, false, async () =>
             {
-                (WeakReferenceMessenger.Default).Send(new Fenvanex.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>());
+                (WeakReferenceMessenger.Default).Send(new Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>());
                 await base.SearchCommand.ExecuteAsync(null);
             });
         }

@@ -17,8 +17,6 @@ using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Desktop.Services;
 using AlteRo.ERP.UI.Desktop.Views;
-using AlteRo.ERP.UI.Shared.Constants;
-using AlteRo.ERP.UI.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Model.ToPlan;
 using AlteRo.ERP.UI.Shared.Services;

@@ -1,5 +1,5 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.WPF.Services;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;

@@ -4,7 +4,6 @@ using Accecia.Framework.Net.UI.Core.ViewModels;
 using Accecia.Framework.Net.UI.WPF.Extensions;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
-using AlteRo.ERP.UI.Desktop.ViewModels.PACs;
 using ViewExtensions = Accecia.Framework.Net.UI.WPF.Extensions.ApplicationExtensions;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels;

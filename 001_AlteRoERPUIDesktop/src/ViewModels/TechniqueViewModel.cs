@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using SharedUIResources = AlteRo.ERP.UI.Desktop.SharedResources;
 using Accecia.Framework.Net.Core.Logging;
-using AlteRo.ERP.UI.Shared.Constants;
 using Accecia.Framework.Net.UI.Core.ViewModels;
 using AlteRo.ERP.UI.Desktop.Services;
 using CommunityToolkit.Mvvm.ComponentModel;

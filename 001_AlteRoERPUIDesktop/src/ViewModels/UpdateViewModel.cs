@@ -14,7 +14,6 @@ using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Configuration;
-using AlteRo.ERP.Shared.Helpers;
 using System.IO;
 using System.Net.Http;
 using System.Security.Cryptography;

@@ -1,6 +1,6 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.WPF.Services;
 using AlteRo.ERP.Shared;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Shared;
@@ -8,10 +8,9 @@ using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
 
 using CommunityToolkit.Mvvm.ComponentModel;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using AlteRo.ERP.UI.Desktop.ViewModels.EventArg;
+using Accecia.Framework.Net.UI.Core.Model;
 using System.Linq;
-using Fenvanex.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.DTO;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
 {

@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.UI.Core.Messages;
+using Accecia.Framework.Net.UI.Core.Messages;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
@@ -22,7 +22,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             : $"Renseigner le nouveau taux de TVA";
 
 
-        public VatEditViewModel(Fenvanex.Framework.Net.Core.Logging.IAppLogger appLogger, Fenvanex.Framework.Net.UI.WPF.Services.IDesktopUIService uiService, UI.Shared.Services.IERPService service, UI.Shared.Services.ERPAccountStore accountStore, BVatToEdit instance) : base(appLogger, uiService, service, accountStore, instance)
+        public VatEditViewModel(Accecia.Framework.Net.Core.Logging.IAppLogger appLogger, Accecia.Framework.Net.UI.WPF.Services.IDesktopUIService uiService, UI.Shared.Services.IERPService service, UI.Shared.Services.ERPAccountStore accountStore, BVatToEdit instance) : base(appLogger, uiService, service, accountStore, instance)
         {
         }
 
@@ -40,7 +40,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         {
             if (ItemToEdit?.Id > 0)
             {
-                Fenvanex.Framework.Net.UI.Core.Model.ApiResult<BVatToEdit> apiRes = await _service.Vat_GetForEditAsync(ItemToEdit!.Id.Value);
+                Accecia.Framework.Net.UI.Core.Model.ApiResult<BVatToEdit> apiRes = await _service.Vat_GetForEditAsync(ItemToEdit!.Id.Value);
 
                 if (apiRes?.Data != null && HandleApiResult(apiRes))
                 {
@@ -64,7 +64,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         {
             if (ItemToEdit != null)
             {
-                Fenvanex.Framework.Net.UI.Core.Model.ApiResult<int?> apiRes = await _service.Vat_EditAsync(ItemToEdit);
+                Accecia.Framework.Net.UI.Core.Model.ApiResult<int?> apiRes = await _service.Vat_EditAsync(ItemToEdit);
 
                 if (apiRes != null && HandleApiResult(apiRes))
                 {

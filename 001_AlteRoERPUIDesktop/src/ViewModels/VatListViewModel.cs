@@ -1,17 +1,17 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.Core.Messages;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.WPF.Configuration;
-using Fenvanex.Framework.Net.UI.WPF.Extensions;
-using Fenvanex.Framework.Net.UI.WPF.Services;
-using Fenvanex.Framework.Net.UI.WPF.ViewModels;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.Core.Messages;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.WPF.Configuration;
+using Accecia.Framework.Net.UI.WPF.Extensions;
+using Accecia.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using HandyControl.Controls;
 using HandyControl.Tools.Extension;
 using Microsoft.Extensions.DependencyInjection;
 using AlteRo.ERP.Shared.Model;
-using Fenvanex.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.Core.Model.Service;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
@@ -117,7 +117,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     {
                         // Any result other than Done is reported as the rate still being
                         // referenced, and the list is left unchanged.
-                        if (apiRes.Data == Fenvanex.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+                        if (apiRes.Data == Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
                         {
                             NotifySuccess("Taux TVA supprimé.");
                             await SearchCommand.ExecuteAsync(null);

@@ -1,5 +1,4 @@
 using System.Windows;
-using AlteRo.ERP.Services;
 using AlteRo.ERP.UI.Desktop.ViewModels;
 
 namespace AlteRo.ERP.UI.Desktop.Views;

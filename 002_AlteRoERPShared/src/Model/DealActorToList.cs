@@ -1,4 +1,3 @@
-using AlteRo.ERP.Shared.Enums;
 
 namespace AlteRo.ERP.Shared.Model
 {

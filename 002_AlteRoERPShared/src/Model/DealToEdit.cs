@@ -1,4 +1,3 @@
-using AlteRo.ERP.Shared.Enums;
 using System;
 using System.Collections.Generic;
 

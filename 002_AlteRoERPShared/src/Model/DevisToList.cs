@@ -1,5 +1,5 @@
 using System;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 
 namespace AlteRo.ERP.Shared.Model
 {

@@ -1,4 +1,4 @@
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model.Enums;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System.Text.Json.Serialization;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using Accecia.Framework.Net.Core.Extensions;
 
 namespace AlteRo.ERP.Shared.Model

@@ -1,4 +1,4 @@
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using System.Collections.Generic;
 
 namespace AlteRo.ERP.Shared.Model

@@ -1,10 +1,10 @@
 #region Using Directives
 
 using AutoMapper;
-using Fenvanex.Framework.Net.Core;
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.Core.Model.LDAP;
-using Fenvanex.Framework.Net.UI.Core.Mapping;
+using Accecia.Framework.Net.Core;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.LDAP;
+using Accecia.Framework.Net.UI.Core.Mapping;
 
 using AlteRo.ERP.Shared;
 using AlteRo.ERP.Shared.Model;

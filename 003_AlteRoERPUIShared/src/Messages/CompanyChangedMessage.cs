@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.DTO;
 
 namespace AlteRo.ERP.UI.Shared.Messages
 {

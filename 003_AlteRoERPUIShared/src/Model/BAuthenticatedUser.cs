@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.Core.Model.Base;
+using Accecia.Framework.Net.Core.Model.Base;
 using System.Collections.Generic;
 
 namespace AlteRo.ERP.UI.Shared.Model
@@ -20,6 +20,6 @@ namespace AlteRo.ERP.UI.Shared.Model
         // Liste des sociétés accessibles en chantier pour l'utilisateur courant.
         // Doit être rempli après connexion depuis une méthode dans IERPService (ex: AppUser_GetAccessibleCompaniesAsync)
         // car non renvoyé nativement par le LoginController de AlteRo.ERP.
-        public List<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyToList> AvailableCompanies { get; set; } = new List<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyToList>();
+        public List<Accecia.Framework.Net.Core.Model.DTO.AppCompanyToList> AvailableCompanies { get; set; } = new List<Accecia.Framework.Net.Core.Model.DTO.AppCompanyToList>();
     }
 }

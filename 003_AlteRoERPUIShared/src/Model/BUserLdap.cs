@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.Core.Model.LDAP;
+using Accecia.Framework.Net.Core.Model.LDAP;
 
 namespace AlteRo.ERP.UI.Shared.Model
 {

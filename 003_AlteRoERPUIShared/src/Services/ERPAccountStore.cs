@@ -1,9 +1,9 @@
 using System;
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.UI.Core.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.UI.Shared.Messages;
 using AlteRo.ERP.UI.Shared.Model;
 

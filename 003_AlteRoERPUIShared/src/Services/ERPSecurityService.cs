@@ -1,6 +1,6 @@
 using System.Net.Http;
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.Core.Services;
 using AlteRo.ERP.UI.Shared.Model;
 
 namespace AlteRo.ERP.UI.Shared.Services;

@@ -1,9 +1,9 @@
-using Fenvanex.Framework.Net.Core;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Services;
-using Fenvanex.Framework.Net.UI.Core.Services.Abstractions;
+using Accecia.Framework.Net.Core;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.UI.Core.Services.Abstractions;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;

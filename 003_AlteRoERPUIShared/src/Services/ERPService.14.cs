@@ -1,13 +1,13 @@
 using AutoMapper;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Services;
-using Fenvanex.Framework.Net.UI.Core.Services.Abstractions;
-using Fenvanex.Framework.Net.UI.Core.Services.Cache.Abstractions;
-using Fenvanex.Framework.Net.Core;
-using Fenvanex.Framework.Net.Core.Helpers;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.UI.Core.Services.Abstractions;
+using Accecia.Framework.Net.UI.Core.Services.Cache.Abstractions;
+using Accecia.Framework.Net.Core;
+using Accecia.Framework.Net.Core.Helpers;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.Service;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
@@ -59,27 +59,27 @@ namespace AlteRo.ERP.UI.Shared.Services
 
       #region Rib
 
-      public async Task<ApiResult<List<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyRIBToList>>> Rib_SearchAsync(int companyId)
+      public async Task<ApiResult<List<Accecia.Framework.Net.Core.Model.DTO.AppCompanyRIBToList>>> Rib_SearchAsync(int companyId)
       {
-         var result = await GetAsync<List<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyRIBToList>>(Routes.Combine("ribcontroller", "ribsearch"), new Dictionary<string, object> { { "companyId", companyId } });
+         var result = await GetAsync<List<Accecia.Framework.Net.Core.Model.DTO.AppCompanyRIBToList>>(Routes.Combine("ribcontroller", "ribsearch"), new Dictionary<string, object> { { "companyId", companyId } });
          if (!result.IsSuccess) _logger.Warn("Échec Rib_SearchAsync : " + result.ErrorMessage);
          return result;
       }
 
       public async Task<ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyRIBToEdit>> Rib_GetForEditAsync(int id)
       {
-         var result = await GetAsync<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyRIBToEdit>("ribcontroller/ribgetforedit", new Dictionary<string, object> { { "id", id } });
+         var result = await GetAsync<Accecia.Framework.Net.Core.Model.DTO.AppCompanyRIBToEdit>("ribcontroller/ribgetforedit", new Dictionary<string, object> { { "id", id } });
          if (!result.IsSuccess) _logger.Warn($"Échec Rib_GetForEditAsync (id={id}) : {result.ErrorMessage}");
          // The API result is mapped from the framework DTO to the UI edit model, and the mapping
          // applies whether or not the call succeeded.
-         return result.MapTo<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyRIBToEdit, AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyRIBToEdit>(_mapper);
+         return result.MapTo<Accecia.Framework.Net.Core.Model.DTO.AppCompanyRIBToEdit, AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyRIBToEdit>(_mapper);
       }
 
       public async Task<ApiResult<int?>> Rib_EditAsync(AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyRIBToEdit rib)
       {
          // The UI model is mapped back to the framework DTO before posting, so both sides of the
          // mapping must stay aligned.
-         var dto = _mapper.Map<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyRIBToEdit>(rib);
+         var dto = _mapper.Map<Accecia.Framework.Net.Core.Model.DTO.AppCompanyRIBToEdit>(rib);
          // The returned int? is passed through unchanged.
          ApiResult<int?> result = await PostAsync<int?>("ribcontroller/ribedit", dto);
          if (!result.IsSuccess) _logger.Warn("Échec Rib_EditAsync : " + result.ErrorMessage);
@@ -97,7 +97,7 @@ namespace AlteRo.ERP.UI.Shared.Services
       /// <summary>Recupère les droits d'un utilisateur pour une société donnée.</summary>
       public async Task<long?> User_GetRightsAsync(int userId, int companyId)
       {
-         var result = await GetAsync<long?>(Fenvanex.Framework.Net.Core.Routes.Combine("usercontroller", "usergetrights"),
+         var result = await GetAsync<long?>(Accecia.Framework.Net.Core.Routes.Combine("usercontroller", "usergetrights"),
              new Dictionary<string, object> { { "userId", userId }, { "companyId", companyId } });
          if (!result.IsSuccess) _logger.Warn($"Échec récupération droits utilisateur {userId} / société {companyId}: {result.ErrorMessage}");
          // On failure only a warning is logged and Data is returned. Callers therefore receive
@@ -112,7 +112,7 @@ namespace AlteRo.ERP.UI.Shared.Services
       /// <summary>Supprime l'appartenance d'un utilisateur à un groupe.</summary>
       public async Task<ApiResult<DeleteResult?>> UserAppGroup_DeleteAsync(int userGroupId)
       {
-         var result = await PostAsync<DeleteResult?>(Fenvanex.Framework.Net.Core.Routes.Combine("usergroupcontroller", "usergroupdelete"), new DeleteRequest(userGroupId));
+         var result = await PostAsync<DeleteResult?>(Accecia.Framework.Net.Core.Routes.Combine("usergroupcontroller", "usergroupdelete"), new DeleteRequest(userGroupId));
          if (!result.IsSuccess) _logger.Warn($"Échec UserAppGroup_DeleteAsync (id={userGroupId}) : {result.ErrorMessage}");
          return result;
       }

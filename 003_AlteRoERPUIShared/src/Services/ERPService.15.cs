@@ -15,7 +15,6 @@ using Microsoft.Extensions.Options;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
-using AlteRo.ERP.UI.Shared.Model.DTO;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 
 namespace AlteRo.ERP.UI.Shared.Services;

@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.Core.Model.Enums;
 using AutoMapper;
 using AlteRo.ERP.UI.Shared.Extensions;
 using System;
@@ -12,17 +12,17 @@ namespace AlteRo.ERP.UI.Shared.Services
     /// Service representant le lien vers le serveur
     /// </summary>
     public partial class ERPService()
-        : Fenvanex.Framework.Net.UI.Core.Services.FileService<Model.BAuthenticatedUser>
+        : Accecia.Framework.Net.UI.Core.Services.FileService<Model.BAuthenticatedUser>
         (),
         IERPService
     {
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<Model.ToEdit.BFamilleArticleToEdit?>> ArticleFamily_GetForEditAsync(int id)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Model.ToEdit.BFamilleArticleToEdit?>> ArticleFamily_GetForEditAsync(int id)
         {
             // The query key "id" has to match the parameter name the server expects for this
             // route; renaming the method argument does not change it.
             var result = await GetAsync<AlteRo.ERP.Shared.Model.ArticleFamilyToEdit>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articlefamilygetforedit"),
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articlefamilygetforedit"),
                 new Dictionary<string, object?> { { "id", id } }
             );
 
@@ -37,13 +37,13 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result.MapTo<AlteRo.ERP.Shared.Model.ArticleFamilyToEdit, Model.ToEdit.BFamilleArticleToEdit>(_mapper);
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.Shared.Model.Service.ArticleSearchResponse?>> Article_SearchAsync(AlteRo.ERP.Shared.Model.Service.ArticleSearchRequest request, CancellationToken cancelToken = default)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.Shared.Model.Service.ArticleSearchResponse?>> Article_SearchAsync(AlteRo.ERP.Shared.Model.Service.ArticleSearchRequest request, CancellationToken cancelToken = default)
         {
             // The cancellation token is passed on so that a caller can abandon a search that has
             // been superseded; calls without a token run to completion.
             var result = await PostAsync<AlteRo.ERP.Shared.Model.Service.ArticleSearchResponse>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articlesearch"),
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articlesearch"),
                 request,
                 cancelToken
             );
@@ -54,13 +54,13 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result;
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<Model.ToEdit.BArticleToEdit?>> Article_GetForEditAsync(int articleId)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Model.ToEdit.BArticleToEdit?>> Article_GetForEditAsync(int articleId)
         {
             // The query key here is "articleId", not "id" as in the family lookup; each route
             // binds its own name.
             var result = await GetAsync<AlteRo.ERP.Shared.Model.ArticleToEdit>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articlegetforedit"),
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articlegetforedit"),
                 new Dictionary<string, object?> { { "articleId", articleId } }
             );
 
@@ -70,14 +70,14 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result.MapTo<AlteRo.ERP.Shared.Model.ArticleToEdit, Model.ToEdit.BArticleToEdit>(_mapper);
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<int?>> Article_EditAsync(Model.ToEdit.BArticleToEdit article)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<int?>> Article_EditAsync(Model.ToEdit.BArticleToEdit article)
         {
             // The UI edit model is mapped back to the shared server type before sending, so fields
             // without a mapping are not transmitted.
             var mappedToUpdate = _mapper.Map<AlteRo.ERP.Shared.Model.ArticleToEdit>(article);
 
             var result = await PostAsync<int?>(
-                    Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articleedit"),
+                    Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articleedit"),
                     mappedToUpdate
                 );
 
@@ -87,14 +87,14 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result;
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<DeleteResult?>> Article_DeleteAsync(int articleId)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<DeleteResult?>> Article_DeleteAsync(int articleId)
         {
             // The article identifier is wrapped in a DeleteRequest rather than sent as a bare
             // value.
             var result = await PostAsync<DeleteResult?>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articledelete"),
-                new Fenvanex.Framework.Net.Core.Model.Service.DeleteRequest(articleId)
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articledelete"),
+                new Accecia.Framework.Net.Core.Model.Service.DeleteRequest(articleId)
             );
 
             if (!result.IsSuccess)
@@ -103,13 +103,13 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result;
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<bool>> Article_LinkFileAsync(int articleId, int appFileId)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<bool>> Article_LinkFileAsync(int articleId, int appFileId)
         {
             // The anonymous object is serialized with the property names articleId and appFileId,
             // so renaming the parameters changes the request body the server reads.
             var result = await PostAsync<bool>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articlelinkfile"),
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articlelinkfile"),
                 new { articleId, appFileId }
             );
 
@@ -119,13 +119,13 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result;
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<bool>> Article_UnlinkFileAsync(int articleId, int appFileId)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<bool>> Article_UnlinkFileAsync(int articleId, int appFileId)
         {
             // Same body shape as the link call: both identifiers are sent and only the route
             // differs.
             var result = await PostAsync<bool>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articleunlinkfile"),
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articleunlinkfile"),
                 new { articleId, appFileId }
             );
 
@@ -139,11 +139,11 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// Families are listed by company, and the result is returned unmapped as the shared list
         /// type.
         /// </summary>
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<IEnumerable<AlteRo.ERP.Shared.Model.ArticleFamilyToList>?>> ArticleFamily_SearchAsync(int companyId)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<IEnumerable<AlteRo.ERP.Shared.Model.ArticleFamilyToList>?>> ArticleFamily_SearchAsync(int companyId)
         {
             var result = await GetAsync<IEnumerable<AlteRo.ERP.Shared.Model.ArticleFamilyToList>>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("articlecontroller", "articlefamilysearch"),
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articlefamilysearch"),
                 new Dictionary<string, object?> { { "companyId", companyId } }
             );
 
@@ -153,11 +153,11 @@ namespace AlteRo.ERP.UI.Shared.Services
             return result;
         }
 
-        public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<Fenvanex.Framework.Net.Core.Model.Service.CompanySearchResponse?>> Company_SearchAsync(Fenvanex.Framework.Net.Core.Model.Service.CompanySearchRequest searchRequest, CancellationToken cancelToken = default)
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Accecia.Framework.Net.Core.Model.Service.CompanySearchResponse?>> Company_SearchAsync(Accecia.Framework.Net.Core.Model.Service.CompanySearchRequest searchRequest, CancellationToken cancelToken = default)
         {
-            var result = await PostAsync<Fenvanex.Framework.Net.Core.Model.Service.CompanySearchResponse>
+            var result = await PostAsync<Accecia.Framework.Net.Core.Model.Service.CompanySearchResponse>
             (
-                Fenvanex.Framework.Net.Core.Routes.Combine("company", "companiessearch"),
+                Accecia.Framework.Net.Core.Routes.Combine("company", "companiessearch"),
                 searchRequest,
                 cancelToken
             );

@@ -6,20 +6,19 @@ using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
 using AutoMapper;
-using Fenvanex.Framework.Net.UI.Core.Services;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.Core.Configuration;
+using Accecia.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Configuration;
 using Microsoft.Extensions.Http;
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using AlteRo.ERP.Shared.UI.Extensions;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.Core.Model.Enums;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
 using System.Net.Http.Json;
-using Fenvanex.Framework.Net.UI.Core.Extensions;
+using Accecia.Framework.Net.UI.Core.Extensions;
 using AlteRo.ERP.Shared.Model;
-using DeleteRequest = Fenvanex.Framework.Net.Core.Model.Service.DeleteRequest;
+using DeleteRequest = Accecia.Framework.Net.Core.Model.Service.DeleteRequest;
 
 /// <summary>
 /// Service responsible for ERP API operations.
@@ -40,13 +39,13 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
     #region Company Management Methods
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyToEdit>> GetCompanyAsync(int companyId)
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyToEdit>> GetCompanyAsync(int companyId)
     {
 
         // Route parts are joined with Routes.Combine, and the company id is sent as a query value
         // named "companyId".
-        var result = await GetAsync<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyToEdit>(
-               Fenvanex.Framework.Net.Core.Routes.Combine("company", "companygetforedit"),
+        var result = await GetAsync<Accecia.Framework.Net.Core.Model.DTO.AppCompanyToEdit>(
+               Accecia.Framework.Net.Core.Routes.Combine("company", "companygetforedit"),
                    new Dictionary<string, object> { { "companyId", companyId } });
 
         if (!result.IsSuccess)
@@ -55,15 +54,15 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
         }
         // MapTo converts the server type to the screen model for both success and failure, so the
         // caller always gets an ApiResult.
-        return result.MapTo<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyToEdit, AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyToEdit>(_mapper);
+        return result.MapTo<Accecia.Framework.Net.Core.Model.DTO.AppCompanyToEdit, AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyToEdit>(_mapper);
     }
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyEbpConfig>> GetCompanyEbpConfigAsync(int companyId)
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyEbpConfig>> GetCompanyEbpConfigAsync(int companyId)
     {
         // Reads the company's EBP link settings; the server is addressed by "company/getebpconfig"
         // with the company id passed as a query value.
-        var route = Fenvanex.Framework.Net.Core.Routes.Combine("company", "getebpconfig");
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "getebpconfig");
         
         var result = await GetAsync<AppCompanyEbpConfig>(
             route,
@@ -83,17 +82,17 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
     }
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<int?>> CompanyEditAsync(
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<int?>> CompanyEditAsync(
             AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyToEdit company)
     {
 
         // The screen model is mapped back to the server type before posting, so any field missing
         // from the AutoMapper profile is not sent.
-        var mapCompanyToEditDTO = _mapper.Map<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyToEdit>(company);
+        var mapCompanyToEditDTO = _mapper.Map<Accecia.Framework.Net.Core.Model.DTO.AppCompanyToEdit>(company);
 
         // The server returns the saved company id, which may be null.
         var result = await PostAsync<int?>(
-                Fenvanex.Framework.Net.Core.Routes.Combine("company", "companyedit"),
+                Accecia.Framework.Net.Core.Routes.Combine("company", "companyedit"),
                 mapCompanyToEditDTO);
 
         if (!result.IsSuccess)
@@ -104,10 +103,10 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
     }
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<Fenvanex.Framework.Net.Core.Model.Enums.DeleteResult?>> CompanyDeleteAsync(int companyId)
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> CompanyDeleteAsync(int companyId)
     {
 
-        var route = Fenvanex.Framework.Net.Core.Routes.Combine("company", "companydelete");
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "companydelete");
 
         // The company id is wrapped in a DeleteRequest and posted; the server answers with a
         // nullable DeleteResult describing the outcome.
@@ -125,12 +124,12 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
     #region CompanyReport — module génération rapports
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>> CompanyReports_SearchAsync(
-        Fenvanex.Framework.Net.Core.Model.Service.CompanyReportSearchRequest request,
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>> CompanyReports_SearchAsync(
+        Accecia.Framework.Net.Core.Model.Service.CompanyReportSearchRequest request,
         CancellationToken cancelToken = default)
     {
-        var result = await PostAsync<List<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyReportToList>>(
-            Fenvanex.Framework.Net.Core.Routes.Combine("company", "companyreportssearch"),
+        var result = await PostAsync<List<Accecia.Framework.Net.Core.Model.DTO.AppCompanyReportToList>>(
+            Accecia.Framework.Net.Core.Routes.Combine("company", "companyreportssearch"),
             request,
             cancelToken);
 
@@ -140,24 +139,24 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
             // The failure is rebuilt for the screen list type because the server type cannot be
             // returned as is; a null error message becomes an empty string and the status code is
             // kept.
-            return Fenvanex.Framework.Net.UI.Core.Model.ApiResult<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>.Failure(result.ErrorMessage ?? string.Empty, result.StatusCode);
+            return Accecia.Framework.Net.UI.Core.Model.ApiResult<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>.Failure(result.ErrorMessage ?? string.Empty, result.StatusCode);
         }
 
         // A successful call with no data maps to an empty list, so callers never receive a null
         // list on success.
         var mapped = _mapper.Map<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>(
-            result.Data ?? new List<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyReportToList>());
-        return Fenvanex.Framework.Net.UI.Core.Model.ApiResult<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>.Ok(mapped);
+            result.Data ?? new List<Accecia.Framework.Net.Core.Model.DTO.AppCompanyReportToList>());
+        return Accecia.Framework.Net.UI.Core.Model.ApiResult<List<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>>.Ok(mapped);
     }
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>> CompanyReport_GetForEditAsync(
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>> CompanyReport_GetForEditAsync(
         int companyId,
         short reportType)
     {
-        var route = Fenvanex.Framework.Net.Core.Routes.Combine("company", "companyreportgetforedit");
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "companyreportgetforedit");
         // A report setting is identified by both companyId and reportType; both must be sent.
-        var result = await GetAsync<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyReportToEdit>(
+        var result = await GetAsync<Accecia.Framework.Net.Core.Model.DTO.AppCompanyReportToEdit>(
             route,
             new Dictionary<string, object>
             {
@@ -170,18 +169,18 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
             _logger.Warn($"Échec métier CompanyReport_GetForEditAsync (companyId={companyId}, type={reportType}) : {result.ErrorMessage}");
         }
 
-        return result.MapTo<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyReportToEdit, AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>(_mapper);
+        return result.MapTo<Accecia.Framework.Net.Core.Model.DTO.AppCompanyReportToEdit, AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit>(_mapper);
     }
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<Fenvanex.Framework.Net.Core.Model.Enums.DeleteResult?>> CompanyReport_DeleteAsync(
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> CompanyReport_DeleteAsync(
         int companyId,
         short reportType)
     {
-        var route = Fenvanex.Framework.Net.Core.Routes.Combine("company", "companyreportdelete");
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "companyreportdelete");
         // Deletion of a report setting is sent as a GET with companyId and reportType as query
         // values, whereas company deletion posts a DeleteRequest body.
-        var result = await GetAsync<Fenvanex.Framework.Net.Core.Model.Enums.DeleteResult?>(
+        var result = await GetAsync<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>(
             route,
             new Dictionary<string, object>
             {
@@ -198,13 +197,13 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
     }
 
     /// <inheritdoc />
-    public async Task<Fenvanex.Framework.Net.UI.Core.Model.ApiResult<bool>> CompanyReport_EditAsync(
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<bool>> CompanyReport_EditAsync(
         AlteRo.ERP.UI.Shared.Model.ToEdit.BAppCompanyReportToEdit report)
     {
         // The screen model is mapped to the server type before posting; the server answers with a
         // bool.
-        var dto = _mapper.Map<Fenvanex.Framework.Net.Core.Model.DTO.AppCompanyReportToEdit>(report);
-        var route = Fenvanex.Framework.Net.Core.Routes.Combine("company", "companyreportedit");
+        var dto = _mapper.Map<Accecia.Framework.Net.Core.Model.DTO.AppCompanyReportToEdit>(report);
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "companyreportedit");
         var result = await PostAsync<bool>(route, dto);
 
         if (!result.IsSuccess)

@@ -1,23 +1,21 @@
 using System.Diagnostics;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
-using Fenvanex.Framework.Net.Core;
-using Fenvanex.Framework.Net.UI.Core.Services;
-using Fenvanex.Framework.Net.Core.Helpers;
-using Fenvanex.Framework.Net.Core.Model;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.UI.Core.Extensions;
+using Accecia.Framework.Net.Core;
+using Accecia.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.Core.Helpers;
+using Accecia.Framework.Net.Core.Model;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.UI.Core.Extensions;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Services.Abstractions;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Services.Abstractions;
 using CommunityToolkit.Mvvm.ComponentModel;
-using AlteRo.ERP.UI.Shared.Services.Abstractions;
 using AlteRo.ERP.UI.Shared.Model;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Extensions;
-using AlteRo.ERP.UI.Shared.Services.Dedicated;
 
 namespace AlteRo.ERP.UI.Shared.Services
 {

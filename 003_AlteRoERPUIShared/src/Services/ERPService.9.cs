@@ -1,10 +1,10 @@
-using Fenvanex.Framework.Net.Core;
-using Fenvanex.Framework.Net.Core.Common;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Services;
-using Fenvanex.Framework.Net.UI.Core.Services.Abstractions;
+using Accecia.Framework.Net.Core;
+using Accecia.Framework.Net.Core.Common;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.UI.Core.Services.Abstractions;
 using AutoMapper;
 using Microsoft.Extensions.Logging;
 using AlteRo.ERP.Shared.Model;

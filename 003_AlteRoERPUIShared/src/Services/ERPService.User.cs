@@ -1,7 +1,7 @@
-using Fenvanex.Framework.Net.Core;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Services;
+using Accecia.Framework.Net.Core;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Services;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
 

@@ -3,7 +3,7 @@ using System.Threading;
 using Accecia.Framework.Net.UI.Core.Extensions;
 using Accecia.Framework.Net.UI.Core.Model;
 
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;

@@ -1,8 +1,7 @@
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model;
-using AlteRo.ERP.UI.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using System.Net.Http.Json;
 
@@ -24,7 +23,7 @@ namespace AlteRo.ERP.UI.Shared.Services
             
             // A failed call is returned to the caller, not thrown, so callers must check IsSuccess
             // before reading the response.
-            var result = await PostAsync<FactureGenerateResponse>(Fenvanex.Framework.Net.Core.Routes.Combine("facturecontroller", "facturegenerate"), request);
+            var result = await PostAsync<FactureGenerateResponse>(Accecia.Framework.Net.Core.Routes.Combine("facturecontroller", "facturegenerate"), request);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec Facture_GenerateAsync : {result.ErrorMessage}");
@@ -44,7 +43,7 @@ namespace AlteRo.ERP.UI.Shared.Services
             };
             
             // Failure is logged and still returned, leaving the decision to the caller.
-            var result = await PostAsync<FacturePrintPreviewResponse>(Fenvanex.Framework.Net.Core.Routes.Combine("facturecontroller", "factureprintpreview"), request);
+            var result = await PostAsync<FacturePrintPreviewResponse>(Accecia.Framework.Net.Core.Routes.Combine("facturecontroller", "factureprintpreview"), request);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec Facture_PrintPreviewAsync : {result.ErrorMessage}");

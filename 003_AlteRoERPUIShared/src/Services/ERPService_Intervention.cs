@@ -1,8 +1,7 @@
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
-using AlteRo.ERP.UI.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Model.ToPlan;
 using System.Net.Http.Json;
@@ -17,7 +16,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<InterventionSearchResponse>> Interventions_Search(InterventionSearchRequest searchRequest, CancellationToken cancelToken)
         {
-            var result = await PostAsync<InterventionSearchResponse>(Fenvanex.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventionssearch"), searchRequest, cancelToken);
+            var result = await PostAsync<InterventionSearchResponse>(Accecia.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventionssearch"), searchRequest, cancelToken);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier recherche Interventions : {result.ErrorMessage}");
@@ -31,7 +30,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<BInterventionToEdit?>> Intervention_GetForEditAsync(int interventionId)
         {
-            var result = await GetAsync<AlteRo.ERP.Shared.Model.InterventionToEdit>(Fenvanex.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventiongetforedit"), new Dictionary<string, object> { ["interventionId"] = interventionId });
+            var result = await GetAsync<AlteRo.ERP.Shared.Model.InterventionToEdit>(Accecia.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventiongetforedit"), new Dictionary<string, object> { ["interventionId"] = interventionId });
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier lecture Intervention : {result.ErrorMessage}");
@@ -48,7 +47,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         public async Task<ApiResult<int?>> Intervention_EditAsync(BInterventionToEdit intervention)
         {
             var requestVM = _mapper.Map<AlteRo.ERP.Shared.Model.InterventionToEdit>(intervention);
-            var result = await PostAsync<int?>(Fenvanex.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventionedit"), requestVM);
+            var result = await PostAsync<int?>(Accecia.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventionedit"), requestVM);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier edit Intervention : {result.ErrorMessage}");
@@ -62,7 +61,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<BInterventionToPlanSearchResponse>> InterventionsToPlan_Search(InterventionToPlanSearchRequest searchRequest, CancellationToken cancelToken)
         {
-            var result = await PostAsync<InterventionToPlanSearchResponse>(Fenvanex.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventionstoplansearch"), searchRequest, cancelToken);
+            var result = await PostAsync<InterventionToPlanSearchResponse>(Accecia.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventionstoplansearch"), searchRequest, cancelToken);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier recherche InterventionsToPlan : {result.ErrorMessage}");
@@ -76,7 +75,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<BInterventionToPlan?>> InterventionToPlan_GetForEditAsync(int interventionId)
         {
-            var result = await GetAsync<AlteRo.ERP.Shared.Model.InterventionToPlan>(Fenvanex.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventiontoplangetforedit"), new Dictionary<string, object> { ["interventionId"] = interventionId });
+            var result = await GetAsync<AlteRo.ERP.Shared.Model.InterventionToPlan>(Accecia.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventiontoplangetforedit"), new Dictionary<string, object> { ["interventionId"] = interventionId });
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier lecture InterventionToPlan : {result.ErrorMessage}");
@@ -91,7 +90,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         public async Task<ApiResult<int?>> InterventionToPlan_EditAsync(BInterventionToPlan intervention)
         {
             var requestVM = _mapper.Map<AlteRo.ERP.Shared.Model.InterventionToPlan>(intervention);
-            var result = await PostAsync<int?>(Fenvanex.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventiontoplanedit"), requestVM);
+            var result = await PostAsync<int?>(Accecia.Framework.Net.Core.Routes.Combine("interventioncontroller", "interventiontoplanedit"), requestVM);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier edit InterventionToPlan : {result.ErrorMessage}");

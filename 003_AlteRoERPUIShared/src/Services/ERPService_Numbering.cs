@@ -1,10 +1,9 @@
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
-using AlteRo.ERP.UI.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using System.Net.Http.Json;
 
@@ -17,7 +16,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<NumberingSearchResponse>> Numbering_Search(NumberingSearchRequest searchRequest, CancellationToken cancelToken)
         {
-            var result = await PostAsync<NumberingSearchResponse>(Fenvanex.Framework.Net.Core.Routes.Combine("numberingcontroller", "numberingsearch"), searchRequest, cancelToken);
+            var result = await PostAsync<NumberingSearchResponse>(Accecia.Framework.Net.Core.Routes.Combine("numberingcontroller", "numberingsearch"), searchRequest, cancelToken);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier recherche Numberings : {result.ErrorMessage}");
@@ -30,7 +29,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<BAppNumberingToEdit>> Numbering_GetForEdit(int numberingId)
         {
-            var result = await GetAsync<AppNumberingToEdit>(Fenvanex.Framework.Net.Core.Routes.Combine("numberingcontroller", "numberinggetforedit"), new Dictionary<string, object> { ["numberingId"] = numberingId });
+            var result = await GetAsync<AppNumberingToEdit>(Accecia.Framework.Net.Core.Routes.Combine("numberingcontroller", "numberinggetforedit"), new Dictionary<string, object> { ["numberingId"] = numberingId });
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier lecture Numbering: {result.ErrorMessage}");
@@ -45,7 +44,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         public async Task<ApiResult<int?>> Numbering_Edit(BAppNumberingToEdit numbering)
         {
             var requestVM = _mapper.Map<AppNumberingToEdit>(numbering);
-            var result = await PostAsync<int?>(Fenvanex.Framework.Net.Core.Routes.Combine("numberingcontroller", "numberingedit"), requestVM);
+            var result = await PostAsync<int?>(Accecia.Framework.Net.Core.Routes.Combine("numberingcontroller", "numberingedit"), requestVM);
             if (!result.IsSuccess)
             {
                 _logger.Warn($"Échec métier edit Numbering: {result.ErrorMessage}");

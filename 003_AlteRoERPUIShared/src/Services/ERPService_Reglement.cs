@@ -1,6 +1,6 @@
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.Core.Model.Service;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Extensions;
@@ -29,7 +29,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<ReglementSearchResponse>> Reglement_SearchAsync(ReglementSearchRequest request, CancellationToken cancelToken = default)
         {
-            var result = await PostAsync<ReglementSearchResponse>(Fenvanex.Framework.Net.Core.Routes.Combine("reglementcontroller", "reglementsearch"),
+            var result = await PostAsync<ReglementSearchResponse>(Accecia.Framework.Net.Core.Routes.Combine("reglementcontroller", "reglementsearch"),
                 request,
                 cancelToken);
 
@@ -45,7 +45,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<BReglementToEdit>> Reglement_GetForEditAsync(int reglementId)
         {
-            var result = await GetAsync<ReglementToEdit>(Fenvanex.Framework.Net.Core.Routes.Combine("reglementcontroller", "reglementgetforedit"),
+            var result = await GetAsync<ReglementToEdit>(Accecia.Framework.Net.Core.Routes.Combine("reglementcontroller", "reglementgetforedit"),
                 new Dictionary<string, object> { ["reglementId"] = reglementId });
 
             if (!result.IsSuccess)
@@ -63,7 +63,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         public async Task<ApiResult<int?>> Reglement_EditAsync(BReglementToEdit reglement)
         {
             var requestVM = _mapper.Map<ReglementToEdit>(reglement);
-            var result = await PostAsync<int?>(Fenvanex.Framework.Net.Core.Routes.Combine("reglementcontroller", "reglementedit"), requestVM);
+            var result = await PostAsync<int?>(Accecia.Framework.Net.Core.Routes.Combine("reglementcontroller", "reglementedit"), requestVM);
 
             if (!result.IsSuccess)
             {

@@ -1,9 +1,8 @@
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
-using AlteRo.ERP.UI.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using System.Net.Http.Json;
 
@@ -26,7 +25,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<List<BRelanceToEdit>>> Relance_SearchByFactureAsync(int factureId)
         {
-            var result = await GetAsync<List<RelanceToEdit>>(Fenvanex.Framework.Net.Core.Routes.Combine("relancecontroller", "relancesearchbyfacture"),
+            var result = await GetAsync<List<RelanceToEdit>>(Accecia.Framework.Net.Core.Routes.Combine("relancecontroller", "relancesearchbyfacture"),
                 new Dictionary<string, object> { ["factureId"] = factureId });
 
             if (!result.IsSuccess)
@@ -45,7 +44,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// </summary>
         public async Task<ApiResult<BRelanceToEdit?>> Relance_GetForEditAsync(int factureId, int relanceParametresId)
         {
-            var result = await GetAsync<RelanceToEdit>(Fenvanex.Framework.Net.Core.Routes.Combine("relancecontroller", "relancegetforedit"),
+            var result = await GetAsync<RelanceToEdit>(Accecia.Framework.Net.Core.Routes.Combine("relancecontroller", "relancegetforedit"),
                 new Dictionary<string, object> { ["factureId"] = factureId, ["relanceParametresId"] = relanceParametresId });
             if (!result.IsSuccess)
             {

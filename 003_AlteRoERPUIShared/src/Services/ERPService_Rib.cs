@@ -1,6 +1,6 @@
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.Core.Model.Enums;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.Enums;
+using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.UI.Shared.Extensions;
 using AlteRo.ERP.UI.Shared.Model;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
@@ -26,7 +26,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         public async Task<ApiResult<List<AppCompanyRIBToList>>> Rib_SearchAsync(int companyId)
         {
             var result = await GetAsync<List<AppCompanyRIBToList>>(
-                Fenvanex.Framework.Net.Core.Routes.Combine("ribcontroller", "ribsearch"), new Dictionary<string, object> { ["companyId"] = companyId });
+                Accecia.Framework.Net.Core.Routes.Combine("ribcontroller", "ribsearch"), new Dictionary<string, object> { ["companyId"] = companyId });
 
             if (!result.IsSuccess)
             {

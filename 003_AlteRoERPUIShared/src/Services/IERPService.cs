@@ -3,7 +3,7 @@ using Accecia.Framework.Net.Core.Model.Enums;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.UI.Core.Model;
 using Accecia.Framework.Net.UI.Core.Services.Abstractions;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Shared.Model;

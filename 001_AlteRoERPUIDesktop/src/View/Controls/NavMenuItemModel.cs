@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 
 namespace AlteRo.ERP.UI.Desktop.View.Controls
 {

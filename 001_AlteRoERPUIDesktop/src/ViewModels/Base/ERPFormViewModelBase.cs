@@ -1,7 +1,7 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.WPF.Services;
-using Fenvanex.Framework.Net.UI.WPF.ViewModels;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.Input;
 using AlteRo.ERP.UI.Shared.Services;
 

@@ -1,8 +1,8 @@
-using Fenvanex.Framework.Net.Core.Logging;
-using Fenvanex.Framework.Net.UI.Core.Model;
-using Fenvanex.Framework.Net.UI.WPF.Configuration;
-using Fenvanex.Framework.Net.UI.WPF.Services;
-using Fenvanex.Framework.Net.UI.WPF.ViewModels;
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.WPF.Configuration;
+using Accecia.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AlteRo.ERP.UI.Desktop.Configuration;
 using AlteRo.ERP.UI.Desktop.Services;

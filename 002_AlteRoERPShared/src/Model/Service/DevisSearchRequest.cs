@@ -1,5 +1,5 @@
-using Fenvanex.Framework.Net.Core.Model.Service;
-using AlteRo.ERP.Shared.Enums;
+using Accecia.Framework.Net.Core.Model.Service;
+using static AlteRo.ERP.Shared.Enums;
 
 namespace AlteRo.ERP.Shared.Model.Service;
 

@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.Core.Model.Service;
 
 namespace AlteRo.ERP.Shared.Model.Service;
 

@@ -1,5 +1,5 @@
-using Fenvanex.Framework.Net.Core.Model.LDAP;
-using Fenvanex.Framework.Net.Core.Model.Service;
+using Accecia.Framework.Net.Core.Model.LDAP;
+using Accecia.Framework.Net.Core.Model.Service;
 
 namespace AlteRo.ERP.Shared.Model.Service;
 

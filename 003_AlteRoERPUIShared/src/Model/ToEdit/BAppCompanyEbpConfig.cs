@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit

@@ -1,5 +1,5 @@
-using Fenvanex.Framework.Net.Core.Model.DTO;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AlteRo.ERP.Shared.Model;
 

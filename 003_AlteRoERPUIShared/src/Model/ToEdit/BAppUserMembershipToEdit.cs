@@ -1,4 +1,4 @@
-using Fenvanex.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.DTO;
 using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AlteRo.ERP.Shared.Model;
 

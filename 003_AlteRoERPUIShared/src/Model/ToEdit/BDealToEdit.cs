@@ -1,14 +1,13 @@
-using Fenvanex.Framework.Net.UI.Core.Properties;
+using Accecia.Framework.Net.UI.Core.Properties;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AlteRo.ERP.Shared;
-using AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Extensions;
 using AlteRo.ERP.Shared.Model;
 using System.Collections.ObjectModel;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit
 {
-    public partial class BDealToEdit : Fenvanex.Framework.Net.UI.Core.Model.BObjectWithId
+    public partial class BDealToEdit : Accecia.Framework.Net.UI.Core.Model.BObjectWithId
     {
         /// <summary>
         /// CompanyId and EbpId are plain properties, so changing them raises no change

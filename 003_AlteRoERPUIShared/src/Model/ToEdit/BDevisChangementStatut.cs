@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Extensions;
 using AlteRo.ERP.Shared.Model;
 
@@ -10,7 +10,7 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
     /// Batch form for quote status changes. AllItemsValid is raised again whenever the list or any
     /// item in it changes.
     /// </summary>
-    public class BDevisChangementsStatutsToEdit : Fenvanex.Framework.Net.UI.Core.Model.BObjectWithId
+    public class BDevisChangementsStatutsToEdit : Accecia.Framework.Net.UI.Core.Model.BObjectWithId
     {
         private ObservableCollection<BDevisChangementStatut> _items;
         public ObservableCollection<BDevisChangementStatut> Items
@@ -89,7 +89,7 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
         }
     }
 
-    public class BDevisChangementStatut : Fenvanex.Framework.Net.UI.Core.Model.BObjectWithId
+    public class BDevisChangementStatut : Accecia.Framework.Net.UI.Core.Model.BObjectWithId
     {
         public string NumeroDevis { get; set; }
         public StatutDevis CurrentStatut { get; set; }

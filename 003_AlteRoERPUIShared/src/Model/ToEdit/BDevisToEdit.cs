@@ -1,7 +1,6 @@
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
-using AlteRo.ERP.Shared.Enums;
-using AlteRo.ERP.Shared.Helpers;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit;

@@ -1,10 +1,10 @@
-using Fenvanex.Framework.Net.Core.Extensions;
-using Fenvanex.Framework.Net.Core.Model;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.Core.Extensions;
+using Accecia.Framework.Net.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Enums;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit
 {

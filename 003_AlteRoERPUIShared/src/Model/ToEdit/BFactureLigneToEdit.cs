@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using AlteRo.ERP.Shared.Constante;
 using AlteRo.ERP.Shared.Model;
 
 using CommunityToolkit.Mvvm.ComponentModel;
-using AlteRo.ERP.Shared.Comparer;
 using AlteRo.ERP.Shared.Tools;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Fenvanex.Framework.Net.UI.Core.Model;
+using Accecia.Framework.Net.UI.Core.Model;
 using CommunityToolkit.Mvvm.ComponentModel;
-using AlteRo.ERP.Shared.Enums;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 
 namespace AlteRo.ERP.UI.Shared.Model.ToEdit;
