@@ -111,7 +111,7 @@ public static class Enums
     /// so an unchecked box clears that bit. A null list gives null, not zero, so the caller can
     /// tell "not edited" from "no rights".
     /// </summary>
-    public static long? RightCategoriesToLong(List<RightCategoryToEdit> RightCategories)
+    public static long? RightCategoriesToLong(this List<RightCategoryToEdit> RightCategories)
     {
         if (RightCategories != null)
         {
@@ -140,7 +140,7 @@ public static class Enums
     /// Example: 1024 + 2048 = 3072 checks both Devis boxes and nothing else. A null value gives
     /// every box unchecked.
     /// </summary>
-    public static List<RightCategoryToEdit> RightCategoriesFromLong(long? accessRights)
+    public static List<RightCategoryToEdit> RightCategoriesFromLong(this long? accessRights)
     {
         var rights = Enums.AccessRightsFromLong(accessRights ?? 0);
 

@@ -42,7 +42,7 @@ public partial class ERPAccountStore : AccountStoreBase<BAuthenticatedUser>
     public bool HasRequiredPermission(AccessRights? requiredRight)
     {
         //Si no se requiere un derecho especifico, siempre es permitido
-        if (requiredRight == null || requiredRight == AccessRights.NoAccess) return true;
+        if (requiredRight == null || requiredRight == AccessRights.None) return true;
 
         // With no signed-in user the check fails, so a required right is never granted to an
         // anonymous session.

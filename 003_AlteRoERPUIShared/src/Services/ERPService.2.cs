@@ -137,20 +137,21 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
         return result;
     }
 
-    /// <summary>Suppression d'une affaire.</summary>
-    public async Task<ApiResult<DeleteResult?>> Deal_DeleteAsync(int dealId)
-    {
-        // The id is posted as the whole body, not wrapped in an object as the link calls do, so
-        // the server reads a bare integer.
-        var result = await PostAsync<DeleteResult?>(
-            Routes.Combine("dealcontroller", "dealdelete"),
-            dealId);
-
-        if (!result.IsSuccess)
-            _logger.Warn($"Échec métier Deal_DeleteAsync (id={dealId}) : {result.ErrorMessage}");
-
-        return result;
-    }
+        /// <summary>
+        /// Failures are logged as warnings and returned to the caller, never thrown, so the caller
+        /// decides how to react.
+        /// </summary>
+        public async Task<ApiResult<DeleteResult?>> Deal_DeleteAsync(int dealId)
+        {
+            // Only deal and quote deletions go through DeleteRequest; the outcome comes back as a
+            // DeleteResult rather than a bare success flag.
+            ApiResult<DeleteResult?> result = await PostAsync<DeleteResult?>(Routes.Combine("dealcontroller", "dealdelete"), new DeleteRequest(dealId), CancellationToken.None);
+            if (!result.IsSuccess)
+            {
+                _logger.Warn($"Échec métier Deal_DeleteAsync (id={dealId}) : {result.ErrorMessage}");
+            }
+            return result;
+        }
     #endregion
 
     #region Deal — Liaison de fichiers
@@ -367,17 +368,15 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
         return result;
     }
 
-    public async Task<ApiResult<DeleteResult?>> Devis_DeleteAsync(int devisId)
-    {
-        // As with deals, the bare id is the POST body.
-        var result = await PostAsync<DeleteResult?>(
-            Routes.Combine("deviscontroller", "devisdelete"), devisId);
-
-        if (!result.IsSuccess)
-            _logger.Warn($"Échec Devis_DeleteAsync (id={devisId}) : {result.ErrorMessage}");
-
-        return result;
-    }
+        public async Task<ApiResult<DeleteResult?>> Devis_DeleteAsync(int devisId)
+        {
+            ApiResult<DeleteResult?> result = await PostAsync<DeleteResult?>(Routes.Combine("deviscontroller", "devisdelete"), new DeleteRequest(devisId), CancellationToken.None);
+            if (!result.IsSuccess)
+            {
+                _logger.Warn($"Échec Devis_DeleteAsync (id={devisId}) : {result.ErrorMessage}");
+            }
+            return result;
+        }
 
     /// <summary>
     /// The status change is sent as a GET, with the status and its date as query parameters, not as

@@ -366,39 +366,27 @@ namespace AlteRo.ERP.UI.Shared.Services
 			return result;
 		}
 
-		/// <summary>
-		/// Lier un fichier existant à une facture.
-		/// </summary>
-		/// <param name="factureId">L'identifiant de la facture.</param>
-		/// <param name="appFileId">L'identifiant du fichier existant.</param>
-		public async Task<ApiResult<Boolean>> Facture_LinkFileAsync(Int32 factureId, Int32 appFileId)
+	public async Task<ApiResult<bool>> Facture_LinkFileAsync(int factureId, int appFileId)
+	{
+		// The anonymous object's property names FactureId and AppFileId make up the request body,
+		// so renaming them changes what is sent.
+		var result = await PostAsync<bool>(Routes.Combine("facturecontroller", "facturelinkfile"), new { FactureId = factureId, AppFileId = appFileId });
+		if (!result.IsSuccess)
 		{
-			// The anonymous object's property names are the body the server reads. The invoice id
-			// is sent under SaleDocumentId, not FactureId, so keep that key if the parameter is
-			// renamed.
-			var result = await PostAsync<Boolean>(Routes.Combine("facturecontroller", "facturelinkfile"), new { SaleDocumentId = factureId, AppFileId = appFileId });
-			if (!result.IsSuccess)
-			{
-				_logger.Warn($"Échec Facture_LinkFileAsync : {result.ErrorMessage}");
-			}
-			return result;
+			_logger.Warn($"Échec Facture_LinkFileAsync : {result.ErrorMessage}");
 		}
+		return result;
+	}
 
-		/// <summary>
-		/// Délier un fichier d'une facture.
-		/// </summary>
-		/// <param name="factureId">L'identifiant de la facture.</param>
-		/// <param name="appFileId">L'identifiant du fichier existant.</param>
-		public async Task<ApiResult<Boolean>> Facture_UnlinkFileAsync(Int32 factureId, Int32 appFileId)
+	public async Task<ApiResult<bool>> Facture_UnlinkFileAsync(int factureId, int appFileId)
+	{
+		var result = await PostAsync<bool>(Routes.Combine("facturecontroller", "factureunlinkfile"), new { FactureId = factureId, AppFileId = appFileId });
+		if (!result.IsSuccess)
 		{
-			// Same body shape as the link call. The invoice id must travel as SaleDocumentId.
-			var result = await PostAsync<Boolean>(Routes.Combine("facturecontroller", "factureunlinkfile"), new { SaleDocumentId = factureId, AppFileId = appFileId });
-			if (!result.IsSuccess)
-			{
-				_logger.Warn($"Échec Facture_UnlinkFileAsync : {result.ErrorMessage}");
-			}
-			return result;
+			_logger.Warn($"Échec Facture_UnlinkFileAsync : {result.ErrorMessage}");
 		}
+		return result;
+	}
 
 		#endregion
 
@@ -432,5 +420,41 @@ namespace AlteRo.ERP.UI.Shared.Services
 		}
 
 		#endregion
-	}
+	
+
+    /// <summary>
+    /// Supprime une facture.
+    /// </summary>
+    public async Task<ApiResult<DeleteResult?>> Facture_DeleteAsync(int factureId)
+    {
+        // These route segments are literal lowercase strings, not ERPRoutes constants, so they
+        // must be kept in step with the server by hand.
+        ApiResult<DeleteResult?> result = await PostAsync<DeleteResult?>(Routes.Combine(
+            "facturecontroller",
+            "facturedelete"), new DeleteRequest(factureId));
+
+        if (!result.IsSuccess)
+        {
+            _logger.Warn($"Échec Facture_DeleteAsync (id={factureId}) : {result.ErrorMessage}");
+        }
+
+        return result;
+    }
+
+
+    /// <summary>Supprime un export comptable.</summary>
+    public async Task<ApiResult<DeleteResult?>> ExportCompta_DeleteAsync(int exportId)
+    {
+        ApiResult<DeleteResult?> result = await PostAsync<DeleteResult?>(Routes.Combine(
+            "exportcomptacontroller",
+            "exportcomptadelete"), new DeleteRequest(exportId));
+
+        if (!result.IsSuccess)
+        {
+            _logger.Warn($"Échec métier ExportCompta_DeleteAsync (id={exportId}) : {result.ErrorMessage}");
+        }
+
+        return result;
+    }
+}
 }

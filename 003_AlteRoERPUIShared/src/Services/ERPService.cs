@@ -366,4 +366,74 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService, 
     }
     
     #endregion
+
+
+        public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<DeleteResult?>> Article_DeleteAsync(int articleId)
+        {
+            // The article identifier is wrapped in a DeleteRequest rather than sent as a bare
+            // value.
+            var result = await PostAsync<DeleteResult?>
+            (
+                Accecia.Framework.Net.Core.Routes.Combine("articlecontroller", "articledelete"),
+                new Accecia.Framework.Net.Core.Model.Service.DeleteRequest(articleId)
+            );
+
+            if (!result.IsSuccess)
+                _logger.Warn($"Échec métier Article_DeleteAsync (id={articleId}) : {result.ErrorMessage}");
+
+            return result;
+        }
+
+
+		/// <summary>
+		/// Supprime une famille d'articles (ArticleFamily) via DeleteRequest.
+		/// </summary>
+		public async Task<ApiResult<DeleteResult?>> ArticleFamily_DeleteAsync(int id)
+		{
+			var result = await PostAsync<DeleteResult?>(Routes.Combine("articlecontroller", "articlefamilydelete"), new DeleteRequest(id));
+			if (!result.IsSuccess)
+			{
+				_logger.Warn($"Échec métier ArticleFamily_DeleteAsync (id={id}) : {result.ErrorMessage}");
+			}
+			return result;
+		}
+
+
+        /// <summary>
+        /// Supprime un contrat 
+        /// </summary>
+        public async Task<ApiResult<DeleteResult?>> Contract_DeleteAsync(int contractId)
+        {
+            // The reply is a nullable DeleteResult, so a successful call can still come back with
+            // no value; callers must check both IsSuccess and the value.
+            var result = await PostAsync<DeleteResult?>(
+                Routes.Combine("contractcontroller", "contractdelete"),
+                new DeleteRequest(contractId)
+            );
+
+            if (!result.IsSuccess)
+                _logger.Warn($"Échec métier {nameof(Contract_DeleteAsync)} (id={contractId}) : {result.ErrorMessage}");
+
+            return result;
+        }
+
+
+    /// <inheritdoc />
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> Company_DeleteAsync(int companyId)
+    {
+
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "companydelete");
+
+        // The company id is wrapped in a DeleteRequest and posted; the server answers with a
+        // nullable DeleteResult describing the outcome.
+        var deleteRequest = new DeleteRequest(companyId);
+        var result = await PostAsync<DeleteResult?>(route, deleteRequest);
+
+        if (!result.IsSuccess)
+        {
+            _logger.Warn($"Échec métier delete Company: {result.ErrorMessage}");
+        }
+
+        return result;
+    }
 }

@@ -1,3 +1,4 @@
+using Accecia.Framework.Net.Core;
 using Accecia.Framework.Net.Core.Model.Enums;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.UI.Core.Model;
@@ -71,5 +72,21 @@ namespace AlteRo.ERP.UI.Shared.Services
             }
             return result;
         }
+    
+
+    /// <inheritdoc />
+    public async Task<ApiResult<DeleteResult?>> Reglement_DeleteAsync(int reglementId)
+    {
+        // Deletion goes through POST with a DeleteRequest body instead of an HTTP DELETE; the
+        // DeleteResult tells the caller how the back office handled the removal.
+        var result = await PostAsync<DeleteResult?>(
+            Routes.Combine("reglementcontroller", "reglementdelete"),
+            new DeleteRequest(reglementId));
+
+        if (!result.IsSuccess)
+            _logger.Warn($"Échec Reglement_DeleteAsync (id={reglementId}) : {result.ErrorMessage}");
+
+        return result;
     }
+}
 }

@@ -1,4 +1,5 @@
 using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.Core.Model.Enums;
 using Accecia.Framework.Net.UI.Core.Model;
 using AlteRo.ERP.UI.Shared.Extensions;
@@ -73,5 +74,14 @@ namespace AlteRo.ERP.UI.Shared.Services
         {
             return _mapper.Map<List<BAppCompanyRIBToEdit>>(ribs);
         }
-    }
+    
+
+      public async Task<ApiResult<DeleteResult?>> Rib_DeleteAsync(int id)
+      {
+         // Deletion goes through POST with a DeleteRequest rather than an HTTP DELETE.
+         var result = await PostAsync<DeleteResult?>("ribcontroller/ribdelete", new DeleteRequest(id));
+         if (!result.IsSuccess) _logger.Warn($"Échec Rib_DeleteAsync (id={id}) : {result.ErrorMessage}");
+         return result;
+      }
+}
 }

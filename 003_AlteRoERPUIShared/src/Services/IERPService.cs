@@ -206,19 +206,19 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// These intervention, numbering, user and group calls take a required cancellation token
         /// and lack the Async suffix, yet they still return tasks and must be awaited.
         /// </summary>
-        Task<ApiResult<InterventionSearchResponse>> Interventions_Search(InterventionSearchRequest searchRequest, CancellationToken cancelToken);
+        Task<ApiResult<InterventionSearchResponse>> Interventions_Search(InterventionSearchRequest searchRequest, CancellationToken cancelToken = default);
         Task<ApiResult<BInterventionToEdit>> Intervention_GetForEditAsync(int interventionId);
         Task<ApiResult<int?>> Intervention_EditAsync(BInterventionToEdit intervention);
         #endregion
 
         #region InterventionsToPlan
-        Task<ApiResult<BInterventionToPlanSearchResponse>> InterventionsToPlan_Search(InterventionToPlanSearchRequest searchRequest, CancellationToken cancelToken);
+        Task<ApiResult<BInterventionToPlanSearchResponse>> InterventionsToPlan_Search(InterventionToPlanSearchRequest searchRequest, CancellationToken cancelToken = default);
         Task<ApiResult<BInterventionToPlan>> InterventionToPlan_GetForEditAsync(int interventionId);
         Task<ApiResult<int?>> InterventionToPlan_EditAsync(BInterventionToPlan intervention);
         #endregion
 
         #region Numbering
-        Task<ApiResult<NumberingSearchResponse>> Numbering_Search(NumberingSearchRequest searchRequest, CancellationToken cancelToken);
+        Task<ApiResult<NumberingSearchResponse>> Numbering_Search(NumberingSearchRequest searchRequest, CancellationToken cancelToken = default);
         Task<ApiResult<BAppNumberingToEdit>> Numbering_GetForEdit(int numberingId);
         Task<ApiResult<int?>> Numbering_Edit(BAppNumberingToEdit numbering);
         #endregion
@@ -281,7 +281,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         #endregion
 
         #region Users
-        Task<ApiResult<UserSearchResponse>> Users_Search(UserSearchRequest searchRequest, CancellationToken cancelToken);
+        Task<ApiResult<UserSearchResponse>> Users_Search(UserSearchRequest searchRequest, CancellationToken cancelToken = default);
         Task<ApiResult<BAppUserToEdit>> User_GetForEdit(int userId);
         Task<ApiResult<int?>> User_Edit(BAppUserToEdit user);
         Task<ApiResult<DeleteResult?>> User_Delete(int userId);
@@ -293,7 +293,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         /// Returns a plain bool, so callers learn only whether the change went through, with no
         /// reason.
         /// </summary>
-        Task<bool> CurrentUser_UpdatePasswordAsync(string oldPassword, string newPassword, CancellationToken cancelToken);
+        Task<bool> CurrentUser_UpdatePasswordAsync(string oldPassword, string newPassword, CancellationToken cancelToken = default);
         /// <summary>
         /// Sets a temporary password given by the caller for another user. Like the password change
         /// above, it reports only success or failure.
@@ -305,7 +305,7 @@ namespace AlteRo.ERP.UI.Shared.Services
         #endregion
 
         #region UsersGroup
-        Task<ApiResult<UserGroupSearchResponse>> UserGroups_Search(UserGroupSearchRequest searchRequest, CancellationToken cancelToken);
+        Task<ApiResult<UserGroupSearchResponse>> UserGroups_Search(UserGroupSearchRequest searchRequest, CancellationToken cancelToken = default);
         Task<ApiResult<BAppUserGroupToEdit>> UserGroup_GetForEdit(int userGroupId);
         Task<ApiResult<int?>> UserGroup_Edit(BAppUserGroupToEdit userGroup);
         Task<ApiResult<DeleteResult?>> UserGroup_Delete(int userGroupId);

@@ -1,4 +1,3 @@
-using Accecia.Framework.Net.UI.Core.Properties;
 using CommunityToolkit.Mvvm.ComponentModel;
 using AlteRo.ERP.Shared;
 using AlteRo.ERP.Shared.Extensions;

@@ -121,7 +121,7 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
 
         public bool IsChangeValid
         {
-            // The cast is reached only after the null check. StatutDevis.NonModifier is always in
+            // The cast is reached only after the null check. StatutDevis.Aucun is always in
             // the list, so "do nothing" counts as a valid choice.
             get => NewStatutDate != null && NewStatut != null && AvailableStatuts?.Select(o => o.Key).Contains((StatutDevis)NewStatut) == true;
         }
@@ -139,34 +139,34 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
             NewStatutDate = DateTime.Today;
 
             // "Do nothing" is always offered. The switch adds every other status except the
-            // current one. For example, a quote that is Envoye gets EnPreparation, Obsolete and
-            // Cloture.
-            AvailableStatuts = new Dictionary<StatutDevis, string>() { { StatutDevis.NonModifier, "(Ne rien faire)" } };
+            // current one. For example, a quote that is Envoye gets Brouillon, Perdu and
+            // Termine.
+            AvailableStatuts = new Dictionary<StatutDevis, string>() { { StatutDevis.Aucun, "(Ne rien faire)" } };
             // ... et on complète en fonction du statut actuel
             switch (CurrentStatut)
             {
-                case StatutDevis.EnPreparation:
-                    AvailableStatuts.Add(StatutDevis.Envoye, StatutDevis.Envoye.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Obsolete, StatutDevis.Obsolete.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Cloture, StatutDevis.Cloture.GetLabel());
+                case StatutDevis.Brouillon:
+                    AvailableStatuts.Add(StatutDevis.Envoye, StatutDevis.Envoye.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Perdu, StatutDevis.Perdu.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Termine, StatutDevis.Termine.StatutDevis_GetLabel());
                     break;
 
                 case StatutDevis.Envoye:
-                    AvailableStatuts.Add(StatutDevis.EnPreparation, StatutDevis.EnPreparation.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Obsolete, StatutDevis.Obsolete.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Cloture, StatutDevis.Cloture.GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Brouillon, StatutDevis.Brouillon.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Perdu, StatutDevis.Perdu.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Termine, StatutDevis.Termine.StatutDevis_GetLabel());
                     break;
 
-                case StatutDevis.Obsolete:
-                    AvailableStatuts.Add(StatutDevis.EnPreparation, StatutDevis.EnPreparation.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Envoye, StatutDevis.Envoye.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Cloture, StatutDevis.Cloture.GetLabel());
+                case StatutDevis.Perdu:
+                    AvailableStatuts.Add(StatutDevis.Brouillon, StatutDevis.Brouillon.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Envoye, StatutDevis.Envoye.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Termine, StatutDevis.Termine.StatutDevis_GetLabel());
                     break;
 
-                case StatutDevis.Cloture:
-                    AvailableStatuts.Add(StatutDevis.EnPreparation, StatutDevis.EnPreparation.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Envoye, StatutDevis.Envoye.GetLabel());
-                    AvailableStatuts.Add(StatutDevis.Obsolete, StatutDevis.Obsolete.GetLabel());
+                case StatutDevis.Termine:
+                    AvailableStatuts.Add(StatutDevis.Brouillon, StatutDevis.Brouillon.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Envoye, StatutDevis.Envoye.StatutDevis_GetLabel());
+                    AvailableStatuts.Add(StatutDevis.Perdu, StatutDevis.Perdu.StatutDevis_GetLabel());
                     break;
             }
 

@@ -140,11 +140,11 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
             {
                 // on met à jour s'il a changé
                 DocumentLineCalculsResult? result = DocumentsCalculs.GetDocumentLineCalculs(
-                    prixUnitaireHT: PrixUnitaireHT,    // Prix unitaire HT
-                    remiseTauxPrct: null,    // Taux de remise en %
-                    quantite: Quantite,         // Quantité
-                    remiseMontantFixe: RemiseMontant, // Remise en valeur fixe HT
-                    taux_tva: TauxTva               // Taux de TVA
+                    prixUnitaire: PrixUnitaireHT,    // Prix unitaire HT
+                    prixUnitaireForce: null,    // Prix unitaire forcé
+                    quante: Quantite,         // Quantité
+                    montantRemise: RemiseMontant, // Remise en valeur fixe HT
+                    tauxTva: TauxTva               // Taux de TVA
                 );
 
                 if (result is not null)
@@ -154,9 +154,8 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
                     // raise a change when the value differs, so the re-entry stops once the result
                     // is stable.
                     RemiseMontant = result.RemiseHTMontant;
-                    // The percentage passed in is always null, so the discount is driven by the
-                    // fixed amount, and the rate shown here is the one the calculation derives
-                    // from it.
+                    // The discount is driven by the fixed amount, and the rate shown here is the
+                    // one the calculation derives from it.
                     TauxRemise = result.RemiseHTPrct;
                     // HasRemise and IsComment are computed properties with no backing field, so
                     // they must be re-announced by hand after every recalculation.

@@ -57,7 +57,7 @@ public partial class BFactureToEdit : BObjectWithId
     /// <summary>
     /// New invoices start as draft; null is still allowed by the nullable type.
     /// </summary>
-    [ObservableProperty] private StatutFacture? statut = StatutFacture.Brouillon;
+    [ObservableProperty] private StatutFacture? statut = StatutFacture.EnAttente;
     [ObservableProperty] private decimal montantDejaPaye;
     [ObservableProperty] private string escompteSiPaiementAnticipe;
     [ObservableProperty] private string penalitesRetard;

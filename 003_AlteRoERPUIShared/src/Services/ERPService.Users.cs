@@ -13,6 +13,7 @@ using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using Accecia.Framework.Net.Core;
 using Accecia.Framework.Net.Core.Helpers;
 using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.Core.Model.Enums;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.UI.Core.Model;
 
@@ -64,13 +65,17 @@ public partial class ERPService
         return result;
     }
 
-    /// <summary>
-    /// No warning is logged on failure here; the caller gets the DeleteResult wrapped in the
-    /// ApiResult.
-    /// </summary>
-    public async Task<ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> RelanceParametres_DeleteAsync(int relanceParametresId)
+    /// <inheritdoc />
+    public async Task<ApiResult<DeleteResult?>> RelanceParametres_DeleteAsync(int relanceParametresId)
     {
-        return await DeleteAsync(Routes.Combine("relancecontroller", $"relanceparametresdelete/{relanceParametresId}"));
+        var result = await PostAsync<DeleteResult?>(
+            Routes.Combine("relancecontroller", "relanceparametresdelete"),
+            new DeleteRequest(relanceParametresId));
+
+        if (!result.IsSuccess)
+            _logger.Warn($"Échec RelanceParametres_DeleteAsync : {result.ErrorMessage}");
+
+        return result;
     }
 
     #endregion
@@ -128,12 +133,28 @@ public partial class ERPService
         return result;
     }
 
-    /// <summary>
-    /// The path segment order is companyId then reportType and must match the server route.
-    /// </summary>
-    public async Task<ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> CompanyReport_DeleteAsync(int companyId, short reportType)
+    /// <inheritdoc />
+    public async Task<Accecia.Framework.Net.UI.Core.Model.ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> CompanyReport_DeleteAsync(
+        int companyId,
+        short reportType)
     {
-        return await DeleteAsync(Routes.Combine("company", $"companyreportdelete/{companyId}/{reportType}"));
+        var route = Accecia.Framework.Net.Core.Routes.Combine("company", "companyreportdelete");
+        // Deletion of a report setting is sent as a GET with companyId and reportType as query
+        // values, whereas company deletion posts a DeleteRequest body.
+        var result = await GetAsync<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>(
+            route,
+            new Dictionary<string, object>
+            {
+                { "companyId", companyId },
+                { "reportType", reportType }
+            });
+
+        if (!result.IsSuccess)
+        {
+            _logger.Warn($"Échec métier CompanyReport_DeleteAsync (companyId={companyId}, type={reportType}) : {result.ErrorMessage}");
+        }
+
+        return result;
     }
 
     #endregion
@@ -203,9 +224,16 @@ public partial class ERPService
         return t;
     }
 
-    public async Task<ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> User_Delete(int userId)
+    /// <inheritdoc />
+    public async Task<ApiResult<DeleteResult?>> User_Delete(int userId)
     {
-        return await DeleteAsync(Routes.Combine("usercontroller", $"userdelete/{userId}"));
+        var response =
+            await PostAsync<DeleteResult?>(Routes.Combine("usercontroller", "userdelete"),
+                new DeleteRequest(userId));
+
+        if (!response.IsSuccess) _logger.Warn($"Échec métier delete User: {response.ErrorMessage}");
+
+        return response;
     }
     #endregion
     
@@ -376,47 +404,23 @@ public partial class ERPService
         return t;
     }
 
-    public async Task<ApiResult<Accecia.Framework.Net.Core.Model.Enums.DeleteResult?>> UserGroup_Delete(int userGroupId)
+    /// <inheritdoc />
+    public async Task<ApiResult<DeleteResult?>> UserGroup_Delete(int userGroupId)
     {
-        return await DeleteAsync(Routes.Combine("usergroup", $"usergroupdelete/{userGroupId}"));
+        // Deletion goes through a POST with a DeleteRequest body instead of an HTTP DELETE,
+        // matching the server route.
+        var response =
+            await PostAsync<DeleteResult?>(Routes.Combine("usergroup", "usergroupdelete"),
+                new DeleteRequest(userGroupId));
+
+        if (!response.IsSuccess) _logger.Warn($"Échec métier delete UserGroup: {response.ErrorMessage}");
+
+        return response;
     }
     #endregion
 
     #region 📡 Recherches & Consultations
 
-    /// <summary>
-    /// Returns the search response unmapped. Cancellation is optional here but required for the
-    /// user searches.
-    /// </summary>
-    public async Task<ApiResult<VatSearchResponse>> Vat_SearchAsync(VatSearchRequest request, CancellationToken cancelToken = default)
-    {
-        var apiResult = await PostAsync<VatSearchResponse>(
-            Routes.Combine("vatcontroller", "vatsearch"), 
-            request, 
-            cancelToken);
 
-        if (!apiResult.IsSuccess)
-        {
-            _logger.Warn($"Échec métier Vat_SearchAsync : {apiResult.ErrorMessage}");
-        }
-
-        return apiResult;
-    }
-
-    public async Task<ApiResult<BVatToEdit>> Vat_GetForEditAsync(int vatId)
-    {
-        var apiResult = await GetAsync<VatToEdit>(
-            Routes.Combine("vatcontroller", "vatgetforedit"), 
-            new Dictionary<string, object?> { { "vatId", vatId } });
-
-        if (!apiResult.IsSuccess)
-        {
-            _logger.Warn($"Échec métier Vat_GetForEditAsync (id={vatId}) : {apiResult.ErrorMessage}");
-        }
-        
-        // Mapping runs even when the call failed, so callers must check the result status before
-        // using the data.
-        return apiResult.MapTo<VatToEdit, BVatToEdit>(_mapper);
-    }
     #endregion
 }
