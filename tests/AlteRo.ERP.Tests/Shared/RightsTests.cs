@@ -28,7 +28,7 @@ public class RightsTests
     [Fact]
     public void EveryNamedRight_IsFlag_ListedOnceInAllRightsAndInCategories()
     {
-        var inCategories = RightCategoriesFromLong(null).SelectMany(c => c.Rights).Select(r => r.RightValue).ToList();
+        var inCategories = Enums.RightCategoriesFromLong(null).SelectMany(c => c.Rights).Select(r => r.RightValue).ToList();
 
         Assert.All(NamedRights, r => Assert.Equal(1, System.Numerics.BitOperations.PopCount((ulong)r)));
         Assert.Equal(NamedRights.OrderBy(r => r), GetAllAccessRights().OrderBy(r => r));
@@ -38,7 +38,7 @@ public class RightsTests
     [Fact]
     public void RightCategoriesFromLong_ChecksExactlyTheSetBits()
     {
-        static IEnumerable<(string, AccessRights)> Checked(long? value) => RightCategoriesFromLong(value)
+        static IEnumerable<(string, AccessRights)> Checked(long? value) => Enums.RightCategoriesFromLong(value)
             .SelectMany(c => c.Rights.Where(r => r.IsChecked).Select(r => (c.CategoryName, r.RightValue)));
 
         Assert.All(NamedRights, right => Assert.Equal(right, Assert.Single(Checked((long)right)).Item2));
@@ -50,19 +50,19 @@ public class RightsTests
     public void RightCategoriesToLong_KeepsOnlyCheckedListedRights()
     {
         var all = NamedRights.Aggregate(AccessRights.None, (a, r) => a | r);
-        Assert.Equal((long)all, RightCategoriesToLong(RightCategoriesFromLong((long)all)));
+        Assert.Equal((long)all, Enums.RightCategoriesToLong(Enums.RightCategoriesFromLong((long)all)));
 
-        var categories = RightCategoriesFromLong(1L | 256L | 512L);
+        var categories = Enums.RightCategoriesFromLong(1L | 256L | 512L);
         categories.Single(c => c.CategoryName == "Facturation").Rights
             .Single(r => r.RightValue == AccessRights.Facturation_Write).IsChecked = false;
-        Assert.Equal(256L, RightCategoriesToLong(categories));
+        Assert.Equal(256L, Enums.RightCategoriesToLong(categories));
     }
 
     [Fact]
     public void RightCategoriesToLong_NullListIsNull_EmptyListIsNoRights()
     {
-        Assert.Null(RightCategoriesToLong(null!));
-        Assert.Equal(0L, RightCategoriesToLong(new()));
+        Assert.Null(Enums.RightCategoriesToLong(null!));
+        Assert.Equal(0L, Enums.RightCategoriesToLong(new()));
     }
 
     [Theory]
