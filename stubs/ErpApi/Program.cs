@@ -22,6 +22,7 @@ public static class ErpApiServer
         var app = builder.Build();
         app.Use(Security.RequireSession);
         Security.Map(app);
+        FileEndpoints.Map(app);
         SettingsEndpoints.Map(app);
         TiersEndpoints.Map(app);
         TechniqueEndpoints.Map(app);
