@@ -23,6 +23,7 @@ public static class ErpApiServer
         app.Use(Security.RequireSession);
         Security.Map(app);
         FileEndpoints.Map(app);
+        PapiEndpoints.Map(app);
         SettingsEndpoints.Map(app);
         TiersEndpoints.Map(app);
         TechniqueEndpoints.Map(app);
