@@ -86,7 +86,7 @@ namespace AlteRo.ERP.UI.Desktop
             // An unobserved task exception is treated as fatal too, so a faulted fire-and-forget
             // task ends the process.
             System.Threading.Tasks.TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
-            _ = ConfigHelper.Instance.SetWindowDefaultStyle(null);
+            ConfigHelper.Instance.SetWindowDefaultStyle(null);
             
             // Runs after Services is built, so anything App.xaml creates can already resolve its
             // dependencies.
@@ -164,6 +164,7 @@ namespace AlteRo.ERP.UI.Desktop
                 _ = services.AddPAPIClient(cfg =>
                 {
                     cfg.UserAgent = "AlteRo-ERP-Desktop";
+                    cfg.BaseUrl = Configuration["PapiSettings:BaseUrl"];
                 });
 
                 // --- AUTOMAPPER ---

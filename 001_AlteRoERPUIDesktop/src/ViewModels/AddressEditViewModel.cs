@@ -35,8 +35,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         {
             AddressTypeItems =
             [
-                new(AddressType.New, "Générale"),
-                new(AddressType.Invoice, "Facturation"),
+                new(AddressType.General, "Générale"),
+                new(AddressType.Invoicing, "Facturation"),
                 new(AddressType.Delivery, "Livraison"),
             ];
         }

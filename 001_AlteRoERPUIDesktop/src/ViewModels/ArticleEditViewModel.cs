@@ -98,7 +98,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         private async Task LoadFamiliesAsync()
         {
             // Without a current company the search is made with company id 0.
-            var apiResult = await _service.ArticleFamily_SearchAsync(tw.CurrentCompany?.Id ?? 0);
+            var apiResult = await _service.ArticleFamily_SearchAsync(_accountStore.CurrentCompany?.Id ?? 0);
             if (apiResult.IsSuccess)
             {
                 // On failure Families keeps its previous value.
@@ -133,7 +133,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         private void AddFamily()
         {
             // A new family is created for the current company, or 0 when there is none.
-            var newFamily = new BFamilleArticleToEdit { CompanyId = tw.CurrentCompany?.Id ?? 0 };
+            var newFamily = new BFamilleArticleToEdit { CompanyId = _accountStore.CurrentCompany?.Id ?? 0 };
             var vm = ActivatorUtilities.CreateInstance<ArticleFamilleEditViewModel>(App.CurrentApp.Services, newFamily);
             UI.OpenWindow<ArticleFamilleEditView, object>(vm, onOk: async () =>
             {

@@ -16,7 +16,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels;
 /// <summary>
 /// ViewModel de partial dialog pour la sélection d'un article.
 /// </summary>
-internal class ArticleSelectViewModel : ERPListViewModelBase<ArticleToList, DesktopViewSettings>, IDialogResultable<ArticleToList>
+internal partial class ArticleSelectViewModel : ERPListViewModelBase<ArticleToList, DesktopViewSettings>, IDialogResultable<ArticleToList>
 {
     #region Private
 

@@ -108,12 +108,13 @@ internal partial class CompaniesViewModel
           }
         ))
     {
-      // Nothing is removed: the delay only shows the busy state before reporting the simulated
-      // result.
+      // Each selected company is deleted on the server, then the list is searched again.
       IsBusy = true;
-      await Task.Delay(800);
+      foreach (var company in SelectedItems.OfType<AppCompanyToList>().ToList())
+        HandleApiResult(await _service.Company_DeleteAsync(company.Id));
       IsBusy = false;
-      NotifyInfo($"Suppression effectuée (simulation !)");
+      NotifyInfo($"Suppression effectuée !");
+      await SearchCommand.ExecuteAsync(null);
     }
   }
 

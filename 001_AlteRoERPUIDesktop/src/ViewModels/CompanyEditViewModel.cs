@@ -3,7 +3,6 @@ using Accecia.Framework.Net.Core.Model.Enums;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.Core.Services.PAPIs;
 using Accecia.Framework.Net.UI.Core.Model;
-using Accecia.Framework.Net.UI.Core.ViewModels.Interfaces;
 using Accecia.Framework.Net.UI.WPF.Services;
 using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -89,12 +88,12 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     // This getter has a side effect: when no numbering exists yet for the selected
                     // type, a blank one bound to the company is added to Numberings, so reading it
                     // always yields a value while a type is selected.
-                    var numbering = Numberings.FirstOrDefault(o => o.DocumentType == SelectedDocumentType.Value);
+                    var numbering = Numberings.FirstOrDefault(o => o.DocumentType == (short)SelectedDocumentType.Value);
                     if (numbering == null)
                     {
                         numbering = new BAppNumberingToEdit
                         {
-                            DocumentType = SelectedDocumentType.Value,
+                            DocumentType = (short)SelectedDocumentType.Value,
                             AppCompanyId = ItemToEdit?.Id
                         };
                         Numberings.Add(numbering);
@@ -200,7 +199,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                         // one call per item, and entries without a positive Id are skipped.
                         if (item.Id > 0)
                         {
-                            var resultNumber = await _service.Numbering_GetForEdit(item.Id);
+                            var resultNumber = await _service.Numbering_GetForEdit(item.Id.Value);
                             if (resultNumber != null && resultNumber.Data != null && HandleApiResult(resultNumber))
                             {
                                 numberings.Add(resultNumber.Data);
@@ -597,7 +596,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
             var result = await _service.CompanyReports_SearchAsync(new CompanyReportSearchRequest
             {
-                CompanyId = ItemToEdit.Id
+                CompanyId = ItemToEdit.Id.Value
             });
 
             // Any failure yields an empty list so the display shows no report rather than stale

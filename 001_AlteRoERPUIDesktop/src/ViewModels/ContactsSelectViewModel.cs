@@ -14,12 +14,12 @@ using System.Threading.Tasks;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
 {
-    public class ContactSearchResponse : BaseSearchResponse<BContactToEdit>
+    public class ContactSelectSearchResponse : BaseSearchResponse<BContactToEdit>
     {
         // Pas besoin de logique supplémentaire, les propriétés suffisent
     }
 
-    internal class ContactsSelectViewModel : ERPListViewModelBase<BContactToEdit, DesktopViewSettings>,
+    internal partial class ContactsSelectViewModel : ERPListViewModelBase<BContactToEdit, DesktopViewSettings>,
         IDialogResultable<List<BContactToEdit>>
     {
         private readonly List<BContactToEdit> _allContacts;
@@ -73,7 +73,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             // list.
             var finalResults = results.ToList();
 
-            return await Task.FromResult(new ContactSearchResponse
+            return await Task.FromResult(new ContactSelectSearchResponse
             {
                 Items = finalResults.Skip((PageNumber - 1) * PageSize).Take(PageSize).ToList(),
                 TotalItemsCount = finalResults.Count

@@ -366,7 +366,7 @@ internal partial class ContractEditViewModel : ERPFormViewModelBase<BContractToE
         var newItem = new BEntityToEdit {
             CompanyId = _accountStore?.CurrentCompanyId ?? 0,
             Name = "<Nouveau client>",
-            EbpTypeId = Shared.Model.Enums.EntityType.Customer
+            EbpTypeId = AlteRo.ERP.Shared.Model.Enums.EntityType.Customer
         };
         var vm = ActivatorUtilities.CreateInstance<EntityEditViewModel>(App.CurrentApp.Services, newItem);
         UI.OpenWindow<EntityEditView, BEntityToEdit>(vm, onClosed: async () => {

@@ -98,12 +98,12 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     return;
                 }
 
-                // Only quotes in the Transmis status are counted as awaiting an answer. The list
+                // Only quotes in the Envoye status are counted as awaiting an answer. The list
                 // holds at most 100 of them.
                 var devisSearch = new DevisSearchRequest
                 {
                     CompanyId = (int)companyId,
-                    Statut = (Int16)StatutDevis.Transmis,
+                    Statut = (Int16)StatutDevis.Envoye,
                     PageSize = 100
                 };
                 var devisResult = await _erpService.Devis_SearchAsync(devisSearch);
@@ -122,10 +122,10 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     CompanyId = (int)companyId,
                     StatutList = new List<StatutFacture> 
                     { 
-                        StatutFacture.Transmis, 
-                        StatutFacture.Notifie, 
-                        StatutFacture.Encaisse, 
-                        StatutFacture.AnciennePartielle 
+                        StatutFacture.Envoye, 
+                        StatutFacture.EnRetard, 
+                        StatutFacture.EnAttente, 
+                        StatutFacture.PartiellemendPayee 
                     },
                     PageSize = 100
                 };

@@ -154,9 +154,10 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
         // application services.
         ObservationsViewModel = ActivatorUtilities.CreateInstance<DealObservationsViewModel>(App.CurrentApp.Services);
 
-        // Attachments and the observations id are read after this call, once ItemToEdit holds the
+        // Attachments and the observations id are read after the load, once ItemToEdit holds the
         // loaded deal.
         await base.InitializeAsync();
+        await LoadEntityAsync();
 
         // Après chargement de l'item, récupérer la liste des attachments
         if (ItemToEdit is not null)
@@ -430,7 +431,7 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
         // Only Customer actors that already have an entity add addresses. Distinct stops a
         // customer listed twice from being queried and its addresses added twice.
         List<int> customerIds = ItemToEdit.Actors?
-            .Where(a => a.EntityId.HasValue && a.ActorType == nameof(Shared.Model.Enumeration.EDealActorType.Customer))
+            .Where(a => a.EntityId.HasValue && a.ActorType == "Customer")
             .Select(a => a.EntityId!.Value)
             .Distinct()
             .ToList() ?? new List<int>();
@@ -563,7 +564,7 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
         if (ItemToEdit is null) return;
         DealActorToList newActor = new DealActorToList
         {
-            ActorType = nameof(Shared.Model.Enumeration.EDealActorType.Customer)
+            ActorType = "Customer"
         };
         // A new actor has no entity yet, so addresses are not reloaded until one is chosen.
         ItemToEdit.Actors.Add(newActor);

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Accecia.Framework.Net.Core.Logging;
-using Accecia.Framework.Net.UI.Core.Pagination;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.Input;
 using static AlteRo.ERP.Shared.Enums;
@@ -16,7 +15,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels;
 /// Form that edits several quote status changes at once and saves each valid row through its own
 /// API call.
 /// </summary>
-internal class DevisChangeStatutViewModel : ERPFormViewModelBase<BDevisChangementsStatutsToEdit>
+internal partial class DevisChangeStatutViewModel : ERPFormViewModelBase<BDevisChangementsStatutsToEdit>
 {
     #region Public
 

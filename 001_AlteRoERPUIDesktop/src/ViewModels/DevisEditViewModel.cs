@@ -8,6 +8,8 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
+using AlteRo.ERP.Shared.Model.Enums;
+using AlteRo.ERP.Shared.Model.Service;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
@@ -75,7 +77,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
 		public override string Title => ItemToEdit?.Id > 0 ? $"Devis : {ItemToEdit?.NumeroDevis}" : "Nouveau devis";
 		public override string IconKey => "Pencil";
-		public override string Subtitle => ItemToEdit?.Id > 0 ? $"Client : {SelectedEntityContractantName} — {StatutDevis_GetLabel(ItemToEdit.Statut)}" : "Saisir les informations du nouveau devis";
+		public override string Subtitle => ItemToEdit?.Id > 0 ? $"Client : {SelectedEntityContractantName} — {ItemToEdit.Statut.StatutDevis_GetLabel()}" : "Saisir les informations du nouveau devis";
 		/// <summary>
 		/// The status values are narrowed to short to match the key type used by the status list.
 		/// </summary>
@@ -176,7 +178,10 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
 		protected override async Task InitializeAsync()
 		{
+			InitializeProviders();
+			await base.InitializeAsync();
 			await LoadSellersAsync();
+			await LoadEntityAsync();
 		}
 
 		private async Task LoadSellersAsync()
@@ -197,108 +202,170 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
 		private void InitializeProviders()
 		{
-			// Client suggestions are limited to the current company, with at most 20 per query.
-			CustomersProvider = new AsyncSuggestionProvider(async (text) =>
-			{
-				var response = await _service.Entities_Search_Distinct(new EntitySearchRequest()
-				{
-					Type = (short)EntityType.Client,
-					CompanyId = _accountStore.CurrentCompanyId,
-					NomEntete = text,
-					MaxLines = 20
-				});
-				// A failed search yields no suggestions rather than an error.
-				return response.IsSuccess
-					? response.Data!.Items.Select(c => new EntityToList { Id = c.Id, NomEntete = c.NomEntete })
-					: Enumerable.Empty<EntityToList>();
-			});
-
-			ItemsProvider = new AsyncSuggestionProvider(async (text) =>
-			{
-				var response = await _service.Items_Search_Distinct(new ItemSearchRequest()
-				{
-					NomArticle = text,
-					MaxLines = 20
-				});
-				return response.IsSuccess
-					? response.Data!.Items.Select(i => new ItemToList { Id = i.Id, NomArticle = i.NomArticle, PrixVenteHT = i.PrixVenteHT, Reference = i.Reference })
-					: Enumerable.Empty<ItemToList>();
-			});
-
-			DealsProvider = new AsyncSuggestionProvider(async (text) =>
-			{
-				// The current contractant is read each time the user types, so the suggestions
-				// follow later changes of client.
-				var response = await _service.Devis_Search_Distinct(new BDevisSearchRequest()
-				{
-					EntityId_Contractant = ItemToEdit?.EntityId_Contractant,
-					LignesText = text,
-					MaxLines = 20
-				});
-				return response.IsSuccess
-					? response.Data!.Items.Select(d => new BDevisToList { Id = d.Id, Designation = d.Designation, NumeroDevis = d.NumeroDevis, Montant_TTC = d.Montant_TTC })
-					: Enumerable.Empty<BDevisToList>();
-			});
+			CustomersProvider = new AsyncSuggestionProvider(SearchEntityAsync);
+			ItemsProvider = new AsyncSuggestionProvider(SearchArticleAsync);
+			DealsProvider = new AsyncSuggestionProvider(SearchDealAsync);
 		}
 
-		protected override async Task<BDevisToEdit> LoadEntityCoreAsync()
+		/// <summary>
+		/// Permet au contrôle AutoComplete de rechercher dynamiquement les entités (clients
+		/// uniquement, au plus 20 par saisie).
+		/// </summary>
+		private async Task<IEnumerable> SearchEntityAsync(string filter)
 		{
-			// The parties and sub-lists are filled only when the base load returns data.
-			BDevisToEdit? data = await base.LoadEntityCoreAsync();
-			if (data != null)
-			{
-				await LoadSelectedEntityAsync(data);
-				RefreshSubLists(data);
-			}
-			// If the base load returned null, null is passed through.
-			return data!;
+			// With no item loaded, company 0 is sent; a null response or missing data yields an
+			// empty list rather than null for the AutoComplete.
+			var response = await _service.Entity_SearchAsync(new EntitySearchRequest() { CompanyId = ItemToEdit?.CompanyId ?? 0, EbpTypeId = EntityType.Customer, SearchTerm = filter, PageSize = 20 });
+			return response?.Data?.Items ?? Enumerable.Empty<EntityToList>();
 		}
 
+		/// <summary>
+		/// Permet au contrôle AutoComplete de rechercher dynamiquement les articles.
+		/// </summary>
+		private async Task<IEnumerable> SearchArticleAsync(string filter)
+		{
+			var response = await _service.Article_SearchAsync(new ArticleSearchRequest() { CompanyId = ItemToEdit?.CompanyId ?? 0, SearchTerm = filter, PageSize = 20 });
+			return response?.Data?.Items ?? Enumerable.Empty<ArticleToList>();
+		}
+
+		/// <summary>
+		/// Permet de rechercher dynamiquement les affaires (deals) filtrées par l'entreprise du devis.
+		/// </summary>
+		private async Task<IEnumerable> SearchDealAsync(string filter)
+		{
+			// Deal results are limited to the quote's company, as for entities and articles.
+			var response = await _service.Deal_SearchAsync(new DealSearchRequest() { CompanyId = ItemToEdit?.CompanyId ?? 0, SearchTerm = filter, PageSize = 20 });
+			return response?.Data?.Items ?? Enumerable.Empty<DealToList>();
+		}
+
+		protected override async Task<BDevisToEdit?> LoadEntityCoreAsync()
+		{
+			// Held true for the whole load and reset in finally, so it is cleared even when a call
+			// throws.
+			_isLoading = true;
+			try
+			{
+				if (ItemToEdit?.Id != null || ItemToEdit?.SourceSaleDocumentId != null)
+				{
+					ApiResult<BDevisToEdit>? apir = null;
+
+					// RESTAURATION : Si on clique sur une ligne d'historique (un ancien devis)
+					if (ItemToEdit.SourceSaleDocumentId.HasValue)
+					{
+						apir = await _service.Devis_GetFromArchiveAsync(ItemToEdit.SourceSaleDocumentId.Value);
+					}
+					// SÉCURITÉ : Si c'est un devis brouillon déjà sauvegardé en base
+					else if (ItemToEdit.Id.HasValue)
+					{
+						apir = await _service.Devis_GetForEditAsync(ItemToEdit.Id.Value);
+					}
+
+					if (apir != null && apir.Data != null && HandleApiResult(apir))
+					{
+						var data = apir.Data;
+
+						// 1. Recalcul des totaux
+						data.RefreshCalculs();
+
+						// 2. GESTION DU CLONAGE OU DU MODE DUPLICATION
+						if (ItemToEdit.SourceSaleDocumentId != null)
+						{
+							data.Id = null;
+							data.SourceSaleDocumentId = ItemToEdit.SourceSaleDocumentId;
+							foreach (var ligne in data.Lignes) ligne.Id = null;
+						}
+						// Sinon : en mode duplication,
+						// nous remettons à zéro les champs critiques
+						else if (_isDuplicate)
+						{
+							data.Id = null;
+							data.NumeroDevis = null;
+							data.Statut = StatutDevis.Brouillon;
+							data.DateDevis = DateTime.Today;
+							data.DateValidite = DateTime.Today.AddDays(30);
+							foreach (var ligne in data.Lignes) ligne.Id = null;
+						}
+
+						// 3. Synchronisation des collections internes
+						RefreshSubLists(data);
+
+						// 4. Initialisations auxiliaires
+						await LoadSelectedEntityAsync(data);
+						UpdateSelectedEntityName();
+						// Any status other than Brouillon locks the form, so a generated quote
+						// opens read-only.
+						IsReadOnly = (data.Statut != StatutDevis.Brouillon);
+
+						return data;
+					}
+				}
+
+				// Reached when there is nothing to fetch or the fetch failed, so the item passed
+				// in, or an empty one, is edited as a new quote.
+				var local = ItemToEdit ?? new BDevisToEdit();
+				if (local.DateDevis == default) local.DateDevis = DateTime.Today;
+				// New quotes default to one calendar month of validity, whereas duplicates get a
+				// flat 30 days.
+				if (!local.DateValidite.HasValue) local.DateValidite = DateTime.Today.AddMonths(1);
+
+				// Auto-assignation du commercial si vierge
+				if (!local.SellerUserId.HasValue)
+				{
+					local.SellerUserId = _accountStore.CurrentUser?.Id;
+				}
+				RefreshSubLists(local);
+				return local;
+			}
+			finally
+			{
+				_isLoading = false;
+			}
+		}
+
+		/// <summary>
+		/// Resolves each linked id into its display item with one lookup per id. When the lookup
+		/// finds nothing, the selection is set to null.
+		/// </summary>
 		private async Task LoadSelectedEntityAsync(BDevisToEdit data)
 		{
-			var tasks = new List<Task>();
-
-			if (data.EntityId_Contractant != null)
+			if (data.EntityId_Contractant.HasValue)
 			{
-				// The party reads run in parallel, and each one sets only its own property. A
-				// failed or empty read leaves that selection null.
-				tasks.Add(Task.Run(async () =>
+				var searchResult = await _service.Entity_SearchAsync(new EntitySearchRequest
 				{
-					var result = await _service.Entities_Read(data.EntityId_Contractant!.Value);
-					if (result.IsSuccess && result.Data != null)
-					{
-						data.SelectedEntity_Contractant = new EntityToList { Id = result.Data.Id, NomEntete = result.Data.NomEntete };
-					}
-				}));
+					CompanyId = data.CompanyId,
+					EntityIdsToSearch = [data.EntityId_Contractant.Value]
+				});
+				data.SelectedEntity_Contractant = searchResult?.Data?.Items?.FirstOrDefault();
 			}
 
-			if (data.EntityId_Facture != null)
+			if (data.EntityId_Facture.HasValue)
 			{
-				tasks.Add(Task.Run(async () =>
+				var searchResult = await _service.Entity_SearchAsync(new EntitySearchRequest
 				{
-					var result = await _service.Entities_Read(data.EntityId_Facture!.Value);
-					if (result.IsSuccess && result.Data != null)
-					{
-						data.SelectedEntity_Facture = new EntityToList { Id = result.Data.Id, NomEntete = result.Data.NomEntete };
-					}
-				}));
+					CompanyId = data.CompanyId,
+					EntityIdsToSearch = [data.EntityId_Facture.Value]
+				});
+				data.SelectedEntity_Facture = searchResult?.Data?.Items?.FirstOrDefault();
 			}
 
-			if (data.EntityId_Livraison != null)
+			if (data.EntityId_Livraison.HasValue)
 			{
-				tasks.Add(Task.Run(async () =>
+				var searchResult = await _service.Entity_SearchAsync(new EntitySearchRequest
 				{
-					var result = await _service.Entities_Read(data.EntityId_Livraison!.Value);
-					if (result.IsSuccess && result.Data != null)
-					{
-						data.SelectedEntity_Livraison = new EntityToList { Id = result.Data.Id, NomEntete = result.Data.NomEntete };
-					}
-				}));
+					CompanyId = data.CompanyId,
+					EntityIdsToSearch = [data.EntityId_Livraison.Value]
+				});
+				data.SelectedEntity_Livraison = searchResult?.Data?.Items?.FirstOrDefault();
 			}
 
-			if (tasks.Count > 0)
+			if (data.DealId.HasValue)
 			{
-				await Task.WhenAll(tasks);
+				var searchResult = await _service.Deal_SearchAsync(new DealSearchRequest
+				{
+					CompanyId = data.CompanyId,
+					DealIdsToSearch = [data.DealId.Value]
+				});
+				data.SelectedDeal = searchResult?.Data?.Items?.FirstOrDefault();
 			}
 		}
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Accecia.Framework.Net.Core.Logging;
-using Accecia.Framework.Net.UI.WPF.Framework.ViewModels.Lists;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

@@ -6,8 +6,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media;
 using Accecia.Framework.Net.Core.Logging;
-using Accecia.Framework.Net.UI.WPF.Framework.ViewModels.Lists;
-using Accecia.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
@@ -58,6 +57,16 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             // The first tab is selected at construction; Tabs is never empty at this point since
             // it was just filled with three items.
             SelectedTab = Tabs.First();
+        }
+
+        protected override async Task InitializeAsync()
+        {
+            await base.InitializeAsync();
+            // The tabs are not shown through the UI service, so their first load is run here.
+            foreach (var tab in Tabs.OfType<DesktopViewModelBase>())
+            {
+                await tab.InitializeCommand.ExecuteAsync(null);
+            }
         }
     }
 }

@@ -21,6 +21,7 @@ using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels;
 
@@ -296,7 +297,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 				{
 					data.SourceSaleDocumentId = base.ItemToEdit.SourceSaleDocumentId;
 					data.Id = null;
-					data.Statut = StatutFacture.Brouillon;
+					data.Statut = StatutFacture.EnAttente;
 					foreach (BFactureLigneToEdit l in data.Lignes)
 					{
 						l.Id = null;
@@ -306,7 +307,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 				{
 					data.Id = null;
 					data.NumeroDocument = null;
-					data.Statut = StatutFacture.Brouillon;
+					data.Statut = StatutFacture.EnAttente;
 					data.DateDocument = DateTime.Today;
 					data.DateEcheance = DateTime.Today.AddDays(30.0);
 					foreach (BFactureLigneToEdit l2 in data.Lignes)
@@ -322,7 +323,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 					data.DocumentType = 3;
 					data.DateDocument = DateTime.Today;
 					data.DateEcheance = DateTime.Today;
-					data.Statut = StatutFacture.Brouillon;
+					data.Statut = StatutFacture.EnAttente;
 					data.MontantDejaPaye = decimal.Zero;
 					foreach (BFactureLigneToEdit l3 in data.Lignes)
 					{
@@ -334,7 +335,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 				UpdateSelectedEntityName();
 				// Anything other than a draft opens read-only, which disables every editing
 				// command and saving.
-				IsReadOnly = data.Statut != StatutFacture.Brouillon;
+				IsReadOnly = data.Statut != StatutFacture.EnAttente;
 				return data;
 			}
 		}
@@ -695,7 +696,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 		{
 			CompanyId = _accountStore?.CurrentCompanyId ?? 0,
 			Name = "<Nouveau tiers>",
-			EbpTypeId = AlteRo.ERP.Shared.Model.Enums.EntityType.Tier
+			EbpTypeId = AlteRo.ERP.Shared.Model.Enums.EntityType.Customer
 		};
 
 		EntityEditViewModel viewModel = ActivatorUtilities.CreateInstance<EntityEditViewModel>(App.CurrentApp.Services, data);

@@ -16,6 +16,7 @@ using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
+using System.IO;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
 {
@@ -76,8 +77,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
             var selectedStates = new List<StatutFacture>();
             if (IsStateEnAttente) selectedStates.Add(StatutFacture.EnAttente);
-            if (IsStateEnvoyeeDeposee) selectedStates.Add(StatutFacture.EnvoyeeDeposee);
-            if (IsStatePartiel) selectedStates.Add(StatutFacture.Partiel);
+            if (IsStateEnvoyeeDeposee) selectedStates.Add(StatutFacture.Envoye);
+            if (IsStatePartiel) selectedStates.Add(StatutFacture.PartiellemendPayee);
             if (IsStatePayee) selectedStates.Add(StatutFacture.Payee);
             if (IsStateEnRetard) selectedStates.Add(StatutFacture.EnRetard);
             if (IsStateAnnulee) selectedStates.Add(StatutFacture.Annulee);
@@ -325,12 +326,38 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
         private bool CanRegulateAutomatically() => SelectedItems.Count > 0;
 
+        /// <summary>
+        /// Creates the reminder of the level the invoice is due for (DunningLevelToApply) from the
+        /// matching reminder parameter set, then opens its PDF.
+        /// </summary>
         [RelayCommand]
         private async Task OpenNextDunningAsync(FactureToList facture)
         {
             NotifyInfo($"Ouverture de la relance pour {facture.NumeroDocument}...");
-            await Task.Delay(500);
-            NotifySuccess("Fenêtre de relance (Simulation).");
+            IsBusy = true;
+            try
+            {
+                var apiParametres = await _service.RelanceParametres_GetAllAsync();
+                var parametres = apiParametres?.Data?.FirstOrDefault(p => p.Niveau == facture.DunningLevelToApply);
+                if (parametres?.Id == null)
+                {
+                    NotifyWarning("Aucun niveau de relance à appliquer pour cette facture.");
+                    return;
+                }
+
+                var apiRelance = await _service.Relance_GetForEditAsync(facture.Id, parametres.Id.Value);
+                if (!HandleApiResult(apiRelance) || apiRelance.Data == null) return;
+
+                var apiEdit = await _service.Relance_EditAsync(apiRelance.Data);
+                if (!HandleApiResult(apiEdit)) return;
+            }
+            finally
+            {
+                IsBusy = false;
+            }
+
+            await DownloadDunningAsync(facture);
+            await SearchCommand.ExecuteAsync(null);
         }
 
         [RelayCommand]

@@ -2,7 +2,6 @@ using Accecia.Framework.Net.Core.Logging;
 using Accecia.Framework.Net.Core.Model.Base;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.UI.Core.Model;
-using Accecia.Framework.Net.UI.Core.Model.Type;
 using Accecia.Framework.Net.UI.WPF.Configuration;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -22,7 +21,9 @@ using HandyControl.Controls;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels;
 
-internal partial class InterventionListViewModel : ERPListViewModelBase<InterventionToList, DesktopViewSettings>
+internal partial class InterventionListViewModel : ERPListViewModelBase<InterventionToList, DesktopViewSettings>,
+    IRecipient<Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>>,
+    IRecipient<Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<AlteRo.ERP.UI.Shared.Model.ToPlan.BInterventionToPlan>>
 {
     private readonly ERPAccountStore _accountStore;
 
@@ -137,12 +138,11 @@ internal partial class InterventionListViewModel : ERPListViewModelBase<Interven
             IsActive = true
         };
         var win = ActivatorUtilities.CreateInstance<InterventionEditViewModel>(App.CurrentApp.Services, toEdit);
-        // After the dialog, other screens are notified before this list reloads, so both reflect
-        // the change.
-        UI.OpenWindow<InterventionEditView, object>(win, null, false, async () =>
+        // After the dialog, the change is broadcast; this list and the other screens reload on
+        // that message.
+        UI.OpenWindow<InterventionEditView, object>(win, null, false, () =>
         {
             (WeakReferenceMessenger.Default).Send(new Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>());
-            await base.SearchCommand.ExecuteAsync(null);
         });
     }
 
@@ -164,13 +164,29 @@ internal partial class InterventionListViewModel : ERPListViewModelBase<Interven
                 Id = SelectedItem.Id,
             };
             var win = ActivatorUtilities.CreateInstance<InterventionEditViewModel>(App.CurrentApp.Services, toEdit);
-            UI.OpenWindow<InterventionEditView, object>(win, null, false, async () =>
+            UI.OpenWindow<InterventionEditView, object>(win, null, false, () =>
             {
                 (WeakReferenceMessenger.Default).Send(new Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit>());
-                await base.SearchCommand.ExecuteAsync(null);
             });
         }
     }
 
     #endregion Edit
+
+    #region Receive message
+
+    /// <summary>
+    /// Any intervention saved elsewhere (edit window, planning) reloads the list.
+    /// </summary>
+    public void Receive(Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<BInterventionToEdit> message)
+    {
+        SearchCommand.Execute(null);
+    }
+
+    public void Receive(Accecia.Framework.Net.UI.Core.Messages.EntityChangedMessage<AlteRo.ERP.UI.Shared.Model.ToPlan.BInterventionToPlan> message)
+    {
+        SearchCommand.Execute(null);
+    }
+
+    #endregion Receive message
 }

@@ -1,13 +1,8 @@
 using Accecia.Framework.Net.Core.Extensions;
 using Accecia.Framework.Net.Core.Logging;
 using Accecia.Framework.Net.Core.Model.Service;
-using Accecia.Framework.Net.UI.Core.Constants;
 using Accecia.Framework.Net.UI.Core.Messages;
 using Accecia.Framework.Net.UI.Core.Model;
-using Accecia.Framework.Net.UI.Core.Model.Message;
-using Accecia.Framework.Net.UI.Core.ViewModel;
-using Accecia.Framework.Net.UI.WPF.Commands;
-using Accecia.Framework.Net.UI.WPF.Constants;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;

@@ -1,6 +1,4 @@
 using Accecia.Framework.Net.Core.Model.DTO;
-using Accecia.Framework.Net.UI.WPF.CrudEngine.Scaffolding;
-using Accecia.Framework.Net.UI.WPF.CrudEngine.Interfaces;
 using Accecia.Framework.Net.UI.WPF.Services;
 using Accecia.Framework.Net.Core.Logging;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -36,6 +36,12 @@ internal class RibEditViewModel : ERPFormViewModelBase<BAppCompanyRIBToEdit>
     {
     }
 
+    protected override async Task InitializeAsync()
+    {
+        await base.InitializeAsync();
+        await LoadEntityAsync();
+    }
+
     protected override async Task<BAppCompanyRIBToEdit?> LoadEntityCoreAsync()
     {
         // A null, zero or negative Id counts as a new account, so no server round trip is made for

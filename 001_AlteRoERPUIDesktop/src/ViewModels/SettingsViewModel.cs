@@ -3,6 +3,7 @@ using Accecia.Framework.Net.Core.Logging;
 using Accecia.Framework.Net.UI.Core.ViewModels;
 using Accecia.Framework.Net.UI.WPF.Extensions;
 using Accecia.Framework.Net.UI.WPF.Services;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ViewExtensions = Accecia.Framework.Net.UI.WPF.Extensions.ApplicationExtensions;
 
@@ -17,7 +18,7 @@ internal partial class SettingsViewModel : ERPViewModelBase
   /// the tabs appear.
   /// </summary>
   public SettingsViewModel(
-    IAppLogger<DashboardViewModel> logger,
+    IAppLogger<SettingsViewModel> logger,
     IDesktopUIService uIService,
     UserGroupsViewModel userGroupsViewModel,
     UsersViewModel usersViewModel,
@@ -37,6 +38,16 @@ internal partial class SettingsViewModel : ERPViewModelBase
     ]);
     // Tabs is never empty here, so First() cannot throw and the user groups tab starts selected.
     SelectedTab = Tabs.First();
+  }
+
+  protected override async Task InitializeAsync()
+  {
+    await base.InitializeAsync();
+    // The tabs are not shown through the UI service, so their first load is run here.
+    foreach (var tab in Tabs.OfType<DesktopViewModelBase>())
+    {
+      await tab.InitializeCommand.ExecuteAsync(null);
+    }
   }
 
   #endregion

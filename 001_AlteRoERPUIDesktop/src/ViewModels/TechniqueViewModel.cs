@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using SharedUIResources = AlteRo.ERP.UI.Desktop.SharedResources;
 using Accecia.Framework.Net.Core.Logging;
 using Accecia.Framework.Net.UI.Core.ViewModels;
 using AlteRo.ERP.UI.Desktop.Services;
@@ -9,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media;
 using Accecia.Framework.Net.UI.WPF.Extensions;
+using Accecia.Framework.Net.UI.WPF.ViewModels;
 
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
@@ -50,6 +50,16 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             // First() throws on an empty collection; it cannot be empty here because the four tabs
             // are added just above.
             SelectedTab = Tabs.First();
-        }      
+        }
+
+        protected override async Task InitializeAsync()
+        {
+            await base.InitializeAsync();
+            // The tabs are not shown through the UI service, so their first load is run here.
+            foreach (var tab in Tabs.OfType<DesktopViewModelBase>())
+            {
+                await tab.InitializeCommand.ExecuteAsync(null);
+            }
+        }
     }
 }

@@ -7,8 +7,6 @@ using Accecia.Framework.Net.Core.Logging;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.UI.Core.Services.Abstractions;
 using Accecia.Framework.Net.UI.Core.ViewModels;
-using Accecia.Framework.Net.UI.WPF.Controls;
-using Accecia.Framework.Net.UI.WPF.Converters;
 using Accecia.Framework.Net.UI.WPF.Helpers;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -21,7 +19,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Interop;
 using AlteRo.ERP.UI.Shared.Model;
-using Accecia.Framework.Net.Core.Exceptions;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels;
 

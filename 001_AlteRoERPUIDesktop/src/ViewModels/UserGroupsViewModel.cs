@@ -66,7 +66,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
         public override void OnSelectionChanged()
         {
-            // Only deletion depends on the selection here; Add and Edit are not re-evaluated.
+            // Edit and deletion depend on the selection; Add is not re-evaluated.
+            EditCommand.NotifyCanExecuteChanged();
             DeleteSelectionCommand.NotifyCanExecuteChanged();
         }
 
@@ -84,12 +85,13 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 vm.IconValidationKey = "DeleteAlertOutline";
             }) is true)
             {
-                // No service call is made here: the delay only shows the busy state, and nothing
-                // is reloaded because no entity changed.
+                // Each selected group is deleted on the server, then the list is searched again.
                 IsBusy = true;
-                await Task.Delay(800);
+                foreach (var group in SelectedItems.OfType<AppUserGroupToList>().ToList())
+                    HandleApiResult(await _service!.UserGroup_Delete(group.Id));
                 IsBusy = false;
-                this.NotifyInfo("Suppression effectuée (simulation !)");
+                this.NotifyInfo("Suppression effectuée !");
+                await SearchCommand.ExecuteAsync(null);
             }
         }
         private bool CanDeleteSelection() => SelectedItems.Count > 0;

@@ -16,7 +16,8 @@ using Accecia.Framework.Net.UI.Core.Messages;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
 {
-    internal partial class UsersViewModel : ERPListViewModelBase<AppUserToList, DesktopViewSettings>
+    internal partial class UsersViewModel : ERPListViewModelBase<AppUserToList, DesktopViewSettings>,
+        IRecipient<EntityChangedMessage<BAppUserToEdit>>
     {
         public override string Title => "Utilisateurs";
         public override string Subtitle => "Gestion des comptes utilisateurs et de leurs droits d'accès";
@@ -130,6 +131,11 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     WeakReferenceMessenger.Default.Send(new EntityChangedMessage<BAppUserToEdit>());
                 });
             }
+        }
+
+        public void Receive(EntityChangedMessage<BAppUserToEdit> message)
+        {
+            SearchCommand.Execute(null);
         }
     }
 }

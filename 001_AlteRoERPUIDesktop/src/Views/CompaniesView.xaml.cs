@@ -15,5 +15,15 @@ namespace AlteRo.ERP.UI.Desktop.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Keeps the view model's SelectedItems in step with the grid's selection.
+        /// </summary>
+        private void CompaniesGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is not ViewModels.CompaniesViewModel vm) return;
+            foreach (var item in e.RemovedItems) vm.SelectedItems.Remove(item);
+            foreach (var item in e.AddedItems) vm.SelectedItems.Add(item);
+        }
     }
 }

@@ -14,5 +14,13 @@ namespace AlteRo.ERP.UI.Desktop.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Typing in the numbering format re-evaluates which fields may still be inserted.
+        /// </summary>
+        private void NumFormatTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        {
+            (DataContext as ViewModels.CompanyEditViewModel)?.NumFormatTextChangedCommand.Execute(null);
+        }
     }
 }

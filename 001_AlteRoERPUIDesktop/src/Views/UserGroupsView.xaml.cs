@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+
 namespace AlteRo.ERP.UI.Desktop.Views
 {
     /// <summary>
@@ -11,6 +13,16 @@ namespace AlteRo.ERP.UI.Desktop.Views
         public UserGroupsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Keeps the view model's SelectedItems in step with the grid's selection.
+        /// </summary>
+        private void UserGroupsGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (DataContext is not ViewModels.UserGroupsViewModel vm) return;
+            foreach (var item in e.RemovedItems) vm.SelectedItems.Remove(item);
+            foreach (var item in e.AddedItems) vm.SelectedItems.Add(item);
         }
     }
 }

@@ -28,6 +28,28 @@ public static class Growl
 
     public static void Error(string message, string? token = null) => Show(message, InfoType.Error, token);
 
+    /// <summary>Removes the messages shown under the token; an empty token stands for the messages shown without one.</summary>
+    public static void Clear(string token = "")
+    {
+        if (Application.Current is not { } app)
+            return;
+        if (!app.Dispatcher.CheckAccess())
+        {
+            app.Dispatcher.BeginInvoke(() => Clear(token));
+            return;
+        }
+        foreach (var window in app.Windows.OfType<System.Windows.Window>())
+        {
+            if (!Hosts.TryGetValue(window, out var popup))
+                continue;
+            var panel = (StackPanel)popup.Child;
+            foreach (var item in panel.Children.OfType<Border>().Where(b => b.Tag is ValueTuple<string, string> key && (key.Item1 ?? string.Empty) == (token ?? string.Empty)).ToList())
+                panel.Children.Remove(item);
+            if (panel.Children.Count == 0)
+                popup.IsOpen = false;
+        }
+    }
+
     private static void Show(string message, InfoType type, string? token)
     {
         if (Application.Current is not { } app)

@@ -1,0 +1,122 @@
+using Accecia.Framework.Net.Core.Logging;
+using Accecia.Framework.Net.Core.Model.DTO;
+using Accecia.Framework.Net.UI.WPF.Services;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using AlteRo.ERP.UI.Desktop.View.Controls;
+using AlteRo.ERP.UI.Shared.Services;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+
+namespace AlteRo.ERP.UI.Desktop.ViewModels
+{
+    /// <summary>
+    /// The shell of the main window. Its content (UI.CurrentViewModel) is first the update check,
+    /// then the sign-in once the application is up to date, then the first menu entry (the
+    /// dashboard) once signed in. It also shows the signed-in user and lets them switch company.
+    /// </summary>
+    public partial class MainViewModel : ERPViewModelBase
+    {
+        private readonly ERPAccountStore _accountStore;
+
+        public ERPAccountStore AccountStore => _accountStore;
+
+        /// <summary>
+        /// Built at sign-in from the entries the user's rights allow.
+        /// </summary>
+        [ObservableProperty]
+        private ObservableCollection<NavMenuItemModel> menuItems = new();
+
+        /// <summary>
+        /// The session's company; choosing another one from the user's AvailableCompanies switches
+        /// the store to it.
+        /// </summary>
+        public AppCompanyToList? CurrentCompany
+        {
+            get => _accountStore.CurrentCompany;
+            set
+            {
+                if (value != null)
+                    _accountStore.SwitchCompany(value);
+            }
+        }
+
+        public MainViewModel(IAppLogger<MainViewModel> logger, IDesktopUIService uiService, ERPAccountStore accountStore)
+            : base(logger, uiService)
+        {
+            Title = App.AppName;
+            _accountStore = accountStore;
+            _accountStore.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(ERPAccountStore.CurrentCompany))
+                    OnPropertyChanged(nameof(CurrentCompany));
+            };
+        }
+
+        protected override async Task InitializeAsync()
+        {
+            await base.InitializeAsync();
+            UI.NavigateTo<UpdateViewModel>();
+            if (UI.CurrentViewModel is UpdateViewModel update)
+            {
+                // The check has ended when neither its first run nor a retry is running.
+                update.InitializeCommand.PropertyChanged += (_, e) => OnUpdateCheckChanged(update, e);
+                update.RetryCommand.PropertyChanged += (_, e) => OnUpdateCheckChanged(update, e);
+            }
+        }
+
+        private void OnUpdateCheckChanged(UpdateViewModel update, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(IAsyncRelayCommand.IsRunning) && UI.CurrentViewModel == update
+                && !update.InitializeCommand.IsRunning && !update.RetryCommand.IsRunning && update.CanLogin)
+                ShowLogin();
+        }
+
+        private void ShowLogin()
+        {
+            UI.NavigateTo<LoginViewModel>();
+            if (UI.CurrentViewModel is LoginViewModel login)
+                login.PropertyChanged += (_, e) => OnLoginChanged(login, e);
+        }
+
+        /// <summary>
+        /// Every sign-in path ends by clearing IsBusy. The account store then holds the user unless
+        /// it failed; an expired password also leaves the user there, with the form in its
+        /// change-password mode, which keeps the sign-in on screen.
+        /// </summary>
+        private void OnLoginChanged(LoginViewModel login, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(LoginViewModel.IsBusy) && UI.CurrentViewModel == login
+                && !login.IsBusy && _accountStore.IsAuthenticated && !login.IsChangePasswordMode)
+                ShowSignedIn();
+        }
+
+        private void ShowSignedIn()
+        {
+            if (_accountStore.CurrentUser?.AvailableCompanies.FirstOrDefault() is { } company)
+                _accountStore.SwitchCompany(company);
+
+            BuildMenu();
+            if (MenuItems.FirstOrDefault() is { } home)
+                home.Command.Execute(null);
+            else
+                UI.ClearCurrentViewModel();
+        }
+
+        private void BuildMenu()
+        {
+            var entries = new List<NavMenuItemModel>();
+            entries.Add(new NavMenuItemModel(DashboardViewModel.ViewTitle, ErpIcons.Dashboard, Navigate<DashboardViewModel>()));
+            entries.Add(new NavMenuItemModel(SettingsViewModel.ViewTitle, ErpIcons.Settings, Navigate<SettingsViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.UserGroups_Management | AlteRo.ERP.Shared.Enums.AccessRights.Users_Management | AlteRo.ERP.Shared.Enums.AccessRights.Companies_Management));
+            entries.Add(new NavMenuItemModel(EntitiesViewModel.ViewTitle, ErpIcons.Entities, Navigate<EntitiesViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.Entities_Read));
+            entries.Add(new NavMenuItemModel(ArticlesListViewModel.ViewTitle, ErpIcons.Catalog, Navigate<ArticlesListViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.Articles_Read));
+            entries.Add(new NavMenuItemModel(TechniqueViewModel.ViewTitle, TechniqueViewModel.ViewIcon, Navigate<TechniqueViewModel>()));
+            entries.Add(new NavMenuItemModel("Devis", ErpIcons.Document, Navigate<DevisListViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.Devis_Read));
+            entries.Add(new NavMenuItemModel(FacturationViewModel.ViewTitle, FacturationViewModel.ViewIcon, Navigate<FacturationViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.Facturation_Read));
+            MenuItems = new ObservableCollection<NavMenuItemModel>(entries.Where(e => _accountStore.HasRequiredPermission(e.RequiredPermission)));
+        }
+
+        private IRelayCommand Navigate<TViewModel>() where TViewModel : class
+            => new RelayCommand(() => UI.NavigateTo<TViewModel>());
+    }
+}

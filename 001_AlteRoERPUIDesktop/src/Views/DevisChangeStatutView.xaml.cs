@@ -1,0 +1,10 @@
+namespace AlteRo.ERP.UI.Desktop.Views
+{
+    public partial class DevisChangeStatutView : HandyControl.Controls.Window
+    {
+        public DevisChangeStatutView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace AlteRo.ERP.UI.Desktop.Views
+{
+    public partial class DevisEditView : HandyControl.Controls.Window
+    {
+        public DevisEditView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace AlteRo.ERP.UI.Desktop.Views
+{
+    /// <summary>
+    /// Logique d'interaction pour VatListView.xaml
+    /// </summary>
+    public partial class VatListView
+    {
+        public VatListView()
+        {
+            InitializeComponent();
+        }
+    }
+}
