@@ -1,9 +1,10 @@
+// Stand-in for the in-house Accecia framework: the search box that shows an IAsyncSuggestionProvider's answers (Accecia.Framework.Net.UI.WPF.Controls).
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Accecia.Framework.Net.UI.WPF.Controls.Providers;
 
-namespace AlteRo.ERP.UI.Desktop.Behaviors
+namespace Accecia.Framework.Net.UI.WPF.Controls
 {
     /// <summary>
     /// Attached behaviour that turns a ComboBox into a search box fed by an
