@@ -4,7 +4,6 @@ using Accecia.Framework.Net.UI.WPF.Configuration;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.Input;
 using HandyControl.Tools.Extension;
-using HandyControl.Tools.Interfaces;
 using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;

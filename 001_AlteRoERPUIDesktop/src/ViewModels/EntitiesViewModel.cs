@@ -17,7 +17,6 @@ using AlteRo.ERP.UI.Desktop.ViewModels.Base;
 using AlteRo.ERP.UI.Desktop.Views;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
-using Status = HandyControl.Data.Status;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels;
 

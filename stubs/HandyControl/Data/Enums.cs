@@ -9,13 +9,3 @@ public enum InfoType
     Warning,
     Error,
 }
-
-/// <summary>Outcome of an operation, from nothing known yet to failed.</summary>
-public enum Status
-{
-    None,
-    Success,
-    Info,
-    Warning,
-    Error,
-}

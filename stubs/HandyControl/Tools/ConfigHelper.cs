@@ -1,11 +1,10 @@
 // Stand-in for HandyControl (not served by any registry reachable here): application-wide settings.
 using System.Windows;
-using HandyControl.Tools.Interfaces;
 
 namespace HandyControl.Tools;
 
 /// <summary>Application-wide settings for HandyControl windows.</summary>
-public sealed class ConfigHelper : IConfigHelper
+public sealed class ConfigHelper
 {
     private object? _windowStyleKey;
 
