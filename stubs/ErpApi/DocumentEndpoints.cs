@@ -79,8 +79,8 @@ public static partial class DocumentEndpoints
 
     private static string Qty(decimal? value) => (value ?? 0).ToString("0.##", CultureInfo.GetCultureInfo("fr-FR"));
 
-    /// <summary>A VAT rate given as a percentage (20) or a ratio (0.2), shown as a percentage.</summary>
-    private static string Rate(decimal rate) => Qty(rate <= 1 ? rate * 100 : rate) + " %";
+    /// <summary>A VAT rate, a ratio (0.2), shown as a percentage.</summary>
+    private static string Rate(decimal rate) => Qty(rate * 100) + " %";
 
     /// <summary>The text's non-blank lines.</summary>
     private static string[] TextLines(string? text) => (text ?? "").Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);

@@ -211,7 +211,7 @@ public static partial class SettingsEndpoints
         {
             if (store.Of<AppCompanyToEdit>().Get(vat.CompanyId) == null) return ErpApiServer.BadRequest("Société inconnue.");
             if (string.IsNullOrWhiteSpace(vat.Description)) return ErpApiServer.BadRequest("Le libellé du taux est obligatoire.");
-            if (vat.Rate is < 0 or > 100) return ErpApiServer.BadRequest("Le taux doit être compris entre 0 et 100 %.");
+            if (vat.Rate is < 0 or > 1) return ErpApiServer.BadRequest("Le taux doit être compris entre 0 et 1.");
             if (vat.Id > 0 && store.Of<VatToEdit>().Get(vat.Id.Value) == null) return ErpApiServer.NotFound("Taux de TVA introuvable.");
             return Results.Ok(store.Of<VatToEdit>().Save(vat));
         });

@@ -108,12 +108,21 @@ internal partial class CompaniesViewModel
           }
         ))
     {
-      // Each selected company is deleted on the server, then the list is searched again.
+      // Each selected company is deleted on the server, then the list is searched again; those
+      // the server refuses are counted and reported.
       IsBusy = true;
+      var notDeleted = 0;
       foreach (var company in SelectedItems.OfType<AppCompanyToList>().ToList())
-        HandleApiResult(await _service.Company_DeleteAsync(company.Id));
+      {
+        var result = await _service.Company_DeleteAsync(company.Id);
+        if (HandleApiResult(result) && result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+          notDeleted++;
+      }
       IsBusy = false;
-      NotifyInfo($"Suppression effectuée !");
+      if (notDeleted > 0)
+        NotifyError($"{notDeleted} société(s) non supprimée(s) : encore utilisée(s).");
+      else
+        NotifyInfo($"Suppression effectuée !");
       await SearchCommand.ExecuteAsync(null);
     }
   }

@@ -184,6 +184,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
         protected async Task LoadNumberingsAsync()
         {
+            if (ItemToEdit?.Id == null)
+                return;
+
             var resultSearch = await _service.Numbering_Search(new NumberingSearchRequest
             {
                 CompanyId = ItemToEdit?.Id
@@ -226,6 +229,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 {
                     if (result.Data != null)
                     {
+                        ItemToEdit.Id = result.Data.Value;
                         ItemToEdit2.CompanyId = result.Data.Value;
 
                         var resultEbp = await _service.Company_SaveEbpConfigAsync(ItemToEdit2);

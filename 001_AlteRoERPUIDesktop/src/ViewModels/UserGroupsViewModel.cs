@@ -85,12 +85,21 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 vm.IconValidationKey = "DeleteAlertOutline";
             }) is true)
             {
-                // Each selected group is deleted on the server, then the list is searched again.
+                // Each selected group is deleted on the server, then the list is searched again;
+                // those the server refuses are counted and reported.
                 IsBusy = true;
+                var notDeleted = 0;
                 foreach (var group in SelectedItems.OfType<AppUserGroupToList>().ToList())
-                    HandleApiResult(await _service!.UserGroup_Delete(group.Id));
+                {
+                    var result = await _service!.UserGroup_Delete(group.Id);
+                    if (HandleApiResult(result) && result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+                        notDeleted++;
+                }
                 IsBusy = false;
-                this.NotifyInfo("Suppression effectuée !");
+                if (notDeleted > 0)
+                    this.NotifyError($"{notDeleted} groupe(s) non supprimé(s) : encore utilisé(s).");
+                else
+                    this.NotifyInfo("Suppression effectuée !");
                 await SearchCommand.ExecuteAsync(null);
             }
         }

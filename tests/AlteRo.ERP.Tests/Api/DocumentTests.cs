@@ -31,7 +31,7 @@ public class DocumentTests(ApiFixture api)
         CompanyId = C, Objet = objet, DateDevis = DateTime.Today, SellerUserId = 1,
         EntityId_Contractant = entityId, EntityEntete_Contractant = "Client comptoir\n1 place du Marché",
         TotalHT = 200, TotalTVA = 40, TotalTTC = 240,
-        Lignes = [new() { LineIndex = 1, DescomClear = "Pompe a chaleur", TauxTva = 20, PrixUnitaireHT = 100, Quantite = 2 }]
+        Lignes = [new() { LineIndex = 1, DescomClear = "Pompe a chaleur", TauxTva = 0.2m, PrixUnitaireHT = 100, Quantite = 2 }]
     };
 
     /// <summary>An invoice of 100 HT / 120 TTC, due 40 days ago.</summary>

@@ -133,13 +133,13 @@ public class SettingsTests(ApiFixture api)
     public async Task Vat_RoundTripsAndDeleteIsRefusedWhileAQuoteLineUsesIt()
     {
         int companyId = await NewCompany();
-        int used = (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "TVA 8,5 %", Rate = 8.5m, CodeComptable = "445713" })).Data!.Value;
-        int unused = (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "TVA 2,1 %", Rate = 2.1m })).Data!.Value;
+        int used = (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "TVA 8,5 %", Rate = 0.085m, CodeComptable = "445713" })).Data!.Value;
+        int unused = (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "TVA 2,1 %", Rate = 0.021m })).Data!.Value;
         var row = Assert.Single((await Service.Vat_SearchAsync(new() { CompanyId = companyId, SearchTerm = "8,5" })).Data!.Items);
-        Assert.Equal((used, 8.5m, "445713"), (row.Id, row.Rate, row.CodeComptable));
-        Assert.Equal(400, (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "Trop", Rate = 120 })).StatusCode);
+        Assert.Equal((used, 0.085m, "445713"), (row.Id, row.Rate, row.CodeComptable));
+        Assert.Equal(400, (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "Trop", Rate = 1.2m })).StatusCode);
 
-        var devis = await Service.Devis_EditAsync(new BDevisToEdit { CompanyId = companyId, Lignes = [new BDevisLigneToEdit { Descom = "Pose", VatRateId = used, TauxTva = 8.5m }] });
+        var devis = await Service.Devis_EditAsync(new BDevisToEdit { CompanyId = companyId, Lignes = [new BDevisLigneToEdit { Descom = "Pose", VatRateId = used, TauxTva = 0.085m }] });
         Assert.True(devis.IsSuccess, devis.ErrorMessage);
         Assert.Equal(DeleteResult.InUse, (await Service.Vat_DeleteAsync(used)).Data);
         Assert.Equal(DeleteResult.Success, (await Service.Vat_DeleteAsync(unused)).Data);
