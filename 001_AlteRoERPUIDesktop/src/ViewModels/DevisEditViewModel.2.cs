@@ -8,6 +8,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using HandyControl.Tools;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
 using AlteRo.ERP.Shared.Model.Enums;
 using AlteRo.ERP.Shared.Model.Service;
@@ -930,19 +931,19 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         {
             if (ItemToEdit == null || data.OriginalReportData == null) return;
 
-            // Loads the company's email template for report type 2. Its subject and body override the
+            // Loads the company's email template for quotes. Its subject and body override the
             // built-in French defaults when set.
-            var reportDto = await _service.CompanyReport_GetForEditAsync(ItemToEdit.CompanyId, 2);
+            var reportDto = await _service.CompanyReport_GetForEditAsync(ItemToEdit.CompanyId, (short)DocumentType.Devis);
 
             if (reportDto?.Data != null)
             {
                 var rpt = reportDto.Data;
                 // Every [NUM_DOC] placeholder is replaced with the quote number, or removed when the
                 // quote has no number.
-                string subject = (rpt.EmailSubject ?? "Votre facture [NUM_DOC]")
+                string subject = (rpt.EmailSubject ?? "Votre devis [NUM_DOC]")
                     .Replace("[NUM_DOC]", ItemToEdit.NumeroDevis ?? "");
 
-                string body = (rpt.EmailBody ?? "Bonjour,\n\nVeuillez trouver ci-joint votre facture [NUM_DOC].\n\nCordialement,")
+                string body = (rpt.EmailBody ?? "Bonjour,\n\nVeuillez trouver ci-joint votre devis [NUM_DOC].\n\nCordialement,")
                     .Replace("[NUM_DOC]", ItemToEdit.NumeroDevis ?? "");
 
                 string recipient = string.Empty;

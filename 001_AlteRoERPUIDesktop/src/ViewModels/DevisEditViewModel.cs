@@ -291,7 +291,6 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
 						// 4. Initialisations auxiliaires
 						await LoadSelectedEntityAsync(data);
-						UpdateSelectedEntityName();
 						// Any status other than Brouillon locks the form, so a generated quote
 						// opens read-only.
 						IsReadOnly = (data.Statut != StatutDevis.Brouillon);
@@ -385,7 +384,16 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 			// The handler is attached after the initial lines are added, so loading does not
 			// renumber or recalculate once per line.
 			Lignes.CollectionChanged += OnLignesCollectionChanged;
+		}
+
+		/// <summary>
+		/// Totals and the client name are computed once the loaded quote is ItemToEdit.
+		/// </summary>
+		protected override Task OnDataLoadedAsync(BDevisToEdit data)
+		{
 			RecalculateTotals();
+			UpdateSelectedEntityName();
+			return Task.CompletedTask;
 		}
 
 		private void ReorderIndex()

@@ -332,7 +332,6 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 				}
 				RefreshSubLists(data);
 				await LoadSelectedEntityAsync(data);
-				UpdateSelectedEntityName();
 				// Anything other than a draft opens read-only, which disables every editing
 				// command and saving.
 				IsReadOnly = data.Statut != StatutFacture.EnAttente;
@@ -425,7 +424,16 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 		// The handler is attached on every call without being detached first, so each reload adds
 		// another subscription to the same collection.
 		Lignes.CollectionChanged += OnLignesCollectionChanged;
+	}
+
+	/// <summary>
+	/// Totals and the names shown are computed once the loaded document is ItemToEdit.
+	/// </summary>
+	protected override Task OnDataLoadedAsync(BFactureToEdit data)
+	{
 		RecalculateTotals();
+		UpdateSelectedEntityName();
+		return Task.CompletedTask;
 	}
 
 	private void OnLignesCollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

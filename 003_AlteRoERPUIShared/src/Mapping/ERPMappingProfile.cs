@@ -109,9 +109,12 @@ namespace AlteRo.ERP.UI.Shared.Mapping
                 .ForMember(dest => dest.SelectedDeal, opt => opt.Ignore())
                 .ReverseMap();
 
+            // The discount amount is set last: each setter recomputes the line, and a discount set
+            // before the price and quantity would be cleared.
             CreateMap<FactureLigneToEdit, BFactureLigneToEdit>()
                 .ForMember(dest => dest.SelectedArticle, opt => opt.Ignore())
                 .ForMember(dest => dest.IsLineLevelTextOverridden, opt => opt.Ignore())
+                .ForMember(dest => dest.RemiseMontant, opt => opt.SetMappingOrder(1))
                 .ReverseMap(); // Inverse mapping from BFactureLigneToEdit to FactureLigneToEdit
 
             CreateMap<FactureTvaRecapToEdit, BFactureTvaRecapToEdit>()
@@ -134,12 +137,14 @@ namespace AlteRo.ERP.UI.Shared.Mapping
                 .ReverseMap(); 
 
             // Inclusion flags and the line-level override flag are not taken from the server line
-            // and keep whatever the screen model sets.
+            // and keep whatever the screen model sets. The discount amount is set last, as for
+            // invoice lines.
             CreateMap<DevisLigneToEdit, BDevisLigneToEdit>()
                 .ForMember(dest => dest.SelectedArticle, opt => opt.Ignore())
                 .ForMember(dest => dest.IsIncludedInTotal, opt => opt.Ignore())
                 .ForMember(dest => dest.IsIncludedInOption, opt => opt.Ignore())
                 .ForMember(dest => dest.IsLineLevelTextOverridden, opt => opt.Ignore())
+                .ForMember(dest => dest.RemiseMontant, opt => opt.SetMappingOrder(1))
                 .ReverseMap(); // Inverse mapping from BDevisLigneToEdit to DevisLigneToEdit
 
             CreateMap<DevisTvaRecapToEdit, BDevisTvaRecapToEdit>()

@@ -41,15 +41,27 @@ public class ClientLibraryTests
     }
 
     [Fact]
+    public void MappingProfile_LoadedQuoteAndInvoiceLinesKeepTheirDiscount()
+    {
+        var mapper = BuildMapper();
+
+        var devisLigne = mapper.Map<BDevisLigneToEdit>(new DevisLigneToEdit { PrixUnitaireHT = 100, Quantite = 2, RemiseMontant = 20, TauxTva = 0.2m });
+        var factureLigne = mapper.Map<BFactureLigneToEdit>(new FactureLigneToEdit { PrixUnitaireHT = 100, Quantite = 2, RemiseMontant = 20, TauxTva = 0.2m });
+
+        Assert.Equal((20m, 180m, 216m), (devisLigne.RemiseMontant, devisLigne.MontantHT, devisLigne.MontantTTC));
+        Assert.Equal((20m, 180m, 216m), (factureLigne.RemiseMontant, factureLigne.MontantHT, factureLigne.MontantTTC));
+    }
+
+    [Fact]
     public void MapTo_MapsDataOnSuccessAndKeepsMessageAndStatusOnFailure()
     {
         var mapper = BuildMapper();
 
-        var ok = ApiResult<VatToEdit>.Ok(new VatToEdit { Id = 3, Rate = 20m }).MapTo<VatToEdit, BVatToEdit>(mapper);
+        var ok = ApiResult<VatToEdit>.Ok(new VatToEdit { Id = 3, Rate = 0.2m }).MapTo<VatToEdit, BVatToEdit>(mapper);
         var failed = ApiResult<VatToEdit>.Failure("Accès refusé", 403).MapTo<VatToEdit, BVatToEdit>(mapper);
 
         Assert.True(ok.IsSuccess);
-        Assert.Equal(20m, ok.Data!.Rate);
+        Assert.Equal(0.2m, ok.Data!.Rate);
         Assert.False(failed.IsSuccess);
         Assert.Null(failed.Data);
         Assert.Equal(("Accès refusé", 403), (failed.ErrorMessage, failed.StatusCode));
