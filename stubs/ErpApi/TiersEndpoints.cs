@@ -129,8 +129,7 @@ public static partial class TiersEndpoints
             return Results.Ok(entity);
         });
 
-        // Nested addresses and contacts without an id are created; existing ones change through their
-        // own routes, since the screen sends back the lists it loaded, which those routes may have changed since.
+        // Nested addresses and contacts are saved as sent: those without an id are created, the others updated.
         app.MapPost(E(ERPRoutes.Entity_Edit), (EntityToEdit entity, Store store) =>
         {
             if (string.IsNullOrWhiteSpace(entity.Name)) return ErpApiServer.BadRequest("Le nom du tiers est obligatoire.");
@@ -139,8 +138,8 @@ public static partial class TiersEndpoints
             var (addresses, contacts) = (entity.Addresses ?? [], entity.Contacts ?? []);
             (entity.Addresses, entity.Contacts, entity.Attachments) = ([], [], stored?.Attachments ?? []);
             entity.Id = store.Of<EntityToEdit>().Save(entity);
-            foreach (var address in addresses.Where(a => !(a.Id > 0))) SaveAddress(store, address, entity);
-            foreach (var contact in contacts.Where(c => !(c.Id > 0))) SaveContact(store, contact, entity);
+            foreach (var address in addresses) SaveAddress(store, address, entity);
+            foreach (var contact in contacts) SaveContact(store, contact, entity);
             return Results.Ok(entity.Id);
         });
 

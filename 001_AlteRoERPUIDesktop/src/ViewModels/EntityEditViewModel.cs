@@ -259,6 +259,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                         // and Subtitle to edit mode.
                         ItemToEdit.Id = result.Data.Value;
                         ((IDialogResultable<BEntityToEdit>)this).Result = ItemToEdit;
+                        // The addresses and contacts are taken back from the server with their ids,
+                        // so the next save updates them instead of creating them again.
+                        await ReloadSubListsAsync();
                         // A null return means the save failed or returned no Id, and no dialog
                         // Result is set.
                         return result.Data.Value;
@@ -455,6 +458,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             if (value is not null && ItemToEdit is not null)
             {
                 BEntityToEdit.MapPapiToEntity(value, ItemToEdit);
+                RefreshSubLists(ItemToEdit);
             }
         }
 
@@ -526,6 +530,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 if (results.Count == 1)
                 {
                     BEntityToEdit.MapPapiToEntity(results[0], ItemToEdit);
+                    RefreshSubLists(ItemToEdit);
                 }
                 else
                 {
@@ -548,8 +553,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         #endregion
 
         /// <summary>
-        /// Reloads the whole record from the server but only resynchronises the address and contact
-        /// lists. The edited main fields in ItemToEdit are kept.
+        /// Reloads the whole record from the server but only takes back the address and contact
+        /// lists, into ItemToEdit and the tabs. The edited main fields in ItemToEdit are kept.
         /// </summary>
         private async Task ReloadSubListsAsync()
         {
@@ -558,7 +563,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 var result = await _service.Entity_GetForEditAsync(ItemToEdit.Id!.Value);
                 if (result?.Data != null && HandleApiResult(result))
                 {
-                    RefreshSubLists(result.Data);
+                    ItemToEdit.Addresses = result.Data.Addresses;
+                    ItemToEdit.Contacts = result.Data.Contacts;
+                    RefreshSubLists(ItemToEdit);
                 }
             }
         }

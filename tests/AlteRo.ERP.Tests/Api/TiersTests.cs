@@ -1,3 +1,4 @@
+using Accecia.Framework.Net.Core.Model;
 using Accecia.Framework.Net.Core.Model.Enums;
 using AlteRo.ERP.Shared.Model.Enums;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
@@ -53,6 +54,19 @@ public class TiersTests(ApiFixture api)
         var row = Assert.Single((await Service.Entity_SearchAsync(new() { CompanyId = C, SearchTerm = name })).Data!.Items);
         Assert.Equal(("Jeanne Martin", "Grenoble", "38000"), (row.MainContactName, row.MainAddressCity, row.MainAddressZipCode));
         Assert.Empty((await Service.Entity_SearchAsync(new() { CompanyId = C, SearchTerm = name, EbpTypeId = EntityType.Supplier })).Data!.Items);
+    }
+
+    [Fact]
+    public async Task RegisterFill_OnAnExistingEntity_ReplacesItsMainAddressOnSave()
+    {
+        int id = await NewEntity(Unique("Tiers"), new BAddressToEdit { Address1 = "1 vieille rue", City = "Bourg", IsMainContractor = true });
+        var entity = (await Service.Entity_GetForEditAsync(id)).Data!;
+
+        BEntityToEdit.MapPapiToEntity(new PAPICompanyResult { Siren = "123456789", Siege = new() { Adresse = "3 rue du Port 13002 Marseille", CodePostal = "13002", LibelleCommune = "Marseille" } }, entity);
+        Assert.True((await Service.Entity_EditAsync(entity)).IsSuccess);
+
+        var address = Assert.Single((await Service.Entity_GetForEditAsync(id)).Data!.Addresses!);
+        Assert.Equal(("3 rue du Port", "13002", "Marseille", true), (address.Address1, address.ZipCode, address.City, address.IsMainContractor));
     }
 
     [Fact]
