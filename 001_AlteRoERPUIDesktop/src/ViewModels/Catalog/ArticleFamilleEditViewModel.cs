@@ -67,6 +67,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels.Catalog
                     {
                         if (apiResult.Data.HasValue)
                         {
+                            ItemToEdit.Id = apiResult.Data.Value;
                             return apiResult.Data.Value;
                         }
                     }
