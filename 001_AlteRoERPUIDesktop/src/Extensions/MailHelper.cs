@@ -70,7 +70,8 @@ namespace AlteRo.ERP.UI.Desktop.Extensions
 
         /// <summary>
         /// Same draft as above, built with MimeKit, which handles encoding, content types and
-        /// boundaries; an empty recipient and a null attachment list are both accepted.
+        /// boundaries; several recipients are separated by ';', and an empty recipient and a null
+        /// attachment list are both accepted.
         /// </summary>
         public static void OpenCleanEml(
         string to,
@@ -81,7 +82,7 @@ namespace AlteRo.ERP.UI.Desktop.Extensions
             var message = new MimeKit.MimeMessage();
 
             if (!string.IsNullOrWhiteSpace(to))
-                message.To.Add(MimeKit.MailboxAddress.Parse(to));
+                message.To.AddRange(to.Split(';').Select(MimeKit.MailboxAddress.Parse));
 
             message.Subject = subject;
             message.Headers.Add("X-Unsent", "1");
