@@ -87,7 +87,7 @@ public class Store
         MimeType = Path.GetExtension(file.Name).ToLowerInvariant() == ".pdf" ? "application/pdf" : "application/octet-stream"
     };
 
-    /// <summary>Loads the seed: companies, numberings, VAT rates, user groups, users with their password and memberships.</summary>
+    /// <summary>Loads the seed: companies, numberings, VAT rates, reminder levels, user groups, users with their password and memberships.</summary>
     public static Store Load(string seedPath, IConfiguration config)
     {
         var store = new Store();
@@ -96,6 +96,7 @@ public class Store
         foreach (var c in Read<AppCompanyToEdit>("companies")) store.Of<AppCompanyToEdit>().Save(c);
         foreach (var n in Read<AppNumberingToEdit>("numberings")) store.Of<AppNumberingToEdit>().Save(n);
         foreach (var v in Read<VatToEdit>("vats")) store.Of<VatToEdit>().Save(v);
+        foreach (var r in Read<RelanceParametresToEdit>("reminderLevels")) store.Of<RelanceParametresToEdit>().Save(r);
         foreach (var g in Read<AppUserGroupToEdit>("userGroups")) store.Of<AppUserGroupToEdit>().Save(g);
         foreach (var u in seed["users"]!.AsArray())
         {

@@ -163,7 +163,7 @@ public class DocumentTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Reminder_IsBuiltFromItsLevelStoredWithItsPdfAndShownInTheInvoiceList()
+    public async Task Reminder_IsBuiltFromItsLevelStoredWithItsPdfAndShownInTheInvoiceListThenTheNextLevelFollows()
     {
         var (id, number) = await GenerateInvoice();
         int levelId = (await Service.RelanceParametres_EditAsync(new BRelanceParametresToEdit
@@ -182,8 +182,17 @@ public class DocumentTests(ApiFixture api)
         Assert.Contains(number, PdfText((await Service.AppFile_DownloadByIdAsync(sent.AppFileId!.Value)).Data));
         var row = Assert.Single(await FindInvoices(number));
         Assert.Equal($"{DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)} - Niv. 1 - Relance amiable", row.LastDunningInfo);
-        Assert.Null(row.DunningLevelToApply);
+        Assert.Equal(2, row.DunningLevelToApply);
         Assert.Equal(DeleteResult.InUse, (await Service.RelanceParametres_DeleteAsync(levelId)).Data);
+
+        // The seeded level 2 follows, as the invoice list's "Relancer" applies it.
+        var next = (await Service.RelanceParametres_GetAllAsync()).Data!.First(l => l.Niveau == row.DunningLevelToApply);
+        Assert.True((await Service.Relance_EditAsync((await Service.Relance_GetForEditAsync(id, next.Id!.Value)).Data!)).IsSuccess);
+        var last = (await Service.Relance_SearchByFactureAsync(id)).Data!.MaxBy(r => r.DateEnvoi)!;
+        Assert.Contains("Niveau 2", PdfText((await Service.AppFile_DownloadByIdAsync(last.AppFileId!.Value)).Data));
+        row = Assert.Single(await FindInvoices(number));
+        Assert.EndsWith("Niv. 2 - Deuxième relance", row.LastDunningInfo);
+        Assert.Null(row.DunningLevelToApply);
     }
 
     [Fact]
