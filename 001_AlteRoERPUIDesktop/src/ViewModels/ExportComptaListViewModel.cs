@@ -3,6 +3,7 @@ using Accecia.Framework.Net.Core.Model.Enums;
 using Accecia.Framework.Net.Core.Model.Service;
 using Accecia.Framework.Net.UI.Core.Messages;
 using Accecia.Framework.Net.UI.WPF.Configuration;
+using Accecia.Framework.Net.UI.WPF.Helpers;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -14,6 +15,7 @@ using AlteRo.ERP.UI.Shared.Model.ToEdit;
 using AlteRo.ERP.UI.Shared.Services;
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.IO;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels
 {
@@ -82,6 +84,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         public override void OnSelectionChanged()
         {
             DeleteSelectionCommand.NotifyCanExecuteChanged();
+            OpenExportFileCommand.NotifyCanExecuteChanged();
             LoadDocumentsCommand.Execute(null);
         }
 
@@ -137,6 +140,21 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             {
                 IsBusy = false;
             }
+        }
+
+        /// <summary>
+        /// Writes the selected export's content under its file name in the temp folder, over any
+        /// earlier copy, and opens it with its program.
+        /// </summary>
+        [RelayCommand(CanExecute = nameof(CanDeleteSelection))]
+        private async Task OpenExportFileAsync()
+        {
+            if (SelectedItem is null) return;
+
+            string path = Path.Combine(Path.GetTempPath(), SelectedItem.ExportFileName);
+            await File.WriteAllTextAsync(path, SelectedItem.Contenu);
+            if (!ProcessHelper.TryOpenFileViaProcess(path))
+                NotifyError($"Impossible d'ouvrir {SelectedItem.ExportFileName}.");
         }
 
         private bool CanDeleteSelection() => SelectedItem != null;
