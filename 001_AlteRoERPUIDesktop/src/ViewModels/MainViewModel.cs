@@ -4,6 +4,7 @@ using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using AlteRo.ERP.UI.Desktop.View.Controls;
+using AlteRo.ERP.UI.Desktop.Views;
 using AlteRo.ERP.UI.Shared.Services;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -13,7 +14,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
     /// <summary>
     /// The shell of the main window. Its content (UI.CurrentViewModel) is first the update check,
     /// then the sign-in once the application is up to date, then the first menu entry (the
-    /// dashboard) once signed in. It also shows the signed-in user and lets them switch company.
+    /// dashboard) once signed in. It also shows the signed-in user, lets them switch company and
+    /// opens About.
     /// </summary>
     public partial class MainViewModel : ERPViewModelBase
     {
@@ -115,6 +117,13 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             entries.Add(new NavMenuItemModel(FacturationViewModel.ViewTitle, FacturationViewModel.ViewIcon, Navigate<FacturationViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.Facturation_Read));
             MenuItems = new ObservableCollection<NavMenuItemModel>(entries.Where(e => _accountStore.HasRequiredPermission(e.RequiredPermission)));
         }
+
+        /// <summary>
+        /// AboutView binds only App's static values. It gets a bare data context: given the shell,
+        /// the UI service would run the shell's initialization again.
+        /// </summary>
+        [RelayCommand]
+        private Task ShowAboutAsync() => UI.ShowDialogAsync<AboutView, object>(new object());
 
         private IRelayCommand Navigate<TViewModel>() where TViewModel : class
             => new RelayCommand(() => UI.NavigateTo<TViewModel>());
