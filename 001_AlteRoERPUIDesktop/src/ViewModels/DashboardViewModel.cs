@@ -2,8 +2,10 @@ using Accecia.Framework.Net.Core.Logging;
 using Accecia.Framework.Net.UI.WPF.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using System.Collections.ObjectModel;
 using AlteRo.ERP.Shared.Model.Service;
+using AlteRo.ERP.UI.Shared.Messages;
 using AlteRo.ERP.UI.Shared.Services;
 using static AlteRo.ERP.Shared.Enums;
 using AlteRo.ERP.Shared.Model;
@@ -69,6 +71,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             _erpService = erpService;
             _accountStore = accountStore;
             _logger = logger;
+            // A company switch reloads the indicators for the new company.
+            WeakReferenceMessenger.Default.Register<DashboardViewModel, CompanyChangedMessage>(this, (vm, _) => vm.LoadDataCommand.Execute(null));
         }
 
         protected override async System.Threading.Tasks.Task InitializeAsync()

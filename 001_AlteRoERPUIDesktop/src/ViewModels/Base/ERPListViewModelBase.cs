@@ -4,18 +4,20 @@ using Accecia.Framework.Net.UI.WPF.Configuration;
 using Accecia.Framework.Net.UI.WPF.Services;
 using Accecia.Framework.Net.UI.WPF.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using AlteRo.ERP.UI.Desktop.Configuration;
 using AlteRo.ERP.UI.Desktop.Services;
+using AlteRo.ERP.UI.Shared.Messages;
 using AlteRo.ERP.UI.Shared.Services;
 
 namespace AlteRo.ERP.UI.Desktop.ViewModels.Base
 {
     /// <summary>
     /// Shared base for list screens: paging, sorting and directory items are set up once the
-    /// service is known.
+    /// service is known. A company switch searches again.
     /// </summary>
     public abstract class ERPListViewModelBase<TEntity,TSettings>
-        : DesktopListViewModelBase<TEntity, TSettings>
+        : DesktopListViewModelBase<TEntity, TSettings>, IRecipient<CompanyChangedMessage>
         where TEntity : class, new()
         where TSettings : ERPViewSettings, new()
     {
@@ -93,6 +95,11 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels.Base
         protected override void RefreshCommandsState()
         {
             SearchCommand.NotifyCanExecuteChanged();
+        }
+
+        public void Receive(CompanyChangedMessage message)
+        {
+            SearchCommand.Execute(null);
         }
     }
 }
