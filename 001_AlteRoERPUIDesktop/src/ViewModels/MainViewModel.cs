@@ -20,18 +20,19 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
     public partial class MainViewModel : ERPViewModelBase
     {
         private readonly ERPAccountStore _accountStore;
+        private readonly IERPService _erpService;
 
         public ERPAccountStore AccountStore => _accountStore;
 
         /// <summary>
-        /// Built at sign-in from the entries the user's rights allow.
+        /// Built from the entries the user's rights in the session's company allow.
         /// </summary>
         [ObservableProperty]
         private ObservableCollection<NavMenuItemModel> menuItems = new();
 
         /// <summary>
         /// The session's company; choosing another one from the user's AvailableCompanies switches
-        /// the store to it.
+        /// the store to it and loads the user's rights there.
         /// </summary>
         public AppCompanyToList? CurrentCompany
         {
@@ -39,15 +40,19 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             set
             {
                 if (value != null)
+                {
                     _accountStore.SwitchCompany(value);
+                    _ = LoadCompanyRightsAsync();
+                }
             }
         }
 
-        public MainViewModel(IAppLogger<MainViewModel> logger, IDesktopUIService uiService, ERPAccountStore accountStore)
+        public MainViewModel(IAppLogger<MainViewModel> logger, IDesktopUIService uiService, ERPAccountStore accountStore, IERPService erpService)
             : base(logger, uiService)
         {
             Title = App.AppName;
             _accountStore = accountStore;
+            _erpService = erpService;
             _accountStore.PropertyChanged += (_, e) =>
             {
                 if (e.PropertyName == nameof(ERPAccountStore.CurrentCompany))
@@ -93,16 +98,28 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 ShowSignedIn();
         }
 
-        private void ShowSignedIn()
+        private async void ShowSignedIn()
         {
             if (_accountStore.CurrentUser?.AvailableCompanies.FirstOrDefault() is { } company)
                 _accountStore.SwitchCompany(company);
 
-            BuildMenu();
+            await LoadCompanyRightsAsync();
             if (MenuItems.FirstOrDefault() is { } home)
                 home.Command.Execute(null);
             else
                 UI.ClearCurrentViewModel();
+        }
+
+        /// <summary>
+        /// Sign-in gives the union of the user's rights over all companies; the user gets those
+        /// of the session's company instead (none when the server gives no answer), then the menu
+        /// is rebuilt from them.
+        /// </summary>
+        private async Task LoadCompanyRightsAsync()
+        {
+            if (_accountStore.CurrentUser is { } user && _accountStore.CurrentCompany is { } company)
+                user.AccessRights = await _erpService.Security_GetUserRightsAsync(user.Id, company.Id) ?? 0;
+            BuildMenu();
         }
 
         private void BuildMenu()
