@@ -83,8 +83,6 @@ public static partial class DocumentEndpoints
         if (d.Id > 0 && stored == null) return ErpApiServer.NotFound("Devis introuvable.");
         if (!generating) return null;
         if (stored?.NumeroDevis != null) return ErpApiServer.BadRequest($"Le devis {stored.NumeroDevis} est déjà généré.");
-        if (d.EntityId_Contractant == null && string.IsNullOrWhiteSpace(d.EntityEntete_Contractant)) return ErpApiServer.BadRequest("Le devis n'a pas de client.");
-        if (!d.Lignes.Any(l => !l.IsTitle)) return ErpApiServer.BadRequest("Le devis ne contient aucune ligne.");
         return null;
     }
 

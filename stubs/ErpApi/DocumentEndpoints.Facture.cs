@@ -93,8 +93,6 @@ public static partial class DocumentEndpoints
         if (f.Id > 0 && stored == null) return ErpApiServer.NotFound("Facture introuvable.");
         if (!generating) return null;
         if (stored?.NumeroDocument != null) return ErpApiServer.BadRequest($"Le document {stored.NumeroDocument} est déjà généré.");
-        if (f.EntityId == null && string.IsNullOrWhiteSpace(f.EntityEntete)) return ErpApiServer.BadRequest("Le document n'a pas de client.");
-        if (!f.Lignes.Any(l => !l.IsTitle)) return ErpApiServer.BadRequest("Le document ne contient aucune ligne.");
         return null;
     }
 

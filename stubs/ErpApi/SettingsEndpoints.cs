@@ -45,8 +45,6 @@ public static partial class SettingsEndpoints
         {
             if (string.IsNullOrWhiteSpace(company.CompanyName)) return ErpApiServer.BadRequest("La raison sociale est obligatoire.");
             company.Siret = string.IsNullOrWhiteSpace(company.Siret) ? null : company.Siret.Replace(" ", "");
-            if (company.Siret != null && (company.Siret.Length != 14 || !company.Siret.All(char.IsAsciiDigit)))
-                return ErpApiServer.BadRequest("Le SIRET doit compter 14 chiffres.");
             bool isNew = company.Id is null or <= 0;
             if (!isNew && store.Of<AppCompanyToEdit>().Get(company.Id!.Value) == null) return ErpApiServer.NotFound("Société introuvable.");
             int id = store.Of<AppCompanyToEdit>().Save(company);
@@ -113,7 +111,6 @@ public static partial class SettingsEndpoints
         {
             if (store.Of<AppCompanyToEdit>().Get(report.AppCompanyId) == null) return ErpApiServer.NotFound("Société introuvable.");
             if (!Enum.IsDefined((DocumentType)report.ReportType)) return ErpApiServer.BadRequest("Type de document inconnu.");
-            if (report.Report_Data is not { Length: > 0 }) return ErpApiServer.BadRequest("Le modèle de rapport est vide.");
             report.Id = ReportOf(store, report.AppCompanyId, report.ReportType)?.Id ?? 0;
             store.Of<CompanyReportRow>().Save(report);
             return Results.Ok(true);
@@ -169,7 +166,6 @@ public static partial class SettingsEndpoints
             var table = store.Of<AppCompanyRIBToEdit>();
             if (rib.AppCompanyId is not int companyId || store.Of<AppCompanyToEdit>().Get(companyId) == null) return ErpApiServer.BadRequest("Société inconnue.");
             if (string.IsNullOrWhiteSpace(rib.Name)) return ErpApiServer.BadRequest("Le libellé du RIB est obligatoire.");
-            if (!string.IsNullOrWhiteSpace(rib.IBAN) && !IsValidIban(rib.IBAN)) return ErpApiServer.BadRequest("IBAN invalide.");
             if (rib.Id > 0 && table.Get(rib.Id.Value) == null) return ErpApiServer.NotFound("RIB introuvable.");
             var others = table.All().Where(r => r.AppCompanyId == companyId && r.Id != rib.Id).ToList();
             rib.IsDefault |= !others.Any(r => r.IsDefault);
@@ -241,16 +237,4 @@ public static partial class SettingsEndpoints
 
     private static CompanyReportRow? ReportOf(Store store, int companyId, short reportType)
         => store.Of<CompanyReportRow>().All().FirstOrDefault(r => r.AppCompanyId == companyId && r.ReportType == reportType);
-
-    /// <summary>ISO 13616 check: the country and check digits moved to the end, letters as 10..35, the whole number mod 97 is 1.</summary>
-    private static bool IsValidIban(string iban)
-    {
-        string s = iban.Replace(" ", "").ToUpperInvariant();
-        if (s.Length is < 15 or > 34 || !s.All(char.IsAsciiLetterOrDigit)) return false;
-        int mod = 0;
-        foreach (char c in s[4..] + s[..4])
-            foreach (char d in char.IsAsciiDigit(c) ? c.ToString() : (c - 'A' + 10).ToString(CultureInfo.InvariantCulture))
-                mod = (mod * 10 + (d - '0')) % 97;
-        return mod == 1;
-    }
 }

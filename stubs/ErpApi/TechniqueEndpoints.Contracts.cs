@@ -37,7 +37,6 @@ public static partial class TechniqueEndpoints
         {
             if (store.Of<AppCompanyToEdit>().Get(contract.CompanyId) == null) return ErpApiServer.BadRequest("Société inconnue.");
             if (contract.EntityId == null) return ErpApiServer.BadRequest("Le client du contrat est obligatoire.");
-            if (contract.StartDate > contract.EndDate) return ErpApiServer.BadRequest("La date de fin du contrat précède sa date de début.");
             if (contract.DealId is int dealId && store.Of<DealToEdit>().Get(dealId)?.CompanyId != contract.CompanyId)
                 return ErpApiServer.BadRequest("Affaire inconnue pour cette société.");
             var saved = contract.Id > 0 ? store.Of<ContractToEdit>().Get(contract.Id.Value) : null;

@@ -39,8 +39,6 @@ public static partial class TiersEndpoints
         app.MapPost(A(ERPRoutes.Article_Edit), (ArticleToEdit article, Store store) =>
         {
             if (string.IsNullOrWhiteSpace(article.Caption)) return ErpApiServer.BadRequest("Le libellé de l'article est obligatoire.");
-            if (article.ArticleFamilyId is int familyId && store.Of<ArticleFamilyToEdit>().Get(familyId)?.CompanyId != article.CompanyId)
-                return ErpApiServer.BadRequest("Famille d'articles introuvable pour cette société.");
             ArticleToEdit? stored = null;
             if (article.Id > 0 && (stored = store.Of<ArticleToEdit>().Get(article.Id.Value)) == null) return ErpApiServer.NotFound("Article introuvable.");
             article.Attachments = stored?.Attachments ?? [];

@@ -143,7 +143,7 @@ public partial class ERPService : FileService<BAuthenticatedUser>, IERPService
         /// </summary>
         public async Task<ApiResult<DeleteResult?>> Deal_DeleteAsync(int dealId)
         {
-            // Only deal and quote deletions go through DeleteRequest; the outcome comes back as a
+            // Like every delete, it goes through DeleteRequest; the outcome comes back as a
             // DeleteResult rather than a bare success flag.
             ApiResult<DeleteResult?> result = await PostAsync<DeleteResult?>(Routes.Combine("dealcontroller", "dealdelete"), new DeleteRequest(dealId), CancellationToken.None);
             if (!result.IsSuccess)

@@ -203,7 +203,7 @@ namespace AlteRo.ERP.UI.Shared.Services
 
         #region Intervention
         /// <summary>
-        /// These intervention, numbering, user and group calls take a required cancellation token
+        /// These intervention, numbering, user and group calls take an optional cancellation token
         /// and lack the Async suffix, yet they still return tasks and must be awaited.
         /// </summary>
         Task<ApiResult<InterventionSearchResponse>> Interventions_Search(InterventionSearchRequest searchRequest, CancellationToken cancelToken = default);

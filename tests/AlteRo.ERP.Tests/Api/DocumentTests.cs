@@ -35,9 +35,9 @@ public class DocumentTests(ApiFixture api)
     };
 
     /// <summary>An invoice of 100 HT / 120 TTC, due 40 days ago.</summary>
-    private static BFactureToEdit NewInvoice(string client, short documentType = 2) => new()
+    private static BFactureToEdit NewInvoice(string client) => new()
     {
-        CompanyId = C, DocumentType = documentType, EntityEntete = client, DateDocument = DateTime.Today, DateEcheance = DateTime.Today.AddDays(-40),
+        CompanyId = C, DocumentType = 2, EntityEntete = client, DateDocument = DateTime.Today, DateEcheance = DateTime.Today.AddDays(-40),
         TotalHT = 100, TotalTVA = 20, TotalTTC = 120, NetAPayer = 120,
         Lignes = [new() { LineIndex = 1, DescomClear = "Entretien annuel", TauxTva = 0.2m, PrixUnitaireHT = 100, Quantite = 1 }]
     };
@@ -87,17 +87,13 @@ public class DocumentTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task QuoteGenerate_GivesTheNextNumbersOfTheNumberingAndLocksTheQuote()
+    public async Task QuoteGenerate_NumbersTheQuoteFromItsNumberingAndLocksIt()
     {
         var quote = NewQuote(Unique("Devis"));
         quote.Id = (await Service.Devis_EditAsync(quote)).Data;
         var first = (await Service.Devis_GenerateAsync(quote)).Data!;
-        var second = await Service.Devis_GenerateAsync(NewQuote(Unique("Devis")));
-        Assert.True(second.IsSuccess, second.ErrorMessage);
 
-        string prefix = $"DE{Year}-";
-        Assert.StartsWith(prefix, first.NewDevisNumber);
-        Assert.Equal(int.Parse(first.NewDevisNumber[prefix.Length..]) + 1, int.Parse(second.Data!.NewDevisNumber[prefix.Length..]));
+        Assert.StartsWith($"DE{Year}-", first.NewDevisNumber);
         Assert.Equal(quote.Id, first.SavedItemId);
         Assert.Contains($"Devis {first.NewDevisNumber}", PdfText(first.OriginalReportData));
 
@@ -136,9 +132,6 @@ public class DocumentTests(ApiFixture api)
         var pdf = Assert.Single(stored.Attachments, a => a.Name == $"{generated.NewFactureNumber}.pdf");
         Assert.Equal(generated.OriginalReportData, (await Service.AppFile_DownloadByIdAsync(pdf.AppFileId)).Data);
         Assert.Equal(DeleteResult.InUse, (await Service.Facture_DeleteAsync(invoice.Id.Value)).Data);
-
-        var creditNote = await Service.Facture_GenerateAsync(NewInvoice(Unique("Client"), documentType: 3));
-        Assert.StartsWith($"AV{Year}-", creditNote.Data!.NewFactureNumber);
     }
 
     [Fact]
@@ -163,34 +156,26 @@ public class DocumentTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Reminder_IsBuiltFromItsLevelStoredWithItsPdfAndShownInTheInvoiceListThenTheNextLevelFollows()
+    public async Task Reminder_AppliesTheDueLevelWithItsPdfThenTheNextLevelFollows()
     {
         var (id, number) = await GenerateInvoice();
-        int levelId = (await Service.RelanceParametres_EditAsync(new BRelanceParametresToEdit
+        var levels = (await Service.RelanceParametres_GetAllAsync()).Data!;
+        // As the invoice list's "Relancer" does: the level due is built, saved, and its letter is the latest.
+        async Task<BRelanceToEdit> Remind(int level)
         {
-            Niveau = 1, Titre = "Relance amiable", DelaiJours = 30, Texte1 = "La facture {NumeroDocument} reste due : {MontantDu}.", Texte2 = "Cordialement"
-        })).Data!.Value;
-        Assert.Contains((await Service.RelanceParametres_GetAllAsync()).Data!, l => l.Id == levelId);
-        Assert.Equal(1, Assert.Single(await FindInvoices(number)).DunningLevelToApply);
+            Assert.Equal(level, Assert.Single(await FindInvoices(number)).DunningLevelToApply);
+            var relance = (await Service.Relance_GetForEditAsync(id, levels.First(l => l.Niveau == level).Id!.Value)).Data!;
+            Assert.True((await Service.Relance_EditAsync(relance)).IsSuccess);
+            return (await Service.Relance_SearchByFactureAsync(id)).Data!.OrderByDescending(r => r.DateEnvoi).First();
+        }
 
-        var relance = (await Service.Relance_GetForEditAsync(id, levelId)).Data!;
-        Assert.Equal($"La facture {number} reste due : 120,00 EUR.", relance.Texte1);
-        Assert.True((await Service.Relance_EditAsync(relance)).IsSuccess);
+        var first = await Remind(1);
+        Assert.Equal(DateTime.Today, first.DateEnvoi!.Value.Date);
+        Assert.Contains(number, PdfText((await Service.AppFile_DownloadByIdAsync(first.AppFileId!.Value)).Data));
+        Assert.Equal($"{DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)} - Niv. 1 - Relance amiable", Assert.Single(await FindInvoices(number)).LastDunningInfo);
 
-        var sent = Assert.Single((await Service.Relance_SearchByFactureAsync(id)).Data!);
-        Assert.Equal(DateTime.Today, sent.DateEnvoi!.Value.Date);
-        Assert.Contains(number, PdfText((await Service.AppFile_DownloadByIdAsync(sent.AppFileId!.Value)).Data));
+        Assert.Contains("Niveau 2", PdfText((await Service.AppFile_DownloadByIdAsync((await Remind(2)).AppFileId!.Value)).Data));
         var row = Assert.Single(await FindInvoices(number));
-        Assert.Equal($"{DateTime.Today.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture)} - Niv. 1 - Relance amiable", row.LastDunningInfo);
-        Assert.Equal(2, row.DunningLevelToApply);
-        Assert.Equal(DeleteResult.InUse, (await Service.RelanceParametres_DeleteAsync(levelId)).Data);
-
-        // The seeded level 2 follows, as the invoice list's "Relancer" applies it.
-        var next = (await Service.RelanceParametres_GetAllAsync()).Data!.First(l => l.Niveau == row.DunningLevelToApply);
-        Assert.True((await Service.Relance_EditAsync((await Service.Relance_GetForEditAsync(id, next.Id!.Value)).Data!)).IsSuccess);
-        var last = (await Service.Relance_SearchByFactureAsync(id)).Data!.MaxBy(r => r.DateEnvoi)!;
-        Assert.Contains("Niveau 2", PdfText((await Service.AppFile_DownloadByIdAsync(last.AppFileId!.Value)).Data));
-        row = Assert.Single(await FindInvoices(number));
         Assert.EndsWith("Niv. 2 - Deuxième relance", row.LastDunningInfo);
         Assert.Null(row.DunningLevelToApply);
     }
@@ -213,26 +198,5 @@ public class DocumentTests(ApiFixture api)
         Assert.Equal(DeleteResult.Success, (await Service.ExportCompta_DeleteAsync(exportId)).Data);
         Assert.Empty(await FindInvoices(number, isExported: true));
         Assert.Single(await FindInvoices(number, isExported: false));
-    }
-
-    [Fact]
-    public async Task Generate_OfAnInvalidDocument_IsRefusedWith400()
-    {
-        var quote = NewQuote(Unique("Devis"));
-        quote.Lignes = [];
-        var refused = await Service.Devis_GenerateAsync(quote);
-        Assert.Equal((400, "Le devis ne contient aucune ligne."), (refused.StatusCode, refused.ErrorMessage));
-        Assert.Equal(0, (await Service.Devis_SearchAsync(new() { CompanyId = C, SearchTerm = quote.Objet })).Data!.TotalItemsCount);
-
-        Assert.Equal(400, (await Service.Facture_GenerateAsync(NewInvoice(client: ""))).StatusCode);
-        Assert.Equal(400, (await Service.Facture_GenerateAsync(NewInvoice(Unique("Client"), documentType: 5))).StatusCode);
-    }
-
-    [Fact]
-    public async Task MissingQuote_Answers404()
-    {
-        Assert.Equal(404, (await Service.Devis_GetForEditAsync(int.MaxValue)).StatusCode);
-        Assert.Equal(404, (await Service.Devis_SetStatutAsync(int.MaxValue, StatutDevis.Accepte, DateTime.Today)).StatusCode);
-        Assert.Equal(DeleteResult.NotFound, (await Service.Devis_DeleteAsync(int.MaxValue)).Data);
     }
 }

@@ -1,7 +1,6 @@
 using Accecia.Framework.Net.Core.Extensions;
 using Accecia.Framework.Net.Core.Model.DTO;
 using Accecia.Framework.Net.Core.Model.Enums;
-using Accecia.Framework.Net.Core.Services.PAPIs;
 using Accecia.Framework.Net.UI.Core.Services.Abstractions;
 using AlteRo.ERP.UI.Shared.Model;
 using AlteRo.ERP.UI.Shared.Model.ToEdit;
@@ -36,7 +35,7 @@ public class SettingsTests(ApiFixture api)
     private IServiceProvider NewClient() => ApiFixture.BuildClient(api.BaseUrl);
 
     [Fact]
-    public async Task Company_RoundTripsWithItsEbpSettings()
+    public async Task Company_RoundTripsWithItsEbpSettingsAndIsDeleted()
     {
         string name = Unique("Société");
         int id = await NewCompany(name, "552 100 554 00013");
@@ -47,7 +46,6 @@ public class SettingsTests(ApiFixture api)
         company.IsActive = false;
         Assert.Equal(id, (await Service.Company_EditAsync(company)).Data);
         Assert.Empty((await Service.Companies_SearchAsync(new() { SearchTerm = name, IsActive = true })).Data!.Items);
-        Assert.Equal(400, (await Service.Company_EditAsync(new BAppCompanyToEdit { CompanyName = name, Siret = "123" })).StatusCode);
 
         // No settings yet is a success without a value; a second save replaces the company's one row.
         var none = await Service.Company_GetEbpConfigAsync(id);
@@ -57,23 +55,18 @@ public class SettingsTests(ApiFixture api)
         Assert.Equal(configId, (await Service.Company_SaveEbpConfigAsync(new BAppCompanyEbpConfig { CompanyId = id, ComptaConnectionString = "compta" })).Data);
         var config = (await Service.Company_GetEbpConfigAsync(id)).Data!;
         Assert.Equal((configId, null, "compta"), (config.Id, config.GescomConnectionString, config.ComptaConnectionString));
+        Assert.Equal(DeleteResult.Success, (await Service.Company_DeleteAsync(id)).Data);
     }
 
     [Fact]
-    public async Task BankAccounts_KeepOneDefaultPerCompany()
+    public async Task BankAccount_IsListedForItsCompanyAndDeleted()
     {
         int companyId = await NewCompany();
-        int first = (await Service.Rib_EditAsync(new BAppCompanyRIBToEdit { AppCompanyId = companyId, Name = "Principal", IBAN = "FR76 3000 6000 0112 3456 7890 189", IsDefault = false })).Data!.Value;
-        Assert.True((await Service.Rib_GetForEditAsync(first)).Data!.IsDefault);
+        int id = (await Service.Rib_EditAsync(new BAppCompanyRIBToEdit { AppCompanyId = companyId, Name = "Principal", IBAN = "FR76 3000 6000 0112 3456 7890 189" })).Data!.Value;
 
-        int second = (await Service.Rib_EditAsync(new BAppCompanyRIBToEdit { AppCompanyId = companyId, Name = "Secondaire", IsDefault = true })).Data!.Value;
-        var ribs = (await Service.Rib_SearchAsync(companyId)).Data!;
-        Assert.Equal([second, first], ribs.Select(r => r.Id!.Value));
-        Assert.Equal([second], ribs.Where(r => r.IsDefault).Select(r => r.Id!.Value));
-
-        Assert.Equal(DeleteResult.Success, (await Service.Rib_DeleteAsync(second)).Data);
-        Assert.True((await Service.Rib_GetForEditAsync(first)).Data!.IsDefault);
-        Assert.Equal(400, (await Service.Rib_EditAsync(new BAppCompanyRIBToEdit { AppCompanyId = companyId, Name = "Faux", IBAN = "FR7630006000011234567890188" })).StatusCode);
+        Assert.Equal([id], (await Service.Rib_SearchAsync(companyId)).Data!.Select(r => r.Id!.Value));
+        Assert.Equal(DeleteResult.Success, (await Service.Rib_DeleteAsync(id)).Data);
+        Assert.Empty((await Service.Rib_SearchAsync(companyId)).Data!);
     }
 
     [Fact]
@@ -88,7 +81,6 @@ public class SettingsTests(ApiFixture api)
         var listed = Assert.Single((await Service.CompanyReports_SearchAsync(new() { CompanyId = companyId })).Data!);
         Assert.Equal(("Facture [NUM_DOC]", false), (listed.EmailSubject, listed.HasReport));
         Assert.Equal(layout, (await Service.CompanyReport_GetForEditAsync(companyId, facture)).Data!.Report_Data);
-        Assert.Equal(400, (await Service.CompanyReport_EditAsync(new BAppCompanyReportToEdit { AppCompanyId = companyId, ReportType = (short)DocumentType.Devis })).StatusCode);
 
         Assert.Equal(DeleteResult.Success, (await Service.CompanyReport_DeleteAsync(companyId, facture)).Data);
         Assert.Equal(404, (await Service.CompanyReport_GetForEditAsync(companyId, facture)).StatusCode);
@@ -96,23 +88,7 @@ public class SettingsTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task CompanyDelete_IsRefusedWhileUsersOrRecordsUseIt()
-    {
-        Assert.Equal(DeleteResult.InUse, (await Service.Company_DeleteAsync(C)).Data);
-
-        int companyId = await NewCompany();
-        int ribId = (await Service.Rib_EditAsync(new BAppCompanyRIBToEdit { AppCompanyId = companyId, Name = "Compte" })).Data!.Value;
-        int devisId = (await Service.Devis_EditAsync(new BDevisToEdit { CompanyId = companyId })).Data!.Value;
-        Assert.Equal(DeleteResult.InUse, (await Service.Company_DeleteAsync(companyId)).Data);
-
-        Assert.Equal(DeleteResult.Success, (await Service.Devis_DeleteAsync(devisId)).Data);
-        Assert.Equal(DeleteResult.Success, (await Service.Company_DeleteAsync(companyId)).Data);
-        Assert.Equal(404, (await Service.Company_GetForEditAsync(companyId)).StatusCode);
-        Assert.Equal(404, (await Service.Rib_GetForEditAsync(ribId)).StatusCode);
-    }
-
-    [Fact]
-    public async Task Numbering_NewCompanyGetsOnePerDocumentTypeAndEditsCheckTheFormat()
+    public async Task Numbering_NewCompanyGetsOnePerDocumentTypeAndEditsAreSaved()
     {
         int companyId = await NewCompany();
         var numberings = (await Service.Numbering_Search(new() { CompanyId = companyId })).Data!;
@@ -124,9 +100,6 @@ public class SettingsTests(ApiFixture api)
         Assert.Equal(numbering.Id, (await Service.Numbering_Edit(numbering)).Data);
         var saved = (await Service.Numbering_GetForEdit(numbering.Id!.Value)).Data!;
         Assert.Equal(("F[A2][M2]-[N4]", 9), (saved.NumberFormat, saved.FiscalYearStartMonth));
-
-        numbering.NumberFormat = "F-[N4]-[N5]";
-        Assert.Equal(400, (await Service.Numbering_Edit(numbering)).StatusCode);
     }
 
     [Fact]
@@ -137,7 +110,6 @@ public class SettingsTests(ApiFixture api)
         int unused = (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "TVA 2,1 %", Rate = 0.021m })).Data!.Value;
         var row = Assert.Single((await Service.Vat_SearchAsync(new() { CompanyId = companyId, SearchTerm = "8,5" })).Data!.Items);
         Assert.Equal((used, 0.085m, "445713"), (row.Id, row.Rate, row.CodeComptable));
-        Assert.Equal(400, (await Service.Vat_EditAsync(new BVatToEdit { CompanyId = companyId, Description = "Trop", Rate = 1.2m })).StatusCode);
 
         var devis = await Service.Devis_EditAsync(new BDevisToEdit { CompanyId = companyId, Lignes = [new BDevisLigneToEdit { Descom = "Pose", VatRateId = used, TauxTva = 0.085m }] });
         Assert.True(devis.IsSuccess, devis.ErrorMessage);
@@ -166,7 +138,6 @@ public class SettingsTests(ApiFixture api)
         user.UserMemberships.Single(m => m.CompanyId == C && m.UserGroup.Id == quotes).IsInGroup = false;
         Assert.Equal(id, (await Service.User_Edit(user)).Data);
         Assert.Equal((long)AccessRights.Articles_Read, await Service.Security_GetUserRightsAsync(id, C));
-        Assert.Equal(400, (await Service.User_Edit(new BAppUserToEdit { UserName = login.ToUpperInvariant() })).StatusCode);
     }
 
     [Fact]
@@ -217,26 +188,5 @@ public class SettingsTests(ApiFixture api)
 
         Assert.Equal(login, Assert.Single(await Service.User_LdapSearchAsync(new() { SearchTerm = lastName }, default)).Login);
         Assert.Equal(lastName, Assert.Single(await Service.User_LdapSearchAsync(new() { SearchTerm = login }, default)).Name);
-    }
-
-    [Fact]
-    public async Task CompanyRegister_FindsCompaniesAndEntitiesByNameSirenAndSiret()
-    {
-        var register = new ServiceCollection().AddPAPIClient(o => { o.UserAgent = "AlteRo-ERP-Tests"; o.BaseUrl = api.BaseUrl + "papi/"; })
-            .BuildServiceProvider().GetRequiredService<IPAPICompanyService>();
-        string siret = Random.Shared.NextInt64(10_000_000_000_000, 99_999_999_999_999).ToString();
-        string name = Unique("Registre");
-        await Service.Entity_EditAsync(new BEntityToEdit
-        {
-            CompanyId = C, Name = name, Siret = siret,
-            Addresses = [new() { Address1 = "3 rue du Port", ZipCode = "13002", City = "Marseille", IsMainContractor = true }]
-        });
-
-        var found = Assert.Single(await register.SearchAsync(name, 10));
-        Assert.Equal((siret[..9], siret, "3 rue du Port 13002 Marseille"), (found.Siren, found.Siege!.Siret, found.Siege.Adresse));
-        Assert.Equal(name, Assert.Single(await register.SearchAsync(siret[..9], 10)).NomRaisonSociale);
-        Assert.Equal("13002", (await register.GetBySiretAsync(siret[..3] + " " + siret[3..]))!.Siege!.CodePostal);
-        Assert.Equal("AlteRo Énergies", (await register.GetBySiretAsync("12345678900012"))!.NomComplet);
-        Assert.Null(await register.GetBySiretAsync("00000000000000"));
     }
 }

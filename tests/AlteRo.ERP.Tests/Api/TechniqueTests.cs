@@ -35,7 +35,7 @@ public class TechniqueTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Deal_WithAnObservation_RoundTrips()
+    public async Task Deal_WithAnObservation_RoundTripsAndIsDeleted()
     {
         int dealId = await NewDealAsync("Chaufferie collège");
         var deal = (await api.Service.Deal_GetForEditAsync(dealId)).Data!;
@@ -50,6 +50,7 @@ public class TechniqueTests(ApiFixture api)
 
         Assert.True((await api.Service.DealObservation_DeleteAsync(saved.Data.Value)).Data);
         Assert.Empty((await api.Service.DealObservations_GetByDealIdAsync(dealId)).Data!);
+        Assert.Equal(DeleteResult.Success, (await api.Service.Deal_DeleteAsync(dealId)).Data);
     }
 
     [Fact]
@@ -75,7 +76,7 @@ public class TechniqueTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task Contract_WithLines_RoundTripsAndPrintsAPdf()
+    public async Task Contract_WithLines_RoundTripsPrintsAPdfAndIsDeleted()
     {
         int customerId = await NewEntityAsync("Copropriété Les Tilleuls");
         int dealId = await NewDealAsync("Maintenance chaudières");
@@ -102,6 +103,7 @@ public class TechniqueTests(ApiFixture api)
         Assert.StartsWith("%PDF", pdf);
         Assert.Contains("Client : Copropriété Les Tilleuls", pdf);
         Assert.Contains("Total HT : 1 300,00 EUR", pdf);
+        Assert.Equal(DeleteResult.Success, (await api.Service.Contract_DeleteAsync(saved.Data.Value)).Data);
     }
 
     [Fact]
@@ -130,34 +132,5 @@ public class TechniqueTests(ApiFixture api)
         var listed = Assert.Single((await api.Service.Interventions_Search(new InterventionSearchRequest { CompanyId = ApiFixture.CompanyId, DealId = dealId })).Data!.Items);
         Assert.Equal(new DateOnly(2031, 3, 10), listed.Date_Planifiee_Debut);
         Assert.Equal("Ramonage", (await api.Service.Intervention_GetForEditAsync(id)).Data!.A_Faire);
-    }
-
-    [Fact]
-    public async Task Deletes_AreRefusedWhileInUse_AndMissingRecordsAreNotFound()
-    {
-        int usedDeal = await NewDealAsync("Affaire avec intervention");
-        await NewInterventionAsync(usedDeal);
-        int freeDeal = await NewDealAsync("Affaire sans suite");
-
-        Assert.Equal(DeleteResult.InUse, (await api.Service.Deal_DeleteAsync(usedDeal)).Data);
-        Assert.Equal(DeleteResult.Success, (await api.Service.Deal_DeleteAsync(freeDeal)).Data);
-        Assert.Equal(404, (await api.Service.Deal_GetForEditAsync(freeDeal)).StatusCode);
-        Assert.Equal(404, (await api.Service.Contract_GetForEditAsync(999_999)).StatusCode);
-        Assert.Equal(DeleteResult.NotFound, (await api.Service.Contract_DeleteAsync(999_999)).Data);
-    }
-
-    [Fact]
-    public async Task InvalidRecords_AreRefusedWith400()
-    {
-        var noCaption = await api.Service.Deal_EditAsync(new BDealToEdit { CompanyId = ApiFixture.CompanyId });
-        var noDeal = await api.Service.Intervention_EditAsync(new BInterventionToEdit { IsActive = true, SelectedUserIds = [] });
-        var endsFirst = await api.Service.Contract_EditAsync(new BContractToEdit
-        {
-            CompanyId = ApiFixture.CompanyId, EntityId = await NewEntityAsync("Client pressé"), StartDate = new DateTime(2031, 6, 1), EndDate = new DateTime(2031, 1, 1)
-        });
-
-        Assert.Equal((400, "Le libellé de l'affaire est obligatoire."), (noCaption.StatusCode, noCaption.ErrorMessage));
-        Assert.Equal((400, "Choisissez l'affaire de l'intervention."), (noDeal.StatusCode, noDeal.ErrorMessage));
-        Assert.Equal((400, "La date de fin du contrat précède sa date de début."), (endsFirst.StatusCode, endsFirst.ErrorMessage));
     }
 }

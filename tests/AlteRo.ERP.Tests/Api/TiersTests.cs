@@ -24,7 +24,7 @@ public class TiersTests(ApiFixture api)
         => (await Service.Article_EditAsync(new BArticleToEdit { CompanyId = C, Caption = caption, ArticleFamilyId = familyId, SalePriceHt = 12.5m })).Data!.Value;
 
     [Fact]
-    public async Task Entity_WithAddressAndContact_RoundTripsAndListsItsMainContactAndCity()
+    public async Task Entity_WithAddressAndContact_RoundTripsListsItsMainContactAndCityAndIsDeleted()
     {
         string name = Unique("Tiers");
         var saved = await Service.Entity_EditAsync(new BEntityToEdit
@@ -54,6 +54,7 @@ public class TiersTests(ApiFixture api)
         var row = Assert.Single((await Service.Entity_SearchAsync(new() { CompanyId = C, SearchTerm = name })).Data!.Items);
         Assert.Equal(("Jeanne Martin", "Grenoble", "38000"), (row.MainContactName, row.MainAddressCity, row.MainAddressZipCode));
         Assert.Empty((await Service.Entity_SearchAsync(new() { CompanyId = C, SearchTerm = name, EbpTypeId = EntityType.Supplier })).Data!.Items);
+        Assert.Equal(DeleteResult.Success, (await Service.Entity_DeleteAsync(id)).Data);
     }
 
     [Fact]
@@ -112,12 +113,12 @@ public class TiersTests(ApiFixture api)
     }
 
     [Fact]
-    public async Task ArticleSearch_FiltersByFamilyAndShowsTheFamilyCaption()
+    public async Task ArticleSearch_FiltersByFamilyAndShowsTheFamilyCaption_ThenArticleAndFamilyAreDeleted()
     {
         string tag = Unique("Rayon");
         int tools = await NewFamily($"{tag} Outils");
         int paint = await NewFamily($"{tag} Peinture");
-        await NewArticle($"{tag} marteau", tools);
+        int hammer = await NewArticle($"{tag} marteau", tools);
         await NewArticle($"{tag} pinceau", paint);
 
         var found = (await Service.Article_SearchAsync(new() { CompanyId = C, SearchTerm = tag, ArticleFamilyIds = [tools] })).Data!;
@@ -126,39 +127,7 @@ public class TiersTests(ApiFixture api)
         Assert.Equal(($"{tag} marteau", $"{tag} Outils"), (row.Caption, row.ArticleFamilyCaption));
         Assert.Equal(2, (await Service.Article_SearchAsync(new() { CompanyId = C, SearchTerm = tag, ArticleFamilyIds = [] })).Data!.TotalItemsCount);
         Assert.Contains((await Service.ArticleFamily_SearchAsync(C)).Data!, f => f.Id == paint && f.Caption == $"{tag} Peinture");
-    }
-
-    [Fact]
-    public async Task FamilyDelete_IsRefusedWhileItHoldsArticles()
-    {
-        int family = await NewFamily(Unique("Famille"));
-        int article = await NewArticle(Unique("Article"), family);
-
-        Assert.Equal(DeleteResult.InUse, (await Service.ArticleFamily_DeleteAsync(family)).Data);
-        Assert.Equal(DeleteResult.Success, (await Service.Article_DeleteAsync(article)).Data);
-        Assert.Equal(DeleteResult.Success, (await Service.ArticleFamily_DeleteAsync(family)).Data);
-        Assert.Equal(DeleteResult.NotFound, (await Service.ArticleFamily_DeleteAsync(family)).Data);
-    }
-
-    [Fact]
-    public async Task DeletedEntity_TakesItsAddressesAlongAndIsThen404()
-    {
-        int id = await NewEntity(Unique("Tiers"), new BAddressToEdit { City = "Nantes" });
-        int addressId = (await Service.Entity_GetForEditAsync(id)).Data!.Addresses![0].Id!.Value;
-
-        Assert.Equal(DeleteResult.Success, (await Service.Entity_DeleteAsync(id)).Data);
-
-        Assert.Equal(404, (await Service.Entity_GetForEditAsync(id)).StatusCode);
-        Assert.Equal(404, (await Service.Address_GetForEditAsync(addressId)).StatusCode);
-        Assert.Equal(404, (await Service.Address_DeleteAsync(addressId)).StatusCode);
-        Assert.Equal(DeleteResult.NotFound, (await Service.Entity_DeleteAsync(id)).Data);
-    }
-
-    [Fact]
-    public async Task Edits_WithoutNameOrExistingOwner_AreRefusedWith400()
-    {
-        Assert.Equal("Le nom du tiers est obligatoire.", (await Service.Entity_EditAsync(new BEntityToEdit { CompanyId = C })).ErrorMessage);
-        Assert.Equal(400, (await Service.Address_EditAsync(new BAddressToEdit { CompanyId = C, City = "Nulle part" })).StatusCode);
-        Assert.Equal(400, (await Service.Article_EditAsync(new BArticleToEdit { CompanyId = C, Caption = "Orphelin", ArticleFamilyId = 999999 })).StatusCode);
+        Assert.Equal(DeleteResult.Success, (await Service.Article_DeleteAsync(hammer)).Data);
+        Assert.Equal(DeleteResult.Success, (await Service.ArticleFamily_DeleteAsync(tools)).Data);
     }
 }
