@@ -224,6 +224,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         {
             if (ItemToEdit != null)
             {
+                bool isNew = !(ItemToEdit.Id > 0);
                 var result = await _service.Company_EditAsync(ItemToEdit);
                 if (result != null && HandleApiResult(result))
                 {
@@ -231,6 +232,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     {
                         ItemToEdit.Id = result.Data.Value;
                         ItemToEdit2.CompanyId = result.Data.Value;
+                        // The server made the new company's numberings; they replace the blank ones shown so far.
+                        if (isNew)
+                            await LoadNumberingsAsync();
 
                         var resultEbp = await _service.Company_SaveEbpConfigAsync(ItemToEdit2);
                         if (resultEbp.IsSuccess)

@@ -196,6 +196,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             finally { IsBusy = false; }
         }
 
+        protected override bool CanSave() => base.CanSave() && !IsReadOnly;
+
         private bool CanGenerate() => ItemToEdit != null && !IsReadOnly;
 
         [RelayCommand(CanExecute = nameof(CanGenerate))]

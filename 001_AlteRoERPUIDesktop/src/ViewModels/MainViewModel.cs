@@ -21,6 +21,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
     {
         private readonly ERPAccountStore _accountStore;
         private readonly IERPService _erpService;
+        /// <summary>The screen each menu entry's command opens.</summary>
+        private readonly Dictionary<IRelayCommand, Type> _menuScreens = new();
 
         public ERPAccountStore AccountStore => _accountStore;
 
@@ -42,7 +44,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 if (value != null)
                 {
                     _accountStore.SwitchCompany(value);
-                    _ = LoadCompanyRightsAsync();
+                    _ = SwitchCompanyRightsAsync();
                 }
             }
         }
@@ -104,10 +106,25 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 _accountStore.SwitchCompany(company);
 
             await LoadCompanyRightsAsync();
+            ShowFirstEntry();
+        }
+
+        private void ShowFirstEntry()
+        {
             if (MenuItems.FirstOrDefault() is { } home)
                 home.Command.Execute(null);
             else
                 UI.ClearCurrentViewModel();
+        }
+
+        /// <summary>
+        /// After a switch the screen on show stays only while the new menu still has its entry.
+        /// </summary>
+        private async Task SwitchCompanyRightsAsync()
+        {
+            await LoadCompanyRightsAsync();
+            if (UI.CurrentViewModel is { } screen && !MenuItems.Any(e => _menuScreens[e.Command] == screen.GetType()))
+                ShowFirstEntry();
         }
 
         /// <summary>
@@ -124,6 +141,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
         private void BuildMenu()
         {
+            _menuScreens.Clear();
             var entries = new List<NavMenuItemModel>();
             entries.Add(new NavMenuItemModel(DashboardViewModel.ViewTitle, ErpIcons.Dashboard, Navigate<DashboardViewModel>()));
             entries.Add(new NavMenuItemModel(SettingsViewModel.ViewTitle, ErpIcons.Settings, Navigate<SettingsViewModel>(), AlteRo.ERP.Shared.Enums.AccessRights.UserGroups_Management | AlteRo.ERP.Shared.Enums.AccessRights.Users_Management | AlteRo.ERP.Shared.Enums.AccessRights.Companies_Management));
@@ -143,6 +161,10 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         private Task ShowAboutAsync() => UI.ShowDialogAsync<AboutView, object>(new object());
 
         private IRelayCommand Navigate<TViewModel>() where TViewModel : class
-            => new RelayCommand(() => UI.NavigateTo<TViewModel>());
+        {
+            var command = new RelayCommand(() => UI.NavigateTo<TViewModel>());
+            _menuScreens[command] = typeof(TViewModel);
+            return command;
+        }
     }
 }

@@ -99,6 +99,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels.Base
 
         public void Receive(CompanyChangedMessage message)
         {
+            InitPaging();
             SearchCommand.Execute(null);
         }
     }
