@@ -54,7 +54,7 @@ namespace AlteRo.ERP.Shared.Providers
 					PrixCatalogueHT = 15.50m,
 					PrixUnitaireHT = 15.50m,
 					MontantHT = 15.50m,
-					TauxTva = 5.5m
+					TauxTva = 0.055m
 				}
 			};
 

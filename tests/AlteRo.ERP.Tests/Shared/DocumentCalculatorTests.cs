@@ -1,3 +1,4 @@
+using AlteRo.ERP.Shared.Providers;
 using AlteRo.ERP.Shared.Tools;
 
 namespace AlteRo.ERP.Tests.Shared;
@@ -127,5 +128,14 @@ public class DocumentCalculatorTests
 
         Assert.Equal(70m, DocumentsCalculs.GetDocumentCalculs(lines, 50m).NetAPayer);
         Assert.Equal(-30m, DocumentsCalculs.GetDocumentCalculs(lines, 150m).NetAPayer);
+    }
+
+    [Fact]
+    public void SampleInvoice_VatTable_TakesEveryRateAsAFraction()
+    {
+        var facture = FactureMockProvider.GetMockData();
+
+        Assert.Equal(new[] { 0.055m, 0.2m }, facture.TableauTva.Select(t => t.Taux));
+        Assert.Equal(548.85m, facture.TotalTVA);
     }
 }

@@ -53,6 +53,26 @@ public class ClientLibraryTests
     }
 
     [Fact]
+    public void QuoteAndInvoiceLines_TypedDiscountRateSetsTheAmount_TitleCarriesNoAmount()
+    {
+        var devisLigne = new BDevisLigneToEdit { PrixUnitaireHT = 100, Quantite = 2, RemiseMontant = 20 };
+        var factureLigne = new BFactureLigneToEdit { TauxTva = 0.2m, PrixUnitaireHT = 100, Quantite = 2, RemiseMontant = 20 };
+        Assert.True(devisLigne.IsIncludedInTotal);
+
+        devisLigne.TauxRemise = 25;
+        factureLigne.TauxRemise = 25;
+
+        Assert.Equal((50m, 150m), (devisLigne.RemiseMontant, devisLigne.MontantHT));
+        Assert.Equal((50m, 150m), (factureLigne.RemiseMontant, factureLigne.MontantHT));
+
+        devisLigne.IsTitle = true;
+        factureLigne.IsTitle = true;
+
+        Assert.Equal((null, 0m), (devisLigne.RemiseMontant, devisLigne.MontantTTC));
+        Assert.Equal((null, 0m), (factureLigne.RemiseMontant, factureLigne.MontantTTC));
+    }
+
+    [Fact]
     public void MapTo_MapsDataOnSuccessAndKeepsMessageAndStatusOnFailure()
     {
         var mapper = BuildMapper();

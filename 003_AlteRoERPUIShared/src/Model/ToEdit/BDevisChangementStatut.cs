@@ -24,9 +24,10 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
                 {
                     if (_items != null)
                     {
-                        // The handler is detached from the old collection so it no longer triggers
-                        // validation on this form.
+                        // The handlers are detached from the old collection and its items so they
+                        // no longer trigger validation on this form.
                         _items.CollectionChanged -= Items_CollectionChanged;
+                        _items.ForEach(o => o.PropertyChanged -= Items_PropertyChanged);
                     }
 
                     SetProperty(ref _items, value);
@@ -46,9 +47,9 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
 
         private void Items_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only Add and Remove update item handlers; every other action only raises
+            // Add, Remove and Replace update item handlers; every other action only raises
             // AllItemsValid again.
-            if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.Action is NotifyCollectionChangedAction.Remove or NotifyCollectionChangedAction.Replace)
             {
                 if (e.OldItems != null)
                 {
@@ -58,7 +59,7 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
                     }
                 }
             }
-            else if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action is NotifyCollectionChangedAction.Add or NotifyCollectionChangedAction.Replace)
             {
                 if (e.NewItems != null)
                 {

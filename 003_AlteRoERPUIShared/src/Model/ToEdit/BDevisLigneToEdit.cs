@@ -63,7 +63,7 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
         [ObservableProperty]
         private bool isOptionalSelected;   // case à cocher
         [ObservableProperty]
-        private bool isIncludedInTotal;    // utilisé par SubTotal & calculs
+        private bool isIncludedInTotal = true;    // utilisé par SubTotal & calculs
 
         public int? Id { get; set; } // Id de la ligne (si existant, en cas de modification de devis)
         public int? DevisId { get; set; } // Id du devis (si existant, en cas de modification de devis)
@@ -209,7 +209,15 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
         }
 
         partial void OnPrixUnitaireHTChanged(decimal? value) => RefreshLineCalculs();
-        partial void OnTauxRemiseChanged(decimal? value) => RefreshLineCalculs();
+        partial void OnTauxRemiseChanged(decimal? value)
+        {
+            // A rate typed on the line sets the discount amount; the rate the calculation writes
+            // back from the amount leaves the amount as it is.
+            var avecRemise = DocumentsCalculs.GetDocumentLineCalculs(PrixUnitaireHT, null, Quantite, RemiseMontant, TauxTva);
+            if (avecRemise is not null && value != avecRemise.RemiseHTPrct)
+                RemiseMontant = Math.Round(avecRemise.TotalHTAvantRemise * (value ?? 0m) / 100m, 2, MidpointRounding.AwayFromZero);
+            RefreshLineCalculs();
+        }
         partial void OnRemiseMontantChanged(decimal? value) => RefreshLineCalculs();
         partial void OnTauxTvaChanged(decimal? value) => RefreshLineCalculs();
 
@@ -225,8 +233,8 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
 
         partial void OnIsTitleChanged(bool value)
         {
-            // Quand le flag change → forcer recalcul du type
-            OnPropertyChanged(nameof(IsComment));
+            // Quand le flag change → forcer recalcul du type ; un titre perd ses montants.
+            RefreshLineCalculs();
         }
 
         public BFactureLigneToEdit ToFactureLigne()

@@ -136,6 +136,11 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
 
         partial void OnTauxRemiseChanged(decimal? value)
         {
+            // A rate typed on the line sets the discount amount; the rate the calculation writes
+            // back from the amount leaves the amount as it is.
+            var avecRemise = DocumentsCalculs.GetDocumentLineCalculs(PrixUnitaireHT, null, Quantite, RemiseMontant, TauxTva);
+            if (avecRemise is not null && value != avecRemise.RemiseHTPrct)
+                RemiseMontant = Math.Round(avecRemise.TotalHTAvantRemise * (value ?? 0m) / 100m, 2, MidpointRounding.AwayFromZero);
             RefreshLineCalculs();
         }
 
@@ -155,11 +160,12 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
         }
 
         /// <summary>
-        /// Turning a line into a title changes IsComment even when no amount changes.
+        /// Turning a line into a title clears its discount and amounts, and changes IsComment even
+        /// when no amount changes.
         /// </summary>
         partial void OnIsTitleChanged(bool value)
         {
-            OnPropertyChanged(nameof(IsComment));
+            RefreshLineCalculs();
         }
 
 
@@ -183,8 +189,8 @@ namespace AlteRo.ERP.UI.Shared.Model.ToEdit
             {
 
                 // Only the discount amount is passed, never the rate. The returned rate is then
-                // written back into TauxRemise, so the amount is the value that drives the
-                // discount.
+                // written back into TauxRemise; a rate typed by the user has already set the
+                // amount in OnTauxRemiseChanged.
                 var lineMontants = DocumentsCalculs.GetDocumentLineCalculs(PrixUnitaireHT, null, Quantite, RemiseMontant, TauxTva);
 
                 // A null result is handled like a line without amounts, so nothing from a previous
