@@ -47,6 +47,17 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
                 new PropertyMetadata(null));
 
         /// <summary>
+        /// Follows each item's IsSelected, so a flag set from code (a select-all, say) reaches
+        /// SelectedItems.
+        /// </summary>
+        private static readonly DependencyProperty ItemPropertyChangedHandlerProperty =
+            DependencyProperty.RegisterAttached(
+                "ItemPropertyChangedHandler",
+                typeof(EventHandler<PropertyChangedEventArgs>),
+                typeof(CheckComboBoxHelper),
+                new PropertyMetadata(null));
+
+        /// <summary>
         /// Re-entrancy guard that is true while either direction is writing, so writes from one
         /// direction are not echoed back through the other.
         /// </summary>
@@ -107,6 +118,8 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
                         SynchronizeSelection(checkComboBox);
                     });
                     checkComboBox.SetValue(CollectionChangedHandlerProperty, collectionChangedHandler);
+                    checkComboBox.SetValue(ItemPropertyChangedHandlerProperty,
+                        new EventHandler<PropertyChangedEventArgs>((s, args) => SynchronizeSelection(checkComboBox)));
                 }
 
                 // IMPORTANT : S'abonner d?s le d?but ? Items pour capter les changements de la collection
@@ -237,6 +250,12 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
         {
             if (sender is CheckComboBox checkComboBox)
             {
+                // Back after an unload: every subscription is made again, Loaded included.
+                if (checkComboBox.GetValue(CollectionChangedHandlerProperty) == null && GetSelectedItemsBindingFix(checkComboBox))
+                {
+                    checkComboBox.Loaded -= CheckComboBox_Loaded;
+                    OnSelectedItemsBindingFixChanged(checkComboBox, new DependencyPropertyChangedEventArgs(SelectedItemsBindingFixProperty, false, true));
+                }
                 SynchronizeSelection(checkComboBox);
             }
         }
@@ -245,9 +264,10 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
         {
             if (sender is CheckComboBox checkComboBox)
             {
-                // This removes every subscription, including Loaded itself. After an unload,
-                // nothing resyncs until the flag is set to true again.
+                // This removes every subscription but Loaded, which wires them again when the
+                // control comes back.
                 CleanUpEvents(checkComboBox);
+                checkComboBox.Loaded += CheckComboBox_Loaded;
             }
         }
 
@@ -314,6 +334,14 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
                     selectedColl.CollectionChanged -= selectedHandler;
                 checkComboBox.ClearValue(SelectedItemsChangedHandlerProperty);
             }
+
+            if (checkComboBox.GetValue(ItemPropertyChangedHandlerProperty) is EventHandler<PropertyChangedEventArgs> itemHandler)
+            {
+                foreach (var item in checkComboBox.ItemsSource ?? Array.Empty<object>())
+                    if (item is INotifyPropertyChanged notifying)
+                        PropertyChangedEventManager.RemoveHandler(notifying, itemHandler, "IsSelected");
+                checkComboBox.ClearValue(ItemPropertyChangedHandlerProperty);
+            }
         }
 
         public static void SynchronizeSelection(CheckComboBox checkComboBox)
@@ -321,6 +349,17 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
             // Without ItemsSource, SelectedItems is left untouched.
             if (checkComboBox == null || checkComboBox.ItemsSource == null)
                 return;
+
+            // Each item is followed once, whatever number of passes run.
+            if (checkComboBox.GetValue(ItemPropertyChangedHandlerProperty) is EventHandler<PropertyChangedEventArgs> itemHandler)
+            {
+                foreach (var item in checkComboBox.ItemsSource)
+                    if (item is INotifyPropertyChanged notifying)
+                    {
+                        PropertyChangedEventManager.RemoveHandler(notifying, itemHandler, "IsSelected");
+                        PropertyChangedEventManager.AddHandler(notifying, itemHandler, "IsSelected");
+                    }
+            }
 
             // Utiliser BeginInvoke au lieu de Invoke pour ?viter les blocages et les probl?mes de contexte de thread
             checkComboBox.Dispatcher.BeginInvoke(new Action(() =>

@@ -71,7 +71,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
             // An Id of null or zero, a missing result or a rejected result all fall through to the
             // local instance, so a new address still opens with a type selected.
-            if (result != null && result.Data != null && HandleApiResult(result))
+            if (result != null && HandleApiResult(result) && result.Data != null)
             {
                 SyncTypeItem((AddressType)result.Data.EbpTypeId);
                 return result.Data;

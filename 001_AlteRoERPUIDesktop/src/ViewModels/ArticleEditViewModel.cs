@@ -219,9 +219,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         {
             base.OnItemToEditPropertyChanged(e);
 
-            // Title and Subtitle are computed, so they have to be raised by hand when Caption
-            // changes.
-            if (e.PropertyName == nameof(ItemToEdit.Caption))
+            // Title and Subtitle are computed, so they have to be raised by hand when Caption or
+            // the external id changes.
+            if (e.PropertyName is nameof(ItemToEdit.Caption) or nameof(ItemToEdit.EbpId))
             {
                 OnPropertyChanged(nameof(Title));
                 OnPropertyChanged(nameof(Subtitle));
@@ -235,7 +235,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 var apiResult = await _service.Article_GetForEditAsync(ItemToEdit.Id.Value);
                 // When the fetch fails or returns no data, the current ItemToEdit is kept and the
                 // attachments are left untouched.
-                if (apiResult?.Data is { } data && HandleApiResult(apiResult))
+                if (apiResult is not null && HandleApiResult(apiResult) && apiResult.Data is { } data)
                 {
                     RefreshAttachments(data.Attachments);
                     return data;

@@ -124,6 +124,10 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 }
                 _selectedFamilies.CollectionChanged += SelectedFamilies_CollectionChanged;
             }
+            else
+            {
+                HandleApiResult(result);
+            }
         }
 
         /// <summary>
@@ -212,6 +216,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     {
                         base.NotifySuccess("Famille supprimée."); // Notification de succès
                         await LoadFamiliesAsync(); // RELOAD FAMILIES
+                        // The deleted family may have been in the filter, so the articles are searched again.
+                        await SearchCommand.ExecuteAsync(null);
                     }
                     else
                     {

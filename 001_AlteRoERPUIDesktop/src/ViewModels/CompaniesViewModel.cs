@@ -94,7 +94,7 @@ internal partial class CompaniesViewModel
   private async Task DeleteSelectionAsync()
   {
     // A single selected item names the company; otherwise the message counts the whole selection.
-    string sMessage = SelectedItem != null
+    string sMessage = SelectedItems.Count == 1 && SelectedItem != null
       ? $"Êtes-vous sûr de vouloir supprimer la société'{SelectedItem.CompanyName}' ?"
       : $"Êtes-vous sûr de vouloir supprimer les {SelectedItems.Count} sociétés sélectionnées ?";
 
@@ -112,13 +112,19 @@ internal partial class CompaniesViewModel
       // the server refuses are counted and reported.
       IsBusy = true;
       var notDeleted = 0;
-      foreach (var company in SelectedItems.OfType<AppCompanyToList>().ToList())
+      try
       {
-        var result = await _service.Company_DeleteAsync(company.Id);
-        if (HandleApiResult(result) && result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
-          notDeleted++;
+        foreach (var company in SelectedItems.OfType<AppCompanyToList>().ToList())
+        {
+          var result = await _service.Company_DeleteAsync(company.Id);
+          if (HandleApiResult(result) && result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+            notDeleted++;
+        }
       }
-      IsBusy = false;
+      finally
+      {
+        IsBusy = false;
+      }
       if (notDeleted > 0)
         NotifyError($"{notDeleted} société(s) non supprimée(s) : encore utilisée(s).");
       else

@@ -160,7 +160,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             // A new company (no Id or Id of zero) is not fetched and the instance passed in is
             // kept as is.
             var result = ItemToEdit != null && ItemToEdit.Id > 0 ? await _service.Company_GetForEditAsync(ItemToEdit.Id.Value) : null;
-            if (result != null && result.Data != null && HandleApiResult(result))
+            if (result != null && HandleApiResult(result) && result.Data != null)
             {
                 // Id is read with a null-forgiving operator, so an edit result without an Id would
                 // throw here.
@@ -191,7 +191,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             {
                 CompanyId = ItemToEdit?.Id
             });
-            if (resultSearch != null && resultSearch.Data != null && HandleApiResult(resultSearch))
+            if (resultSearch != null && HandleApiResult(resultSearch) && resultSearch.Data != null)
             {
                 if (resultSearch.Data.Items != null)
                 {
@@ -203,7 +203,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                         if (item.Id > 0)
                         {
                             var resultNumber = await _service.Numbering_GetForEdit(item.Id.Value);
-                            if (resultNumber != null && resultNumber.Data != null && HandleApiResult(resultNumber))
+                            if (resultNumber != null && HandleApiResult(resultNumber) && resultNumber.Data != null)
                             {
                                 numberings.Add(resultNumber.Data);
                             }
@@ -343,7 +343,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     if (result.Data.HasValue)
                     {
                         // The edit mode stays on if the server returns no Id, leaving the user's
-                        // changes in place to retry.
+                        // changes in place to retry. A new numbering keeps the Id it was given.
+                        DisplayedNumbering.Id = result.Data.Value;
                         IsEditingNumbering = false;
                     }
                 }
@@ -624,6 +625,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             ImportReportCommand.NotifyCanExecuteChanged();
             ExportReportCommand.NotifyCanExecuteChanged();
             DeleteReportCommand.NotifyCanExecuteChanged();
+            EnterEditEmailCommand.NotifyCanExecuteChanged();
+            SaveEmailCommand.NotifyCanExecuteChanged();
         }
 
         private bool CanEditReportInDesigner()

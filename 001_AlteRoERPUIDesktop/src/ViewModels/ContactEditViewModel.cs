@@ -42,7 +42,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
             // A missing or rejected result falls back to the local instance, or to a new empty
             // contact, so the form always has an entity to bind to.
-            if (result != null && result.Data != null && HandleApiResult(result))
+            if (result != null && HandleApiResult(result) && result.Data != null)
             {
                 return result.Data;
             }

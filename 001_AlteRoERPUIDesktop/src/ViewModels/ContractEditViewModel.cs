@@ -91,9 +91,9 @@ internal partial class ContractEditViewModel : ERPFormViewModelBase<BContractToE
         // En mode édition (créé) : rafraîchir depuis le serveur
         if (ItemToEdit is not null && ItemToEdit.Id > 0) {
             var result = await _service.Contract_GetForEditAsync(ItemToEdit.Id.Value);
-            // HandleApiResult is evaluated only when Data is non-null. A failed or empty response
-            // falls through to add-mode handling and returns the current instance unchanged.
-            if (result?.Data is { } data && HandleApiResult(result)) {
+            // A failed response is reported. A failed or empty response falls through to add-mode
+            // handling and returns the current instance unchanged.
+            if (result is not null && HandleApiResult(result) && result.Data is { } data) {
                 RefreshSubLists(data);
                 // Lists are filled before the selections are resolved. The chosen address is
                 // looked up in ClientAddresses, so an empty list leaves SelectedAddress null.
@@ -291,6 +291,9 @@ internal partial class ContractEditViewModel : ERPFormViewModelBase<BContractToE
             var entityResult = await _service.Entity_GetForEditAsync(entityId.Value);
             if (entityResult?.IsSuccess == true) {
                 if (entityResult.Data?.Addresses is not null) {
+                    // Cleared again once the answer is in, so two loads that overlap leave one
+                    // list, not both.
+                    ClientAddresses.Clear();
                     foreach (var addr in entityResult.Data.Addresses) {
                         ClientAddresses.Add(addr);
                     }

@@ -107,26 +107,31 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     vm => { vm.IconValidationKey = "DeleteAlertOutline"; vm.LabelForValidation = "Supprimer !"; });
                 if (confirm)
                 {
-                    // IsBusy is reset on the next line only when the call returns; an exception
-                    // thrown by the call leaves it set.
+                    // IsBusy is reset in finally, also when the call throws.
                     IsBusy = true;
-                    var result = await _service!.Contract_DeleteAsync(SelectedItem!.Id);
-                    IsBusy = false;
-                    // A null result or a failed call ends here without a notification.
-                    if (result?.IsSuccess == true)
+                    try
                     {
-                        var deletedModel = result.Data;
-                        // A successful call whose result is not DONE still means the contract was
-                        // not removed, so it is reported as an error.
-                        if (deletedModel == Accecia.Framework.Net.Core.Model.Enums.DeleteResult.DONE)
+                        var result = await _service!.Contract_DeleteAsync(SelectedItem!.Id);
+                        // A failed call is reported by HandleApiResult.
+                        if (HandleApiResult(result))
                         {
-                            NotifySuccess("Contrat supprimé.");
-                            await SearchCommand.ExecuteAsync(null);
+                            var deletedModel = result.Data;
+                            // A successful call whose result is not DONE still means the contract was
+                            // not removed, so it is reported as an error.
+                            if (deletedModel == Accecia.Framework.Net.Core.Model.Enums.DeleteResult.DONE)
+                            {
+                                NotifySuccess("Contrat supprimé.");
+                                await SearchCommand.ExecuteAsync(null);
+                            }
+                            else
+                            {
+                                NotifyError("Impossible de supprimer ce contrat.");
+                            }
                         }
-                        else
-                        {
-                            NotifyError("Impossible de supprimer ce contrat.");
-                        }
+                    }
+                    finally
+                    {
+                        IsBusy = false;
                     }
                 }
             }

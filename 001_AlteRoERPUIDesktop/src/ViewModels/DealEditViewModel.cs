@@ -96,6 +96,8 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
 
     public ObservableCollection<AlteRo.ERP.Shared.Model.DealNearbyResult> NearbyDeals { get; } = [];
 
+    private int availableAddressesLoadVersion;
+
     /// <summary>
     /// Constructeur
     /// </summary>
@@ -203,7 +205,7 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
         if (ItemToEdit?.Id > 0)
         {
             ApiResult<BDealToEdit> result = await _service.Deal_GetForEditAsync(ItemToEdit.Id.Value);
-            if (result?.Data != null && HandleApiResult(result))
+            if (result != null && HandleApiResult(result) && result.Data != null)
             {
                 BDealToEdit deal = result.Data;
                 
@@ -336,15 +338,26 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
         if (SelectedAttachment == null || ItemToEdit?.Id == null) return;
 
         IsBusy = true;
-        ApiResult<bool>? result = await _service.Deal_UnlinkFileAsync(ItemToEdit.Id.Value, SelectedAttachment.AppFileId);
-        IsBusy = false;
-
-        if (result?.IsSuccess is true)
+        try
         {
-            // Remove from both the displayed list and the deal itself, so a later save does not
-            // send the unlinked file again.
-            Attachments.Remove(SelectedAttachment);
-            ItemToEdit.Attachments.Remove(SelectedAttachment);
+            ApiResult<bool>? result = await _service.Deal_UnlinkFileAsync(ItemToEdit.Id.Value, SelectedAttachment.AppFileId);
+
+            // A refusal is reported by HandleApiResult.
+            if (result is not null && HandleApiResult(result))
+            {
+                // Remove from both the displayed list and the deal itself, so a later save does not
+                // send the unlinked file again.
+                Attachments.Remove(SelectedAttachment);
+                ItemToEdit.Attachments.Remove(SelectedAttachment);
+            }
+        }
+        catch (Exception ex)
+        {
+            NotifyError($"Erreur lors de la suppression du fichier : {ex.Message}");
+        }
+        finally
+        {
+            IsBusy = false;
         }
     }
 
@@ -427,6 +440,8 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
     public async Task LoadAvailableAddressesAsync()
     {
         if (ItemToEdit == null) return;
+        // Only the latest of overlapping reloads fills the list.
+        int loadVersion = ++availableAddressesLoadVersion;
 
         // Only Customer actors that already have an entity add addresses. Distinct stops a
         // customer listed twice from being queried and its addresses added twice.
@@ -469,6 +484,7 @@ internal partial class DealEditViewModel : ERPFormViewModelBase<BDealToEdit>, ID
 
         // The list is replaced only after all calls finish, so the view never shows a half-built
         // list.
+        if (loadVersion != availableAddressesLoadVersion) return;
         AvailableAddresses.Clear();
         foreach (var addr in aggregatedAddresses)
         {

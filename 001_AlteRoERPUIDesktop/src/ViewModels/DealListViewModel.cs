@@ -145,26 +145,31 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
                 if (result)
                 {
-                    // IsBusy is cleared on the next line only if the delete call returns; if it
-                    // throws, the flag stays set.
+                    // IsBusy is cleared in finally, also when the delete call throws.
                     IsBusy = true;
-                    var response = await _service.Deal_DeleteAsync(SelectedItem.Id);
-                    IsBusy = false;
-
-                    // A null or unsuccessful response shows no message here.
-                    if (response?.IsSuccess == true)
+                    try
                     {
-                        // Any result other than DeletedOk is reported as the deal still being
-                        // referenced elsewhere.
-                        if (response.Data == DeleteResult.DeletedOk)
+                        var response = await _service.Deal_DeleteAsync(SelectedItem.Id);
+
+                        // An unsuccessful response is reported by HandleApiResult.
+                        if (HandleApiResult(response))
                         {
-                            NotifySuccess("Affaire supprimée.");
-                            await SearchCommand.ExecuteAsync(null);
+                            // Any result other than DeletedOk is reported as the deal still being
+                            // referenced elsewhere.
+                            if (response.Data == DeleteResult.DeletedOk)
+                            {
+                                NotifySuccess("Affaire supprimée.");
+                                await SearchCommand.ExecuteAsync(null);
+                            }
+                            else
+                            {
+                                NotifyError("Impossible de supprimer cette affaire : elle est référencée.");
+                            }
                         }
-                        else
-                        {
-                            NotifyError("Impossible de supprimer cette affaire : elle est référencée.");
-                        }
+                    }
+                    finally
+                    {
+                        IsBusy = false;
                     }
                 }
             }

@@ -62,7 +62,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             {
                 var result = await _service.DealObservation_GetForEditAsync(existing.Id!.Value);
 
-                if (result?.Data is not null && HandleApiResult(result))
+                if (result is not null && HandleApiResult(result) && result.Data is not null)
                     return result.Data;
 
                 return null;

@@ -87,9 +87,10 @@ internal partial class DevisChangeStatutViewModel : ERPFormViewModelBase<BDevisC
 
                 if (devisStatutTarget is not null)
                 {
-                    // A status the user already chose is never overwritten. A status is only
-                    // copied when the target row offers it among its available statuses.
-                    if(!devisStatutTarget.NewStatut.HasValue)
+                    // A status the user already chose is never overwritten; the -1 value counts as
+                    // none. A status is only copied when the target row offers it among its
+                    // available statuses.
+                    if(!devisStatutTarget.NewStatut.HasValue || devisStatutTarget.NewStatut == ((StatutDevis)(-1)))
                     {
                         if(devisChangementStatut.NewStatut.HasValue)
                         {
@@ -147,6 +148,7 @@ internal partial class DevisChangeStatutViewModel : ERPFormViewModelBase<BDevisC
     protected override async Task<object?> SaveCoreAsync()
     {
         object? lastResult = null;
+        bool anyFailed = false;
 
         if(ItemToEdit?.Items is not null)
         {
@@ -160,9 +162,11 @@ internal partial class DevisChangeStatutViewModel : ERPFormViewModelBase<BDevisC
                     {
                         if(changeStatut.NewStatutDate.HasValue)
                         {
-                            // Calls run one after another. A failed call does not stop the loop,
-                            // because its result is not checked.
+                            // Calls run one after another. A failed call is reported and does not
+                            // stop the loop, but the save is then not shown as done.
                             var result = await _service.Devis_SetStatutAsync(changeStatut.Id.Value, changeStatut.NewStatut.Value, changeStatut.NewStatutDate.Value);
+                            if (!HandleApiResult(result))
+                                anyFailed = true;
                             // Only the data of the last call is returned to the base class.
                             // Earlier results are discarded.
                             lastResult = result.Data;
@@ -172,7 +176,7 @@ internal partial class DevisChangeStatutViewModel : ERPFormViewModelBase<BDevisC
             }
         }
 
-        return lastResult;
+        return anyFailed ? null : lastResult;
     }
         
     /// <inheritdoc />

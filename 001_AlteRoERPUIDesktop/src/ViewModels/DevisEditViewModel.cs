@@ -85,6 +85,12 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 		public List<Tuple<int, string>> ModesReglement { get; } = PaymentMethod_GetAll().Select(t => new Tuple<int, string>((int)t.Item1, t.Item2)).ToList();
 
 		public ObservableCollection<BDevisLigneToEdit> Lignes { get; } = new ObservableCollection<BDevisLigneToEdit>();
+
+		/// <summary>
+		/// The label each line was last given automatically, so a line still showing it is
+		/// renumbered after a move, not kept as typed.
+		/// </summary>
+		private readonly System.Runtime.CompilerServices.ConditionalWeakTable<BDevisLigneToEdit, string> autoLevelTexts = new();
 		public ObservableCollection<BDevisTvaRecapToEdit> TableTva { get; } = new ObservableCollection<BDevisTvaRecapToEdit>();
 		public ObservableCollection<AppFileInfoToList> Attachments { get; } = new ObservableCollection<AppFileInfoToList>();
 
@@ -260,7 +266,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 						apir = await _service.Devis_GetForEditAsync(ItemToEdit.Id.Value);
 					}
 
-					if (apir != null && apir.Data != null && HandleApiResult(apir))
+					if (apir != null && HandleApiResult(apir) && apir.Data != null)
 					{
 						var data = apir.Data;
 
@@ -370,6 +376,12 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
 		private void RefreshSubLists(BDevisToEdit devis)
 		{
+			// A reload first detaches the previous lines and the collection handler.
+			Lignes.CollectionChanged -= OnLignesCollectionChanged;
+			foreach (var ancienne in Lignes)
+			{
+				ancienne.PropertyChanged -= OnLignePropertyChanged;
+			}
 			Lignes.Clear();
 			foreach (var ligne in devis.Lignes)
 			{
@@ -382,7 +394,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 				Attachments.Add(file);
 			}
 			// The handler is attached after the initial lines are added, so loading does not
-			// renumber or recalculate once per line.
+			// renumber or recalculate once per line, and detached above, so a reload keeps one.
 			Lignes.CollectionChanged += OnLignesCollectionChanged;
 		}
 
@@ -489,7 +501,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 				int autoValue = automaticCounters[level] + 1;
 				string autoExpectedText = prefix + autoValue.ToString();
 
-				if (string.IsNullOrEmpty(ligne.LineLevelText) || ligne.LineLevelText == autoExpectedText)
+				// The text last computed for the line also counts as automatic, so a move renumbers it.
+				if (string.IsNullOrEmpty(ligne.LineLevelText) || ligne.LineLevelText == autoExpectedText
+					|| (autoLevelTexts.TryGetValue(ligne, out var lastAutoText) && ligne.LineLevelText == lastAutoText))
 				{
 					ligne.IsLineLevelTextOverridden = false;
 				}
@@ -511,6 +525,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 				{
 					// Numérotation automatique.
 					// On force le texte à correspondre à autoExpectedText qui suit la hiérarchie.
+					autoLevelTexts.AddOrUpdate(ligne, autoExpectedText);
 					ligne.LineLevelText = autoExpectedText;
 					levelValues[level] = autoExpectedText;
 					automaticCounters[level] = autoValue;

@@ -190,27 +190,32 @@ internal partial class EntitiesViewModel : ERPListViewModelBase<EntityToList, De
         {
             IsBusy = true;
             // SelectedItem is read again after the confirm dialog, so it is the selection at this
-            // moment. If the call throws, IsBusy stays true, since it is not reset in a finally
-            // block.
-            var result = await _service.Entity_DeleteAsync(SelectedItem.Id);
-            IsBusy = false;
-
-            // A failed call gives no message here, and a null result is treated as a failure.
-            if (result?.IsSuccess == true)
+            // moment. IsBusy is reset in finally, also when the call throws.
+            try
             {
-                // Any result other than Success is reported as the record still being referenced,
-                // which is how the service refuses deletion.
-                if (result.Data == DeleteResult.Success)
+                var result = await _service.Entity_DeleteAsync(SelectedItem.Id);
+
+                // A failed call is reported by HandleApiResult.
+                if (HandleApiResult(result))
                 {
-                    NotifySuccess("Tiers supprimé avec succès.");
-                    // Refreshes directly after a delete, since no change message is sent for it.
-                    await SearchCommand.ExecuteAsync(null);
+                    // Any result other than Success is reported as the record still being referenced,
+                    // which is how the service refuses deletion.
+                    if (result.Data == DeleteResult.Success)
+                    {
+                        NotifySuccess("Tiers supprimé avec succès.");
+                        // Refreshes directly after a delete, since no change message is sent for it.
+                        await SearchCommand.ExecuteAsync(null);
+                    }
+                    else
+                    {
+                        // En cas d'échec, on notifie l'utilisateur
+                        NotifyError("Impossible de supprimer ce tiers : il est référencé par d'autres éléments (contrats, affaires...).", showBalloon: false);
+                    }
                 }
-                else
-                {
-                    // En cas d'échec, on notifie l'utilisateur
-                    NotifyError("Impossible de supprimer ce tiers : il est référencé par d'autres éléments (contrats, affaires...).", showBalloon: false);
-                }
+            }
+            finally
+            {
+                IsBusy = false;
             }
         }
     }

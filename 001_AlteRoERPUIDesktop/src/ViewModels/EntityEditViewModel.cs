@@ -195,7 +195,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 ? await _service.Entity_GetForEditAsync(ItemToEdit.Id!.Value)
                 : null;
 
-            if (result?.Data != null && HandleApiResult(result))
+            if (result != null && HandleApiResult(result) && result.Data != null)
             {
                 RefreshSubLists(result.Data);
                 return result.Data;
@@ -561,7 +561,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             if (ItemToEdit?.Id > 0)
             {
                 var result = await _service.Entity_GetForEditAsync(ItemToEdit.Id!.Value);
-                if (result?.Data != null && HandleApiResult(result))
+                if (result != null && HandleApiResult(result) && result.Data != null)
                 {
                     ItemToEdit.Addresses = result.Data.Addresses;
                     ItemToEdit.Contacts = result.Data.Contacts;

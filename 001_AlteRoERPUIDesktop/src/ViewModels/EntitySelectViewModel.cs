@@ -119,10 +119,10 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             var vm = ActivatorUtilities.CreateInstance<EntityEditViewModel>(
                 App.CurrentApp.Services,
                 new BEntityToEdit { CompanyId = _accountStore.CurrentCompanyId });
-            // The list is refreshed by the opening callback so added or edited entries show up.
+            // The list is refreshed once the window closes so added or edited entries show up.
             UI.OpenWindow<EntityEditView, object>(
                 vm,
-                openingCallback: () => SearchCommand.Execute(null));
+                onClosed: () => SearchCommand.Execute(null));
         }
 
         [RelayCommand]
@@ -136,7 +136,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 new BEntityToEdit { Id = SelectedItem.Id });
             UI.OpenWindow<EntityEditView, object>(
                 vm,
-                openingCallback: () => SearchCommand.Execute(null));
+                onClosed: () => SearchCommand.Execute(null));
         }
 
         [RelayCommand]

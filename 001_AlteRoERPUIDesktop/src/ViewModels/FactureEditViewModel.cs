@@ -95,6 +95,12 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 
 	public ObservableCollection<AppCompanyRIBToList> Ribs { get; } = [];
 
+	/// <summary>
+	/// The label each line was last given automatically, so a line still showing it is renumbered
+	/// after a move, not kept as typed.
+	/// </summary>
+	private readonly System.Runtime.CompilerServices.ConditionalWeakTable<BFactureLigneToEdit, string> autoLevelTexts = new();
+
 
 	[ObservableProperty]
 	[NotifyCanExecuteChangedFor(nameof(GenerateCommand))]
@@ -287,7 +293,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 			// A positive source sale document id takes precedence over the document's own id and
 			// loads through the archive endpoint.
 			var result = (base.ItemToEdit.SourceSaleDocumentId.HasValue && base.ItemToEdit.SourceSaleDocumentId > 0) ? await _service.Facture_GetForArchiveAsync(base.ItemToEdit.SourceSaleDocumentId.Value) : await _service.Facture_GetForEditAsync(base.ItemToEdit.Id!.Value);
-			if (result?.Data != null && HandleApiResult(result))
+			if (result != null && HandleApiResult(result) && result.Data != null)
 			{
 				data = result.Data;
 				data.RefreshCalculs();
@@ -405,6 +411,12 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 
 	private void RefreshSubLists(BFactureToEdit facture)
 	{
+		// A reload first detaches the previous lines and the collection handler.
+		Lignes.CollectionChanged -= OnLignesCollectionChanged;
+		foreach (BFactureLigneToEdit ancienne in Lignes)
+		{
+			ancienne.PropertyChanged -= OnLignePropertyChanged;
+		}
 		Lignes.Clear();
 		foreach (BFactureLigneToEdit ligne in facture.Lignes)
 		{
@@ -421,8 +433,8 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 		{
 			Attachments.Add(a);
 		}
-		// The handler is attached on every call without being detached first, so each reload adds
-		// another subscription to the same collection.
+		// Attached after the lines are added, and detached above, so a reload keeps one
+		// subscription.
 		Lignes.CollectionChanged += OnLignesCollectionChanged;
 	}
 
@@ -530,9 +542,10 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 			int nextCount = currentCounts[level] + 1;
 			string calculatedLevelText = parentPrefix + nextCount.ToString();
 
-			// A stored label equal to the computed one, or empty, counts as automatic; any other
-			// text is kept as a manual override.
-			if (string.IsNullOrEmpty(ligne.LineLevelText) || ligne.LineLevelText == calculatedLevelText)
+			// A stored label equal to the computed one or to the one last computed for the line, or
+			// empty, counts as automatic; any other text is kept as a manual override.
+			if (string.IsNullOrEmpty(ligne.LineLevelText) || ligne.LineLevelText == calculatedLevelText
+				|| (autoLevelTexts.TryGetValue(ligne, out var lastAutoText) && ligne.LineLevelText == lastAutoText))
 			{
 				ligne.IsLineLevelTextOverridden = false;
 			}
@@ -549,6 +562,7 @@ internal partial class FactureEditViewModel : ERPFormViewModelBase<BFactureToEdi
 			}
 			else
 			{
+				autoLevelTexts.AddOrUpdate(ligne, calculatedLevelText);
 				ligne.LineLevelText = calculatedLevelText;
 				parentNumbers[level] = calculatedLevelText;
 				currentCounts[level] = nextCount;

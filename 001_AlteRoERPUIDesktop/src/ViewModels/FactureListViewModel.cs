@@ -519,17 +519,16 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
 
 
         /// <summary>
-        /// Selection totals negate credit notes as stored, so an invoice of 500 and a credit of 100
-        /// selected together give 400.
+        /// Selection totals treat a credit note as negative whatever sign the server sends, so an
+        /// invoice of 500 and a credit of 100 or -100 selected together give 400.
         /// </summary>
-        public decimal SelectionTotalHT => SelectedItems.OfType<FactureToList>().Sum(f => f.IsCredit ? -f.TotalHT : f.TotalHT);
-        public decimal SelectionTotalTTC => SelectedItems.OfType<FactureToList>().Sum(f => f.IsCredit ? -f.TotalTTC : f.TotalTTC);
-        public decimal SelectionTotalNetAPayer => SelectedItems.OfType<FactureToList>().Sum(f => f.IsCredit ? -f.NetAPayer : f.NetAPayer);
+        public decimal SelectionTotalHT => SelectedItems.OfType<FactureToList>().Sum(f => f.IsCredit ? (f.TotalHT > 0 ? -f.TotalHT : f.TotalHT) : f.TotalHT);
+        public decimal SelectionTotalTTC => SelectedItems.OfType<FactureToList>().Sum(f => f.IsCredit ? (f.TotalTTC > 0 ? -f.TotalTTC : f.TotalTTC) : f.TotalTTC);
+        public decimal SelectionTotalNetAPayer => SelectedItems.OfType<FactureToList>().Sum(f => f.IsCredit ? (f.NetAPayer > 0 ? -f.NetAPayer : f.NetAPayer) : f.NetAPayer);
 
         /// <summary>
         /// List totals treat a credit note as negative whatever sign the server sends: a credit
         /// with TotalHT 100 or -100 both count as -100, so 500 invoice plus that credit gives 400.
-        /// Selection totals below do not guard the sign this way.
         /// </summary>
         public decimal ListTotalHT => CurrentItems.Sum(f => f.IsCredit ? (f.TotalHT > 0 ? -f.TotalHT : f.TotalHT) : f.TotalHT);
         public decimal ListTotalTTC => CurrentItems.Sum(f => f.IsCredit ? (f.TotalTTC > 0 ? -f.TotalTTC : f.TotalTTC) : f.TotalTTC);

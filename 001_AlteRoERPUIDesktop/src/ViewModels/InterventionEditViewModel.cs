@@ -108,7 +108,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             if (ItemToEdit?.Id is > 0)
             {
                 var result = await _service.Intervention_GetForEditAsync(ItemToEdit.Id.Value);
-                return result?.Data is not null && HandleApiResult(result) ? result.Data : null;
+                return result is not null && HandleApiResult(result) ? result.Data : null;
             }
             return ItemToEdit;
         }

@@ -87,8 +87,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         #region BIND
 
         /// <summary>
-        /// Requests unplanned jobs with no date bounds and planned jobs limited to the visible
-        /// range, and runs the two requests in parallel. Nothing is replaced unless both succeed,
+        /// Requests unplanned jobs with no date bounds and planned jobs limited to the grid's whole
+        /// weeks, from the Monday on or before the start to the Sunday on or after the end, and
+        /// runs the two requests in parallel. Nothing is replaced unless both succeed,
         /// which keeps the previous data on a partial failure.
         /// </summary>
         [RelayCommand]
@@ -110,8 +111,8 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     CompanyId = _accountStore.CurrentCompanyId,
                     IsActive = true,
                     IsPlaned = true,
-                    StartDate = FilterStartDate,
-                    EndDate = FilterEndDate
+                    StartDate = GetMonday(FilterStartDate),
+                    EndDate = GetMonday(FilterEndDate).AddDays(6)
                 };
 
                 Task<ApiResult<BInterventionToPlanSearchResponse>> unplannedTask = _service.InterventionsToPlan_Search(requestShared);

@@ -45,7 +45,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             if (ItemToEdit?.Id is > 0)
             {
                 var result = await _service.InterventionToPlan_GetForEditAsync(ItemToEdit.Id.Value);
-                if (result?.Data is not null && HandleApiResult(result))
+                if (result is not null && HandleApiResult(result) && result.Data is not null)
                 {
                     result.Data.Date_Planifiee_Debut = ItemToEdit.Date_Planifiee_Debut;
                     result.Data.Date_Planifiee_Fin = ItemToEdit.Date_Planifiee_Fin;

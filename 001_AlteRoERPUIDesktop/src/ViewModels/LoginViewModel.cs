@@ -242,6 +242,10 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     // On relance une connexion avec le nouveau mdp
                     await PerformDirectLoginAsync(Username, NewPassword);
                 }
+                else
+                {
+                    NotifyError("Le mot de passe n'a pas été mis à jour.");
+                }
             }
             catch (Exception ex)
             {

@@ -186,9 +186,10 @@ public partial class UpdateViewModel : ERPViewModelBase
                 {
                     // Use the centralized ProcessHelper to open and optionally register the process for tracking.
 
-                    ProcessHelper.TryOpenFileViaProcess(setupFile, "/VERYSILENT", register: false);
-                    // Exits right after launching so the installer can replace the running files;
-                    // the launch result is not checked.
+                    // A setup file that could not be started ends in the catch below, with retry.
+                    if (!ProcessHelper.TryOpenFileViaProcess(setupFile, "/VERYSILENT", register: false))
+                        throw new InvalidOperationException($"Lancement impossible : {setupFile}");
+                    // Exits right after launching so the installer can replace the running files.
                     Environment.Exit(0);
                 }
                 catch (Exception ex)

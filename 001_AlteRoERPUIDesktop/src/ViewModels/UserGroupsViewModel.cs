@@ -74,9 +74,9 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
         [RelayCommand(CanExecute = nameof(CanDeleteSelection))]
         private async Task DeleteSelectionAsync()
         {
-            // With no single current item the message counts the multi-selection instead, so
-            // deleting several groups still asks with the count.
-            var msg = SelectedItem is null ? $"Êtes-vous sûr de vouloir supprimer les {SelectedItems.Count} groupes sélectionnés ?" :
+            // With several groups selected, or no current item, the message counts the
+            // multi-selection instead, so deleting several groups still asks with the count.
+            var msg = SelectedItems.Count != 1 || SelectedItem is null ? $"Êtes-vous sûr de vouloir supprimer les {SelectedItems.Count} groupes sélectionnés ?" :
                 $"Êtes-vous sûr de vouloir supprimer le groupe '{SelectedItem.Name}' ?";
             if (await UI.ConfirmAsync<ValidationDialogView>(msg, vm =>
             {
@@ -89,13 +89,19 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 // those the server refuses are counted and reported.
                 IsBusy = true;
                 var notDeleted = 0;
-                foreach (var group in SelectedItems.OfType<AppUserGroupToList>().ToList())
+                try
                 {
-                    var result = await _service!.UserGroup_Delete(group.Id);
-                    if (HandleApiResult(result) && result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
-                        notDeleted++;
+                    foreach (var group in SelectedItems.OfType<AppUserGroupToList>().ToList())
+                    {
+                        var result = await _service!.UserGroup_Delete(group.Id);
+                        if (HandleApiResult(result) && result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+                            notDeleted++;
+                    }
                 }
-                IsBusy = false;
+                finally
+                {
+                    IsBusy = false;
+                }
                 if (notDeleted > 0)
                     this.NotifyError($"{notDeleted} groupe(s) non supprimé(s) : encore utilisé(s).");
                 else

@@ -85,14 +85,26 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                     vm.LabelForValidation = "Supprimer !";
                 }) is true)
                 {
-                    // IsBusy is reset only if the delete call returns; an exception leaves it set
-                    // and skips the notice.
+                    // IsBusy is reset in finally, also when the delete call throws.
                     IsBusy = true;
-                    // The list is not reloaded or messaged after deletion, so the deleted row
-                    // stays visible until another search runs.
-                    await _service!.User_Delete(SelectedItem.Id);
-                    IsBusy = false;
-                    this.NotifyInfo("Suppression effectuée !");
+                    try
+                    {
+                        // A refused delete is reported; a done one reloads the list.
+                        var result = await _service!.User_Delete(SelectedItem.Id);
+                        if (!HandleApiResult(result))
+                            return;
+                        if (result.Data != Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+                        {
+                            this.NotifyError("Utilisateur non supprimé : encore utilisé.");
+                            return;
+                        }
+                        this.NotifyInfo("Suppression effectuée !");
+                        await SearchCommand.ExecuteAsync(null);
+                    }
+                    finally
+                    {
+                        IsBusy = false;
+                    }
                 }
             }
         }

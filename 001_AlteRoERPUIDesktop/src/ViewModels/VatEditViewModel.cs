@@ -42,7 +42,7 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
             {
                 Accecia.Framework.Net.UI.Core.Model.ApiResult<BVatToEdit> apiRes = await _service.Vat_GetForEditAsync(ItemToEdit!.Id.Value);
 
-                if (apiRes?.Data != null && HandleApiResult(apiRes))
+                if (apiRes != null && HandleApiResult(apiRes) && apiRes.Data != null)
                 {
                     return apiRes.Data;
                 }

@@ -106,26 +106,31 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels
                 });
                 if (isConfirmed)
                 {
-                    // IsBusy is reset only when the call returns; an exception from the service
-                    // leaves it set.
+                    // IsBusy is reset in finally, also when the service throws.
                     IsBusy = true;
-                    var apiRes = await _service.Vat_DeleteAsync(SelectedItem.Id);
-                    IsBusy = false;
-                    // A failed call shows nothing here; only a successful response is inspected
-                    // further.
-                    if (apiRes?.IsSuccess == true)
+                    try
                     {
-                        // Any result other than Done is reported as the rate still being
-                        // referenced, and the list is left unchanged.
-                        if (apiRes.Data == Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+                        var apiRes = await _service.Vat_DeleteAsync(SelectedItem.Id);
+                        // A failed call is reported by HandleApiResult; only a successful response
+                        // is inspected further.
+                        if (HandleApiResult(apiRes))
                         {
-                            NotifySuccess("Taux TVA supprimé.");
-                            await SearchCommand.ExecuteAsync(null);
+                            // Any result other than Done is reported as the rate still being
+                            // referenced, and the list is left unchanged.
+                            if (apiRes.Data == Accecia.Framework.Net.Core.Model.Enums.DeleteResult.Done)
+                            {
+                                NotifySuccess("Taux TVA supprimé.");
+                                await SearchCommand.ExecuteAsync(null);
+                            }
+                            else
+                            {
+                                NotifyError("Impossible de supprimer ce taux : il est référencé.");
+                            }
                         }
-                        else
-                        {
-                            NotifyError("Impossible de supprimer ce taux : il est référencé.");
-                        }
+                    }
+                    finally
+                    {
+                        IsBusy = false;
                     }
                 }
             }

@@ -37,14 +37,14 @@ namespace Accecia.Framework.Net.UI.WPF.Services
         /// context, modal when <paramref name="inDialog"/> is set. With <paramref name="initSize"/>
         /// a window whose XAML sets no size gets 80 % of its owner's. After a successful save
         /// (the form's Result set) <paramref name="onSuccess"/> then <paramref name="onOk"/> run
-        /// once the window has closed; the other callbacks run on every close, in the order of
-        /// the parameters.
+        /// once the window has closed; <paramref name="openingCallback"/> runs as the window
+        /// opens, and the other callbacks on every close, in the order of the parameters.
         /// </summary>
         public void OpenWindow<TView>(object dialogContent, Window? owner = null, bool inDialog = false, bool initSize = true,
             Action? onClosed = null, Action? onSuccess = null, Action? onClose = null, Action? onOk = null,
             Action? onCompleted = null, Action? realizeOnClosed = null, Action? openingCallback = null)
             where TView : Window, new()
-            => Open<TView, object>(dialogContent, owner, inDialog, initSize, [onSuccess, onOk], [onClosed, onClose, onCompleted, realizeOnClosed, openingCallback]);
+            => Open<TView, object>(dialogContent, owner, inDialog, initSize, [onSuccess, onOk], [onClosed, onClose, onCompleted, realizeOnClosed], openingCallback);
 
         /// <summary>
         /// As <see cref="OpenWindow{TView}"/>; a view model that is an
@@ -55,7 +55,7 @@ namespace Accecia.Framework.Net.UI.WPF.Services
             Action? onClosed = null, Action? onSuccess = null, Action? onClose = null, Action? onOk = null,
             Action? onCompleted = null, Action? realizeOnClosed = null, Action? openingCallback = null, bool initSize = true)
             where TView : Window, new()
-            => Open<TView, TResult>(dialogContent, owner, inDialog, initSize, [onSuccess, onOk], [onClosed, onClose, onCompleted, realizeOnClosed, openingCallback]);
+            => Open<TView, TResult>(dialogContent, owner, inDialog, initSize, [onSuccess, onOk], [onClosed, onClose, onCompleted, realizeOnClosed], openingCallback);
 
         /// <summary>
         /// Shows <typeparamref name="TView"/> (a UserControl, hosted in a window of its own, or a
@@ -116,7 +116,7 @@ namespace Accecia.Framework.Net.UI.WPF.Services
                 Growl.Error($"Impossible d'ouvrir {Path.GetFileName(filePath)}.");
         }
 
-        private void Open<TView, TResult>(object viewModel, Window? owner, bool modal, bool initSize, Action?[] onSuccess, Action?[] onClosed)
+        private void Open<TView, TResult>(object viewModel, Window? owner, bool modal, bool initSize, Action?[] onSuccess, Action?[] onClosed, Action? onOpening)
             where TView : Window, new()
         {
             owner ??= ActiveWindow();
@@ -148,6 +148,7 @@ namespace Accecia.Framework.Net.UI.WPF.Services
                     callback?.Invoke();
             };
 
+            onOpening?.Invoke();
             if (modal)
                 window.ShowDialog();
             else

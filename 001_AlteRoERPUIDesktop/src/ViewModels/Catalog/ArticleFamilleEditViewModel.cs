@@ -43,13 +43,15 @@ namespace AlteRo.ERP.UI.Desktop.ViewModels.Catalog
             if (instance?.Id > 0)
             {
                 var result = await _service.ArticleFamily_GetForEditAsync(instance.Id.Value);
-                if (result?.Data is not null && HandleApiResult(result))
+                if (result is not null && HandleApiResult(result) && result.Data is not null)
                     return result.Data;
             }
 
-            // A brand-new family is stamped with the current company, or 0 when no company is
-            // selected.
-            return ItemToEdit ?? new() { CompanyId = _accountStore.CurrentCompany?.Id ?? 0 };
+            // A brand-new family without a company is stamped with the current company, or 0 when
+            // no company is selected.
+            if (ItemToEdit.Id is not > 0 && ItemToEdit.CompanyId == 0)
+                ItemToEdit.CompanyId = _accountStore.CurrentCompany?.Id ?? 0;
+            return ItemToEdit;
         }
 
         /// <summary>

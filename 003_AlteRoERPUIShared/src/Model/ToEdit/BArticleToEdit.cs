@@ -36,5 +36,6 @@ public partial class BArticleToEdit : BObjectWithId
     public List<AppFileInfoToList> Attachments { get; set; } = new();
     public int CompanyId { get; set; }
     public Guid? EbpUniqueArticleId { get; set; }
-    public string? EbpId { get; set; }
+    [ObservableProperty]
+    private string? ebpId;
 }
