@@ -250,13 +250,17 @@ namespace AlteRo.ERP.UI.Desktop.Behaviors
         {
             if (sender is CheckComboBox checkComboBox)
             {
-                // Back after an unload: every subscription is made again, Loaded included.
+                // Back after an unload: every subscription is made again, Loaded included, and the
+                // wiring synchronizes itself.
                 if (checkComboBox.GetValue(CollectionChangedHandlerProperty) == null && GetSelectedItemsBindingFix(checkComboBox))
                 {
                     checkComboBox.Loaded -= CheckComboBox_Loaded;
                     OnSelectedItemsBindingFixChanged(checkComboBox, new DependencyPropertyChangedEventArgs(SelectedItemsBindingFixProperty, false, true));
                 }
-                SynchronizeSelection(checkComboBox);
+                else
+                {
+                    SynchronizeSelection(checkComboBox);
+                }
             }
         }
 
